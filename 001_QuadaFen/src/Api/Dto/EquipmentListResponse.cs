@@ -1,0 +1,9 @@
+namespace QuadaFen.Api.Dto
+{
+    /// <summary>
+    /// Server envelope around the equipment list.
+    /// </summary>
+    internal class EquipmentListResponse : AbstractResponse<EquipmentListDto>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuadaFen.Api.Dto
+{
+    /// <summary>
+    /// Server envelope around live data alone.
+    /// </summary>
+    internal class EquipmentRealTimeResponse : AbstractResponse<EquipmentRealTime>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuadaFen.Api.Dto
+{
+    /// <summary>
+    /// Server envelope around the full detail view.
+    /// </summary>
+    internal class EquipmentResponse : AbstractResponse<EquipmentDto>
+    {
+    }
+}

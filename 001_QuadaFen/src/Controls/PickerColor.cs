@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace QuadaFen.Controls
+{
+    /// <summary>
+    /// Empty subclass that gives picker styling a distinct type to target.
+    /// </summary>
+    public class PickerColor : Picker
+    {
+        public PickerColor()
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Rg.Plugins.Popup.Contracts;
+using QuadaFen.Common;
+using QuadaFen.Common.Services;
+using QuadaFen.Common.ViewModels;
+using QuadaFen.Models;
+using QuadaFen.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace QuadaFen.Views
+{
+    /// <summary>
+    /// 接地查询搜索的界面86
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PopupFault : Rg.Plugins.Popup.Pages.PopupPage
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using Android.Content;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace QuadaFen.Droid.Controls
+{
+    class EntryNoUnderlineRenderer : EntryRenderer
+    {
+        public EntryNoUnderlineRenderer(Context context) : base(context)
+        {
+
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+
+            // A transparent background replaces the native drawable that draws the underline.
+            // Skipped when Control is null.
+            if (this.Control != null)
+                this.Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
+        }
+    }
+}

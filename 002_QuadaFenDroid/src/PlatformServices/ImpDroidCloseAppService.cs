@@ -1,0 +1,14 @@
+using QuadaFen.PlatformServices;
+using Android.OS;
+
+namespace QuadaFen.Droid.PlatformServices
+{
+    public class ImpDroidCloseAppService : ICloseAppService
+    {
+        public void CloseApp()
+        {
+			// Ends the current process at once, without running activity lifecycle callbacks.
+			Process.KillProcess(Process.MyPid());
+        }
+    }
+}

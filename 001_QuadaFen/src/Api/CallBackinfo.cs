@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Web.Services.Protocols;
 using System.Web;
 using QuadaFen.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using QuadaFen.ContextHelpers;
 using Rg.Plugins.Popup.Extensions;
-using QuadaFen.Pages.Popup;
-using QuadaFen.Helper;
 
 namespace QuadaFen.Api
 {

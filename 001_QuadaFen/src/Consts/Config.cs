@@ -1,4 +1,3 @@
-using QuadaFen.Helpers;
 using Xamarin.Essentials;
 
 namespace QuadaFen.Consts

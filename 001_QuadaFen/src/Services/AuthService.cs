@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using RestSharp;
 using QuadaFen.Api;
 using QuadaFen.Api.Dto;
 using QuadaFen.Util;

@@ -1,5 +1,4 @@
 using QuadaFen.Api;
-using QuadaFen.Protocol;
 using QuadaFen.Resources;
 using QuadaFen.Util;
 using QuadaFen.Views;

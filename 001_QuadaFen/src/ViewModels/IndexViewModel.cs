@@ -8,7 +8,7 @@ using QuadaFen.Api.Dto;
 using QuadaFen.Models;
 using QuadaFen.Resources;
 using QuadaFen.Services;
-using QuadaFen.Services.ThemeService;
+using static QuadaFen.Services.ThemeService;
 using QuadaFen.Util;
 using QuadaFen.Views;
 using Xamarin.Essentials;

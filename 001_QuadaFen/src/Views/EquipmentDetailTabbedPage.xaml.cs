@@ -5,7 +5,7 @@ using QuadaFen.Util;
 using QuadaFen.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuadaFen.Services.ThemeService;
+using static QuadaFen.Services.ThemeService;
 
 
 namespace QuadaFen.Views

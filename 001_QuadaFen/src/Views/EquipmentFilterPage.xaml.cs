@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
-using QuadaFen.Resx;
 using QuadaFen.Services;
 using QuadaFen.Util;
 using QuadaFen.ViewModels;

@@ -16,7 +16,6 @@ using Xamarin.Essentials;
 using System.Threading;
 using System.Threading.Tasks;
 using QuadaFen.Controls;
-using QuadaFen.Services.Portal;
 
 namespace QuadaFen.Views
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using QuadaFen.Controls;
-using QuadaFen.Services.ThemeService;
+using static QuadaFen.Services.ThemeService;
 using QuadaFen.Util;
 using QuadaFen.ViewModels;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using QuadaFen.Helpers;
 using QuadaFen.Models;
 using QuadaFen.Resources;
 using QuadaFen.ViewModels;

@@ -6,7 +6,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using QuadaFen.Consts;
 using QuadaFen.Controls;
-using QuadaFen.Controls.WebViewSaveCookie;
+using static QuadaFen.Controls.WebViewSaveCookie;
 using QuadaFen.Resources;
 using QuadaFen.Services;
 using QuadaFen.Util;

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using QuadaFen.Util;
 using Xamarin.Essentials;
 using QuadaFen.Services;
-using QuadaFen.DataManage;
 using QuadaFen.Consts;
 using QuadaFen.Controls;
 using Rg.Plugins.Popup.Extensions;
@@ -18,7 +17,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Shapes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Octane.Xamarin.Forms.VideoPlayer;
 using Xamarin.Forms.PlatformConfiguration;
 
 namespace QuadaFen.Views

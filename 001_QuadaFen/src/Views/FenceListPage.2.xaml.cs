@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using QuadaFen.Consts;
 using QuadaFen.Models;
 using QuadaFen.ViewModels;
-using QuadaFen.Functions;
 using QuadaFen.Converter;
 using QuadaFen.Controls;
 using QuadaFen.Resources;

@@ -1,4 +1,3 @@
-using Tellaro.Tools;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -11,7 +10,6 @@ using QuadaFen.Consts;
 using QuadaFen.Controls;
 using QuadaFen.Resources;
 using Newtonsoft.Json;
-using QuadaFen.Dao;
 using System.Linq;
 
 namespace QuadaFen.Views

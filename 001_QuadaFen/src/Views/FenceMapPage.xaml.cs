@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Octane.Xamarin.Forms.VideoPlayer;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using QuadaFen.Consts;
@@ -17,7 +16,7 @@ using QuadaFen.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static QuadaFen.Views.AppShell;
+using static QuadaFen.AppShell;
 
 namespace QuadaFen.Views
 {

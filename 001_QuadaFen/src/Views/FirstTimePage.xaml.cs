@@ -1,7 +1,6 @@
 using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;
 using QuadaFen.Controls;
-using QuadaFen.Model;
 using QuadaFen.Resources;
 using System;
 using System.Diagnostics.CodeAnalysis;

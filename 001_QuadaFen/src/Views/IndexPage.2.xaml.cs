@@ -4,12 +4,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Linq;
-using QuadaFen.Views.Complaint;
 using QuadaFen.Models;
 using QuadaFen.Services;
-using QuadaFen.Models.Request;
 using QuadaFen.ViewModels;
-using QuadaFen.WebServices;
 using NLog;
 using Rg.Plugins.Popup.Services;
 

@@ -1,9 +1,7 @@
 using Rg.Plugins.Popup.Services;
 using QuadaFen.Models;
-using QuadaFen.Passer;
 using QuadaFen.Resources;
 using QuadaFen.Services;
-using QuadaFen.Utils;
 using QuadaFen.ViewModels;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using QuadaFen.Util;
 using System;
 using Xamarin.Forms.Xaml;
 using QuadaFen.ViewModels;
-using static QuadaFen.Util.Config;
+using static QuadaFen.Consts.Config;
 using System.Threading.Tasks;
 using QuadaFen.Models;
 

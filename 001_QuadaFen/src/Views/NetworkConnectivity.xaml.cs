@@ -1,6 +1,4 @@
 using System;
-using QuadaFen.ViewModels.Home;
-using QuadaFen.Views.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,12 +1,8 @@
 using Rg.Plugins.Popup.Extensions;
 using QuadaFen.Controls;
 using QuadaFen.Resources;
-using QuadaFen.Services.DBService;
-using QuadaFen.Services.NavigationService;
-using QuadaFen.Services.RestService;
-using QuadaFen.Services.ThemeService;
+using static QuadaFen.Services.ThemeService;
 using QuadaFen.ViewModels;
-using QuadaFen.Views.SalesAuthorization;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -6,7 +6,7 @@ using QuadaFen.Resources;
 using QuadaFen.Util;
 using QuadaFen.Consts;
 using QuadaFen.Services;
-using QuadaFen.Controls.WebViewSaveCookie;
+using static QuadaFen.Controls.WebViewSaveCookie;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

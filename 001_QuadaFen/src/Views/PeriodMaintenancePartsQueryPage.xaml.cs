@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using QuadaFen.Consts;
 using QuadaFen.Controls;
-using QuadaFen.Controls.WebViewSaveCookie;
+using static QuadaFen.Controls.WebViewSaveCookie;
 using QuadaFen.Resources;
 using QuadaFen.Services;
 using QuadaFen.Util;

@@ -1,7 +1,4 @@
 using Rg.Plugins.Popup.Contracts;
-using QuadaFen.Common;
-using QuadaFen.Common.Services;
-using QuadaFen.Common.ViewModels;
 using QuadaFen.Models;
 using QuadaFen.ViewModels;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using QuadaFen.ViewModels;
 using QuadaFen.Models;
-using QuadaFen.Netservice;
 using Newtonsoft.Json.Serialization;
 using QuadaFen.Resources;
 namespace QuadaFen.Views

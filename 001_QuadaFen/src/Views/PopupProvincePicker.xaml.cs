@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Services;
 using QuadaFen.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuadaFen.ViewModels.Base;
 using QuadaFen.Services;
 
 namespace QuadaFen.Views

@@ -1,6 +1,3 @@
-using QuadaFen.Common.Consts;
-using QuadaFen.Implementations;
-using QuadaFen.Interfaces;
 using QuadaFen.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;

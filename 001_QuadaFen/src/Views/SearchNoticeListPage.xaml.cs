@@ -1,5 +1,4 @@
 using System;
-using QuadaFen.Models.Notification;
 using QuadaFen.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

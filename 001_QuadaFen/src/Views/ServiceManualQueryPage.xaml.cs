@@ -2,7 +2,6 @@ using Rg.Plugins.Popup.Services;
 using QuadaFen.Consts;
 using QuadaFen.Controls;
 using QuadaFen.Models;
-using QuadaFen.Points;
 using QuadaFen.Resources;
 using QuadaFen.Services;
 using QuadaFen.Util;

@@ -1,9 +1,6 @@
-using Octane.Xamarin.Forms.VideoPlayer;
-using QuadaFen.Handlers;
 using QuadaFen.Models;
 using QuadaFen.PlatformServices;
 using QuadaFen.Resources;
-using QuadaFen.ServiceAccess;
 using QuadaFen.Services;
 using static QuadaFen.Services.ThemeService;
 using QuadaFen.Util;

@@ -6,15 +6,10 @@ using QuadaFen.Converter;
 using QuadaFen.ViewModels;
 using QuadaFen.Consts;
 using Xamarin.Essentials;
-using QuadaFen.Models.HttpService;
-using QuadaFen.Views.FilterCondition;
-using QuadaFen.Service;
 using Rg.Plugins.Popup.Extensions;
 using NLog;
 using QuadaFen.Models;
 using QuadaFen.Controls;
-using QuadaFen.ViewModels.OrganizationSelect;
-using QuadaFen.Views.OrganizationSelect;
 
 namespace QuadaFen.Views
 {

@@ -11,7 +11,6 @@ using QuadaFen.Consts;
 using QuadaFen.Util;
 using QuadaFen.Models;
 using QuadaFen.Controls;
-using static QuadaFen.Util.AppExit;
 using QuadaFen.ViewModels;
 using Xamarin.Forms.Xaml;
 using QuadaFen.Resources;

@@ -7,7 +7,7 @@ using QuadaFen.Resources;
 using QuadaFen.Services;
 using QuadaFen.Util;
 using QuadaFen.ViewModels;
-using QuadaFen.Controls.WebViewSaveCookie;
+using static QuadaFen.Controls.WebViewSaveCookie;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace QuadaFen.Views

@@ -1,4 +1,3 @@
-using QuadaFen.ContextHelpers;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

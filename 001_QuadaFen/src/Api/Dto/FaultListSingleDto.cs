@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Octane.Xamarin.Forms.VideoPlayer;
 
 namespace QuadaFen.Api.Dto
 {

@@ -1,6 +1,4 @@
 using System.Runtime.Serialization;
-using QuadaFen.Api.Core;
-using QuadaFen.Api.Core.JsonDatas;
 
 namespace QuadaFen.Api.Dto
 {

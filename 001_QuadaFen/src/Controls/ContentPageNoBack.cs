@@ -11,7 +11,7 @@ namespace QuadaFen.Controls
         public System.Action BackGestureAllowedHandler;
 
         public static readonly BindableProperty IsBackGestureAllowedProperty =
-            BindableProperty.Create(nameof(IsBackGestureAllowed), typeof(bool), typeof(STabbedPage), true, BindingMode.TwoWay);
+            BindableProperty.Create(nameof(IsBackGestureAllowed), typeof(bool), typeof(ContentPageNoBack), true, BindingMode.TwoWay);
 
         public bool IsBackGestureAllowed
         {

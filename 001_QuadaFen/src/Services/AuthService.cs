@@ -360,7 +360,7 @@ namespace QuadaFen.Services
         ///  it will only logout when user is not selecting the same user id to login
         /// </summary>
         /// <returns></returns>
-        public async Task<bool> LogoutKeepUser(string sucessPage, bool shouldNotLogout)
+        public async Task<bool> LogoutKeepUser(string sucessPage, bool shouldNotLogout = true)
         {
             // Shows the login page modally and waits for it to finish. The result is true only if
             // the user signs in again with the same login name, compared ignoring case; a

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using QuadaFen.PlatformServices;
 using QuadaFen.Themes;
 using QuadaFen.Util;
+using QuadaFen.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

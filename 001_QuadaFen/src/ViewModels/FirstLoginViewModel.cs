@@ -280,7 +280,7 @@ namespace QuadaFen.ViewModels
             }
 
             // Nations are requested with customer ID 0.
-            var resultnationlist = await equipmentDataStore.GetNationList(customerID: 0);
+            var resultnationlist = await equipmentDataStore.GetNationList(0);
 
             foreach (Nation item in resultnationlist)
             {

@@ -321,8 +321,8 @@ namespace QuadaFen.ViewModels
             hasNoticeReminder = false;
             // Only the newest notice is fetched (page 0, size 1), so the reminder can only ever
             // point at the latest one.
-            NoticesDataStore.PageNoticeList noticesPageGrid = await DataStore.GetItemsByConditionsAsync(keyWord: null, timeFilter: "All", typeFrom: null, typeTo: null, publishDateFrom: null, publishDateTo: null,
-                pageIndex: 0, pageSize: 1);
+            NoticesDataStore.PageNoticeList noticesPageGrid = await DataStore.GetItemsByConditionsAsync(noticesTitle: null, noticestype: "All", createDateFrom: null, createDateTo: null, validFrom: null, validTo: null,
+                skipCount: 0, requestedAmount: 1);
 
             if (noticesPageGrid.NoticeList != null && noticesPageGrid.amount > 0)
             {

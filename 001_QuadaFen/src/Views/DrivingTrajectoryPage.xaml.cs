@@ -2,7 +2,6 @@ using System;
 using QuadaFen.Consts;
 using Xamarin.Forms.Xaml;
 using QuadaFen.Resources;
-using NLog;
 using System.Threading.Tasks;
 using QuadaFen.Services;
 using QuadaFen.Util;

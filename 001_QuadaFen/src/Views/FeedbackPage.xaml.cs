@@ -69,7 +69,7 @@ namespace QuadaFen.Views
             // fetch finishes. A tap after the 500 ms window can pass both checks during that wait.
             string e_book_link = await ApiHelper.GetCallbackString("MenuEBook", true);
             await navigation.PushAsync(new FeedbackDetailPage(e_book_link,
-                Resources.AppResources.FeedbackEBook));
+                QuadaFen.Resources.AppResources.FeedbackEBook));
         }
 
         async void OperationManualFrame_Tapped(object sender, EventArgs e)
@@ -92,7 +92,7 @@ namespace QuadaFen.Views
             INavigation navigation = Shell.Current.Navigation;
             string op_link = await ApiHelper.GetCallbackString("ServiceManualOMM", true);
             await navigation.PushAsync(new FeedbackDetailPage(op_link,
-                Resources.AppResources.FeedbackOperationManual));
+                QuadaFen.Resources.AppResources.FeedbackOperationManual));
         }
 
         async void ServiceManualFrame_Tapped(object sender, EventArgs e)
@@ -115,7 +115,7 @@ namespace QuadaFen.Views
             INavigation navigation = Shell.Current.Navigation;
             string sm_link = await ApiHelper.GetCallbackString("MenuServiceManual", true);
             await navigation.PushAsync(new FeedbackDetailPage(sm_link,
-                Resources.AppResources.FeedbackServiceManual));
+                QuadaFen.Resources.AppResources.FeedbackServiceManual));
         }
 
         async void EquipmentFrame_Tapped(object sender, EventArgs e)
@@ -138,7 +138,7 @@ namespace QuadaFen.Views
             INavigation navigation = Shell.Current.Navigation;
             string equipment_link = await ApiHelper.GetCallbackString("EquipmentlMenu", true);
             await navigation.PushAsync(new FeedbackDetailPage(equipment_link,
-                Resources.AppResources.FeedbackEquipment));
+                QuadaFen.Resources.AppResources.FeedbackEquipment));
         }
     }
 }

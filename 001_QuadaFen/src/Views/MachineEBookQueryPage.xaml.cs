@@ -49,7 +49,7 @@ namespace QuadaFen.Views
 
             this._viewModel.Download.Type = 0;
 
-            MessagingCenter.Subscribe<ThemeService>(this, nameof(ThemeService.ThemeChanged), (sender) =>
+            MessagingCenter.Subscribe<ThemeService>(this, "ThemeChanged", (sender) =>
             {
                 // Rebuilds the current URL with GetNewUrl and reloads it so the web page picks up
                 // the new theme. The cast assumes a URL source is already loaded.

@@ -1,4 +1,3 @@
-using NLog;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

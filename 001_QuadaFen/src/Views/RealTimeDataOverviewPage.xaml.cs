@@ -18,7 +18,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static QuadaFen.Controls.HybridWebView;
-using static QuadaFen.Controls.WebViewSaveCookie;
 using static Xamarin.Essentials.Permissions;
 using Config = QuadaFen.Consts.Config;
 

@@ -33,7 +33,7 @@ namespace QuadaFen.Views
 
         public StatsReportPage(EquipmentV2FilterViewModel equipmentV2FilterViewModel)
         {
-            Logger.I.Info("StatsReportWebView()");
+            Logger.o.Info("StatsReportWebView()");
 
             Init = true;
 
@@ -78,9 +78,9 @@ namespace QuadaFen.Views
                     });
                 }
 
-                Logger.I.Info(searchString);
+                Logger.o.Info(searchString);
                 StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"reportCharts?query=" + searchString) };
-                Logger.I.Info("LoadingWebView_Navigated: " + Utility.GetNewUrlv2(Config.BaseH5Url + $"reportCharts?query=" + searchString));
+                Logger.o.Info("LoadingWebView_Navigated: " + Utility.GetNewUrlv2(Config.BaseH5Url + $"reportCharts?query=" + searchString));
                 if (Device.RuntimePlatform == Device.Android)
                 {
                     StatsReportWebView.IsVisible = true;
@@ -102,7 +102,7 @@ namespace QuadaFen.Views
                     if (requireNavi)
                     {
                         SetSearchString();
-                        Logger.I.Info("SearchString: " + searchString);
+                        Logger.o.Info("SearchString: " + searchString);
                         StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString) };
                         StatsReportWebView.IsVisible = true;
                         requireNavi = false;
@@ -125,7 +125,7 @@ namespace QuadaFen.Views
 
         private async void OnPageClosing(TaskCompletionSource<bool> shouldCancelWaiter)
         {
-            Logger.I.Info("UsageDataWebView OnPageClosing");
+            Logger.o.Info("UsageDataWebView OnPageClosing");
             var result = false;
             if (await CanGoBack())
             {
@@ -150,7 +150,7 @@ namespace QuadaFen.Views
 
         async void StatsReportWebView_Navigated(object sender, WebNavigatedEventArgs e)
         {
-            Logger.I.Info("UsageDataWebView_Navigated");
+            Logger.o.Info("UsageDataWebView_Navigated");
             // The refreshing popup opened in OnAppearing is closed on the first completed
             // navigation only; Init then turns false so later appearances do not reload.
             if (Init)
@@ -161,24 +161,24 @@ namespace QuadaFen.Views
             if (e.Url.Contains("search"))
             {
                 SetSearchString();
-                Logger.I.Info("SearchString: " + searchString);
+                Logger.o.Info("SearchString: " + searchString);
                 StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString) };
                 StatsReportWebView.IsVisible = true;
             }
             if (!string.IsNullOrEmpty(e.Url))
             {
-                Logger.I.Info("UsageDataWebView_Navigated.URLISNULL?");
+                Logger.o.Info("UsageDataWebView_Navigated.URLISNULL?");
                 // The bare base URL is skipped so that neither the theme script nor the cookie
                 // handling runs against the site root.
                 if (e.Url != Config.BaseH5Url + "/")
                 {
-                    Logger.I.Info("UsageDataWebView_Navigated.URLISNULL?" + e.Url);
+                    Logger.o.Info("UsageDataWebView_Navigated.URLISNULL?" + e.Url);
                     // A login redirect means the session cookies were just issued; saving them
                     // globally and in the web view lets the charts load authenticated instead of
                     // looping back to login.
                     if (Utility.IsLogin(e.Url))
                     {
-                        Logger.I.Info("UsageDataWebView_Navigated.ISLOGIN?" + e.Url);
+                        Logger.o.Info("UsageDataWebView_Navigated.ISLOGIN?" + e.Url);
                         DependencyService.Get<IHybridCookieSaver>(DependencyFetchTarget.GlobalInstance).SaveHttpCookies();
                         StatsReportWebView.SaveCookie();
                         // Blocks the UI thread for two seconds after saving cookies, before
@@ -186,7 +186,7 @@ namespace QuadaFen.Views
                         System.Threading.Thread.Sleep(2000);
                         SetSearchString();
                         StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString) };
-                        Logger.I.Info("LoadingWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString));
+                        Logger.o.Info("LoadingWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString));
 
                     }
                     else
@@ -207,7 +207,7 @@ namespace QuadaFen.Views
                         }
                         catch (Exception ex)
                         {
-                            Logger.I.Error(ex.StackTrace);
+                            Logger.o.Error(ex.StackTrace);
                         }
 
                         // On iOS the view stays hidden until the first navigation finishes,
@@ -239,7 +239,7 @@ namespace QuadaFen.Views
             // is left on its login screen.
             if (currentPage == "login" && !string.IsNullOrEmpty(AuthService.I.UserProfile.UserLoginName))
             {
-                Logger.I.Info("UsageDataWebView_Navigated.CurrentPage.LoginPage");
+                Logger.o.Info("UsageDataWebView_Navigated.CurrentPage.LoginPage");
                 // On Android the bridge callback is marshalled to the main thread before changing
                 // the source; on other platforms the source is set directly.
                 if (Device.RuntimePlatform == Device.Android)
@@ -281,7 +281,7 @@ namespace QuadaFen.Views
             }
             string usageStart = null;
             string usageEnd = null;
-            Logger.I.Info("Parsing Date Start");
+            Logger.o.Info("Parsing Date Start");
             // The filter's warranty dates are strings in the device culture's short date plus long
             // time format; ParseExact with a null provider uses the current culture and throws
             // FormatException if the text was produced under a different culture or pattern.
@@ -300,7 +300,7 @@ namespace QuadaFen.Views
                 usageEnd = DateTime.ParseExact(filterViewModel.WarrantyEndDate, shortDatePattern, null).ToString("yyyy-MM-dd");
             }
 
-            Logger.I.Info("Parsing Date End");
+            Logger.o.Info("Parsing Date End");
 
             string hourStart = null;
             string hourEnd = null;
@@ -337,7 +337,7 @@ namespace QuadaFen.Views
                 AreaCode = filterViewModel.LocationCode,
                 Country = filterViewModel.LocationCode,
             });
-            Logger.I.Info(searchString);
+            Logger.o.Info(searchString);
         }
     }
 }

@@ -1,0 +1,448 @@
+// Part of the host that stands in for the phone: the user's hands on the screen. It runs the host's
+// commands (tap, type, back …) on the app's main thread, waits for the app to settle and prints
+// what the screen shows. Program.Main feeds it standard input; tests call Run the same way.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Switch = Xamarin.Forms.Switch;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace QuadaFen.Host
+{
+    public partial class HostApp : IDisposable
+    {
+        readonly StringBuilder output = new StringBuilder();
+        TextWriter realOut;
+
+        /// <summary>The app's main thread.</summary>
+        public MainLoop Loop { get; private set; }
+
+        /// <summary>The browser behind the app's WebViews, and the phone's cookies.</summary>
+        public WebViewStandIn Web { get; } = new WebViewStandIn();
+
+        /// <summary>How long the main thread must stay idle (no post run, no HTTP request open) to count as settled.</summary>
+        public int QuietMs { get; set; } = 150;
+
+        /// <summary>The longest a command waits for the app to settle.</summary>
+        public int SettleTimeoutMs { get; set; } = 30000;
+
+        /// <summary>Set once `quit` ran or the app closed itself.</summary>
+        public bool Quit { get; private set; }
+
+        /// <summary>
+        /// The platform's part of the start (Forms.Init): the main thread, Device's services and
+        /// screen, the system resources, and the capture of standard output for Run's text.
+        /// </summary>
+        void StartPlatform()
+        {
+            realOut = Console.Out;
+            Console.SetOut(new CaptureWriter(this));
+            HttpWatch.Start();
+            Loop = new MainLoop();
+            Loop.Faulted += e => Console.WriteLine("[crash] " + e);
+            Loop.Invoke(() =>
+            {
+                Device.PlatformServices = new HostPlatformServices(Loop);
+                Device.Info = new HostDeviceInfo();
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, HostSystemResourcesProvider>();
+            });
+        }
+
+        /// <summary>
+        /// Shows each WebView to the browser stand-in as it enters the app's tree (pages, modal
+        /// pages and popups), as the platform makes a renderer for it.
+        /// </summary>
+        void WatchWebViews(Application app)
+        {
+            app.DescendantAdded += (s, e) => AttachWebViews(e.Element);
+            Screen.BrowserUrl = view => Web.Find(view)?.Url;
+        }
+
+        void AttachWebViews(Element element)
+        {
+            if (element is WebView view)
+                Web.Attach(view);
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                AttachWebViews(child);
+        }
+
+        /// <summary>Runs one command line and returns what it printed: lines the app wrote, then the screen.</summary>
+        public string Run(string line)
+        {
+            line = line.Trim();
+            var space = line.IndexOf(' ');
+            var command = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            try
+            {
+                switch (command)
+                {
+                    case "":
+                    case "show":
+                        break;
+                    case "wait":
+                        Thread.Sleep(int.Parse(rest));
+                        break;
+                    case "sleep":
+                        OnMain(() => Application.Current.SendSleep());
+                        if (rest.Length > 0)
+                            Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
+                        break;
+                    case "resume":
+                        OnMain(() => Application.Current.SendResume());
+                        break;
+                    case "quit":
+                        Quit = true;
+                        return Take();
+                    default:
+                        OnMain(() => Do(command, rest));
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + (e is AggregateException a && a.InnerException != null ? a.InnerException.Message : e.Message));
+            }
+            Settle();
+            var screen = Loop.Invoke(() => Screen.Print());
+            return Take() + screen;
+        }
+
+        /// <summary>Waits until the main thread has been idle for QuietMs with no HTTP request open, or SettleTimeoutMs has passed.</summary>
+        public void Settle()
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < SettleTimeoutMs)
+            {
+                if (Loop.IsQuiet(QuietMs) && HttpWatch.InFlight == 0 && !Loop.Invoke(ShowRows))
+                    return;
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>Rows of a list that fit on the phone's screen (the first ones, before any scrolling).</summary>
+        public int RowsOnScreen { get; set; } = 8;
+
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>> appeared = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>>();
+
+        /// <summary>Raises ItemAppearing for each list row on screen that has not appeared yet; true if any did.</summary>
+        bool ShowRows()
+        {
+            bool any = false;
+            foreach (var listView in Screen.Shown().Select(s => s.Element).OfType<ListView>().ToList())
+                any |= Appear(listView, RowsOnScreen - 1);
+            return any;
+        }
+
+        /// <summary>Rows 0 to last of the list appear (those not yet shown), as when scrolled to row last.</summary>
+        bool Appear(ListView listView, int last)
+        {
+            var items = Screen.Items(listView);
+            var shown = appeared.GetOrCreateValue(listView);
+            bool any = false;
+            for (int i = 0; i <= last && i < items.Count; i++)
+                if (items[i] != null && shown.Add(items[i]))
+                {
+                    listView.SendCellAppearing((Cell)Screen.Row(listView, i, items[i]));
+                    any = true;
+                }
+            return any;
+        }
+
+        /// <summary>Runs action on the app's main thread and waits for it (not for what it starts).</summary>
+        public void OnMain(Action action) => Loop.Invoke(action);
+
+        public T OnMain<T>(Func<T> func) => Loop.Invoke(func);
+
+        /// <summary>Lets an asynchronous step run on; a failure is printed as the phone would log it.</summary>
+        static void Start(Task task, string what)
+        {
+            task.ContinueWith(t => Console.WriteLine($"! {what}: {t.Exception.InnerException?.Message}"), TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        void Do(string command, string rest)
+        {
+            var args = rest.Length == 0 ? new string[0] : rest.Split(new[] { ' ' }, 2);
+            switch (command)
+            {
+                case "tap":
+                    Tap(rest);
+                    break;
+                case "type":
+                    Type(args[0], args.Length > 1 ? args[1] : "");
+                    break;
+                case "pick":
+                    Pick(args[0], args[1]);
+                    break;
+                case "item":
+                    Item(args[0], int.Parse(args[1]));
+                    break;
+                case "back":
+                    Back();
+                    break;
+                case "goto":
+                    Start(Shell.Current.GoToAsync(rest), "goto");
+                    break;
+                case "web":
+                    WebSubmit(rest);
+                    break;
+                default:
+                    if (!DoAppCommand(command, rest))
+                        throw new ArgumentException("unknown command " + command);
+                    break;
+            }
+        }
+
+        static Element Find(string nameOrText)
+        {
+            return Screen.Find(nameOrText) ?? throw new ArgumentException($"nothing on screen is named or shows '{nameOrText}'");
+        }
+
+        /// <summary>A finger on the element: what the phone does for a tap on that kind of view.</summary>
+        void Tap(string nameOrText)
+        {
+            var element = Screen.Find(nameOrText);
+            if (element == null)
+            {
+                if (TapTab(nameOrText))
+                    return;
+                throw new ArgumentException($"nothing on screen is named or shows '{nameOrText}'");
+            }
+            if (element is VisualElement visual && !visual.IsEnabled)
+                throw new ArgumentException($"'{nameOrText}' is disabled");
+            switch (element)
+            {
+                case Button _:
+                case ImageButton _:
+                    var button = (IButtonController)element;
+                    button.SendPressed();
+                    button.SendReleased();
+                    button.SendClicked();
+                    return;
+                case ToolbarItem item:
+                    ((IMenuItemController)item).Activate();
+                    return;
+                case CheckBox checkBox:
+                    checkBox.IsChecked = !checkBox.IsChecked;
+                    return;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return;
+                case SearchBar searchBar:
+                    // The keyboard's search key.
+                    ((ISearchBarController)searchBar).OnSearchButtonPressed();
+                    return;
+                case Entry entry:
+                    // The keyboard's enter key.
+                    ((IEntryController)entry).SendCompleted();
+                    return;
+            }
+            // A span with a gesture takes the tap; else the tapped view or the nearest one above it with one.
+            if (element is Label label && label.FormattedText != null)
+                foreach (var span in label.FormattedText.Spans)
+                    if (span.Text == nameOrText && span.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    {
+                        foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                            tap.SendTapped(label);
+                        return;
+                    }
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                        tap.SendTapped(view);
+                    return;
+                }
+            throw new ArgumentException($"'{nameOrText}' does not react to a tap");
+        }
+
+        /// <summary>A tab of the Shell's tab bar or of a tabbed page, by its title.</summary>
+        bool TapTab(string title)
+        {
+            var page = Screen.CurrentPage();
+            if (page?.Parent is MultiPage<Page> multi && multi.Children.FirstOrDefault(c => c.Title == title) is Page child)
+            {
+                multi.CurrentPage = child;
+                return true;
+            }
+            if (Application.Current.MainPage is Shell shell && shell.CurrentItem?.Items.FirstOrDefault(s => s.Title == title) is ShellSection section)
+            {
+                Start(shell.GoToAsync("//" + section.CurrentItem.Route), "tab");
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Typing into a field: it takes the focus, gets the text (TextChanged) and loses the focus.</summary>
+        void Type(string name, string text)
+        {
+            var element = Find(name);
+            var controller = (IVisualElementController)element;
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            switch (element)
+            {
+                case InputView input:
+                    input.Text = text;
+                    break;
+                default:
+                    throw new ArgumentException($"'{name}' takes no text");
+            }
+            controller.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
+
+        void Pick(string name, string value)
+        {
+            switch (Find(name))
+            {
+                case Picker picker:
+                    picker.SelectedIndex = int.Parse(value);
+                    break;
+                case DatePicker datePicker:
+                    datePicker.Date = DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case TimePicker timePicker:
+                    timePicker.Time = TimeSpan.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                default:
+                    throw new ArgumentException($"'{name}' is no picker");
+            }
+        }
+
+        /// <summary>
+        /// A finger on a row: the list is scrolled to it (each row up to it appears), then the row's
+        /// own tap gesture takes the tap, as on the phone; without one the list reports the tap.
+        /// </summary>
+        void Item(string name, int index)
+        {
+            var list = Find(name);
+            var items = Screen.Items(list);
+            if (index < 0 || index >= items.Count)
+                throw new ArgumentException($"'{name}' has {items.Count} rows");
+            var item = items[index];
+            var row = Screen.Row(list, index, item);
+            var listView = list as ListView;
+            if (listView != null)
+                Appear(listView, index);
+            var view = row is ViewCell cell ? cell.View : row as View;
+            var gesture = new[] { view }.Concat(view == null ? Enumerable.Empty<Element>() : ScreenDescendants(view)).OfType<View>()
+                .FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            if (gesture != null)
+            {
+                foreach (var tap in gesture.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    tap.SendTapped(gesture);
+                return;
+            }
+            if (listView != null)
+            {
+                listView.NotifyRowTapped(index, (Cell)row);
+                return;
+            }
+            if (list is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
+            {
+                selectable.SelectedItem = item;
+                return;
+            }
+            throw new ArgumentException($"row {index} of '{name}' does not react to a tap");
+        }
+
+        static IEnumerable<Element> ScreenDescendants(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (var below in ScreenDescendants(child))
+                    yield return below;
+            }
+        }
+
+        /// <summary>
+        /// Android's back button as the app's activity handles it: the topmost modal page, else the
+        /// main page (the Shell), is asked; a modal page that does not take it is closed.
+        /// </summary>
+        void Back()
+        {
+            var main = Application.Current.MainPage;
+            var modal = main.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                    Start(main.Navigation.PopModalAsync(), "back");
+                return;
+            }
+            if (!main.SendBackButtonPressed())
+                Console.WriteLine("[phone] back: the app goes to the background");
+        }
+
+        /// <summary>Submits the form of the web page on screen with the given field=value pairs.</summary>
+        void WebSubmit(string rest)
+        {
+            var values = new Dictionary<string, string>();
+            foreach (var pair in rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var equals = pair.IndexOf('=');
+                if (equals < 0)
+                    throw new ArgumentException("web takes field=value pairs");
+                values[pair.Substring(0, equals)] = pair.Substring(equals + 1);
+            }
+            var browser = Screen.Shown().Select(s => s.Element).OfType<WebView>().Select(Web.Find).FirstOrDefault(b => b?.Html != null)
+                ?? throw new ArgumentException("no web page on screen");
+            Start(browser.Submit(values), "web");
+        }
+
+        string Take()
+        {
+            lock (output)
+            {
+                var text = output.ToString();
+                output.Clear();
+                return text;
+            }
+        }
+
+        /// <summary>Writes to the real standard output (Console.Out is captured for Run).</summary>
+        public void WriteOut(string text)
+        {
+            realOut.Write(text);
+            realOut.Flush();
+        }
+
+        public void Dispose()
+        {
+            Loop?.Stop();
+            if (realOut != null)
+                Console.SetOut(realOut);
+        }
+
+        /// <summary>Standard output while the host runs: kept for the next Run's text.</summary>
+        class CaptureWriter : TextWriter
+        {
+            readonly HostApp host;
+
+            public CaptureWriter(HostApp host)
+            {
+                this.host = host;
+            }
+
+            public override Encoding Encoding => Encoding.UTF8;
+
+            public override void Write(char value)
+            {
+                lock (host.output)
+                    host.output.Append(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (host.output)
+                    host.output.Append(value);
+            }
+        }
+    }
+}

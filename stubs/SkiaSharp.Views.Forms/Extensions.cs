@@ -1,0 +1,14 @@
+// Stands in for SkiaSharp.Views.Forms.Extensions of the SkiaSharp.Views.Forms library: the
+// conversion of a Xamarin.Forms colour to a SkiaSharp colour.
+using Xamarin.Forms;
+
+namespace SkiaSharp.Views.Forms
+{
+    public static class Extensions
+    {
+        public static SKColor ToSKColor(this Color color)
+        {
+            return new SKColor((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
+        }
+    }
+}

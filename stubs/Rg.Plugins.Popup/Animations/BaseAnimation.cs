@@ -1,6 +1,6 @@
 // Stands in for Rg.Plugins.Popup.Animations.Base.BaseAnimation of the Rg.Plugins.Popup library: the
 // timing settings that the app gives its popup animations. This stand-in plays no animation.
-using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Interfaces.Animations;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Animations.Base

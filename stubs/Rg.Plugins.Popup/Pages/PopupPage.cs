@@ -1,6 +1,6 @@
 // Stands in for Rg.Plugins.Popup.Pages.PopupPage of the Rg.Plugins.Popup library: the base page of
 // the app's popups, with the bindable properties that its XAML and code set.
-using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Interfaces.Animations;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages

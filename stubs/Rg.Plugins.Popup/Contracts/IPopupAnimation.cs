@@ -1,8 +1,0 @@
-// Stands in for Rg.Plugins.Popup.Contracts.IPopupAnimation of the Rg.Plugins.Popup library: the type
-// of PopupPage.Animation. The app only sets animations and calls none of their members.
-namespace Rg.Plugins.Popup.Contracts
-{
-    public interface IPopupAnimation
-    {
-    }
-}

@@ -206,12 +206,11 @@ namespace QuadaFen.Services
             Preferences.Remove("HaveLoggedApp");
             Preferences.Remove("H5Login");
 
-            // When the new profile carries a redirect, the base URL is set back to the configured
-            // default here, not to the redirect address that LoadProfile and SaveProfile would
-            // use.
+            // When the new profile carries a redirect, the API is reached through it, as in
+            // LoadProfile and SaveProfile.
             if (!String.IsNullOrEmpty(_callBackinfo.RedirectURL))
             {
-                ApiHelper.CurrentBaseUrl = Consts.Config.BaseUrl;
+                ApiHelper.CurrentBaseUrl = _callBackinfo.RedirectURL + "/api";
                 Logger.o.Info("RediectUrl= " + ApiHelper.CurrentBaseUrl);
             }           
            

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Rg.Plugins.Popup.Services;
 
 namespace QuadaFen.Host
 {
@@ -56,13 +57,45 @@ namespace QuadaFen.Host
         }
 
         /// <summary>
-        /// Shows each WebView to the browser stand-in as it enters the app's tree (pages, modal
-        /// pages and popups), as the platform makes a renderer for it.
+        /// What the platform does with the app it is given (LoadApplication) before the app
+        /// starts: it shows the main page, and a renderer takes over each view as it comes on screen.
         /// </summary>
-        void WatchWebViews(Application app)
+        void LoadApplication(Application app)
         {
+            // Each WebView is shown to the browser stand-in as it enters the app's tree (pages,
+            // modal pages) or comes up in a popup.
             app.DescendantAdded += (s, e) => AttachWebViews(e.Element);
+            PopupNavigation.Instance.Pushed += (s, e) => AttachWebViews(e.Page);
             Screen.BrowserUrl = view => Web.Find(view)?.Url;
+            if (app.MainPage is Shell shell)
+                WatchShell(shell);
+            app.MainPage?.SendAppearing();
+        }
+
+        /// <summary>
+        /// Shell's renderers make the page of the ShellContent on screen when it comes up (the
+        /// first time it is shown); Xamarin.Forms then sends it Appearing and raises Navigated.
+        /// </summary>
+        void WatchShell(Shell shell)
+        {
+            void Show()
+            {
+                if (shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
+                    content.GetOrCreateContent();
+            }
+            void OnChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+            {
+                if (e.PropertyName == nameof(Shell.CurrentItem))
+                    Loop.Post(Show);
+            }
+            shell.PropertyChanged += OnChanged;
+            foreach (var item in shell.Items)
+            {
+                item.PropertyChanged += OnChanged;
+                foreach (var section in item.Items)
+                    section.PropertyChanged += OnChanged;
+            }
+            Show();
         }
 
         void AttachWebViews(Element element)
@@ -99,7 +132,7 @@ namespace QuadaFen.Host
                         OnMain(() => Application.Current.SendResume());
                         break;
                     case "quit":
-                        Quit = true;
+                        Close();
                         return Take();
                     default:
                         OnMain(() => Do(command, rest));
@@ -110,6 +143,8 @@ namespace QuadaFen.Host
             {
                 Console.WriteLine("! " + (e is AggregateException a && a.InnerException != null ? a.InnerException.Message : e.Message));
             }
+            if (Quit)
+                return Take();
             Settle();
             var screen = Loop.Invoke(() => Screen.Print());
             return Take() + screen;
@@ -413,9 +448,17 @@ namespace QuadaFen.Host
             realOut.Flush();
         }
 
+        /// <summary>The app is gone (quit, or it closed itself): its main thread stops.</summary>
+        public void Close()
+        {
+            Quit = true;
+            Loop.Stop();
+        }
+
         public void Dispose()
         {
             Loop?.Stop();
+            StopApp();
             if (realOut != null)
                 Console.SetOut(realOut);
         }

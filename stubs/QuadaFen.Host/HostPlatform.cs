@@ -120,8 +120,10 @@ namespace QuadaFen.Host
     public class HostDeviceInfo : DeviceInfo
     {
         public const double Density = 3;
+        public const double Width = 1080;
+        public const double Height = 2340;
 
-        public override Size PixelScreenSize { get; } = new Size(1080, 2340);
+        public override Size PixelScreenSize { get; } = new Size(Width, Height);
 
         public override Size ScaledScreenSize => new Size(PixelScreenSize.Width / Density, PixelScreenSize.Height / Density);
 

@@ -70,6 +70,8 @@ namespace QuadaFen.Host
         {
             if (IsMainThread)
                 return func();
+            if (stopped)
+                throw new InvalidOperationException("the app has closed");
             T result = default;
             Exception error = null;
             using (var done = new ManualResetEventSlim())
@@ -80,7 +82,9 @@ namespace QuadaFen.Host
                     catch (Exception e) { error = e; }
                     finally { done.Set(); }
                 });
-                done.Wait();
+                while (!done.Wait(100))
+                    if (stopped && !thread.IsAlive)
+                        throw new InvalidOperationException("the app has closed");
             }
             if (error != null)
                 throw new AggregateException(error);

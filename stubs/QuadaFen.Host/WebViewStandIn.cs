@@ -232,10 +232,15 @@ namespace QuadaFen.Host
 
             /// <summary>
             /// What the phone's WebView answers (a JSON text): for a name, the value the page gives
-            /// it with "var name = value;"; for anything else (a call, say), null.
+            /// it with "var name = value;", and whether typeof name is 'undefined'; for anything
+            /// else (a call, say), null.
             /// </summary>
             public string Evaluate(string script)
             {
+                // (typeof name == 'undefined'): whether the page leaves the name undefined.
+                var typeOf = Regex.Match(script ?? "", @"^\s*\(?\s*typeof\s+([A-Za-z_$][\w$]*)\s*===?\s*['""]undefined['""]\s*\)?\s*;?\s*$");
+                if (typeOf.Success)
+                    return Evaluate(typeOf.Groups[1].Value) == "null" ? "true" : "false";
                 if (Html == null || !Regex.IsMatch(script ?? "", @"^\s*[A-Za-z_$][\w$]*\s*;?\s*$"))
                     return "null";
                 var match = Regex.Match(Html, @"\bvar\s+" + Regex.Escape(script.Trim().TrimEnd(';').Trim()) + @"\s*=\s*");

@@ -56,8 +56,9 @@ namespace QuadaFen.Host
             else
             {
                 // The stand-in server, started in this process on a free loopback port.
-                ServerAddress = new Uri($"http://127.0.0.1:{FreePort()}/");
-                server = PortalServerStart(ServerAddress);
+                var portal = PortalServer.Server.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
+                server = portal;
+                ServerAddress = new Uri(PortalServer.Server.Address(portal));
             }
 
             Web.ServerAddress = ServerAddress;

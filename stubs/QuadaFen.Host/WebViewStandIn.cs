@@ -62,14 +62,14 @@ namespace QuadaFen.Host
                 cookie.Expired = true;
         }
 
-        /// <summary>The address the request goes to: the server for the portal's names (the fragment, which a browser keeps to itself, passed as the query parameter "fragment").</summary>
+        /// <summary>The address the request goes to: the server for the portal's names (the fragment, which a browser keeps to itself, passed as the query parameter "__fragment", as the server takes it).</summary>
         public Uri ToServer(Uri appUri)
         {
             if (ServerAddress == null || !ServerHosts.Contains(appUri.Host))
                 return new Uri(appUri.GetLeftPart(UriPartial.Query));
             var builder = new UriBuilder(ServerAddress) { Path = appUri.AbsolutePath, Query = appUri.Query.TrimStart('?') };
             if (appUri.Fragment.Length > 1)
-                builder.Query = (builder.Query.TrimStart('?') + (builder.Query.Length > 1 ? "&" : "") + "fragment=" + Uri.EscapeDataString(appUri.Fragment.Substring(1)));
+                builder.Query = (builder.Query.TrimStart('?') + (builder.Query.Length > 1 ? "&" : "") + "__fragment=" + Uri.EscapeDataString(appUri.Fragment.Substring(1)));
             return builder.Uri;
         }
 
@@ -81,7 +81,7 @@ namespace QuadaFen.Host
             var host = AppHosts.FirstOrDefault(h => serverUri.AbsolutePath.StartsWith(h.PathPrefix, StringComparison.OrdinalIgnoreCase)).Host;
             var query = serverUri.Query;
             string fragment = "";
-            var match = Regex.Match(query, @"[?&]fragment=([^&]*)");
+            var match = Regex.Match(query, @"[?&]__fragment=([^&]*)");
             if (match.Success)
             {
                 fragment = "#" + Uri.UnescapeDataString(match.Groups[1].Value);

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using Switch = Xamarin.Forms.Switch;
 using System.IO;
 using System.Linq;
@@ -44,6 +45,10 @@ namespace QuadaFen.Host
         {
             realOut = Console.Out;
             Console.SetOut(new CaptureWriter(this));
+            // The phone's language: the caller's, else (on a machine set to none) US English.
+            var culture = CultureInfo.CurrentUICulture.Name.Length > 0 ? CultureInfo.CurrentUICulture : new CultureInfo("en-US");
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+            CultureInfo.DefaultThreadCurrentUICulture = culture;
             HttpWatch.Start();
             Loop = new MainLoop();
             Loop.Faulted += e => Console.WriteLine("[crash] " + e);
@@ -62,10 +67,16 @@ namespace QuadaFen.Host
         /// </summary>
         void LoadApplication(Application app)
         {
-            // Each WebView is shown to the browser stand-in as it enters the app's tree (pages,
-            // modal pages) or comes up in a popup.
-            app.DescendantAdded += (s, e) => AttachWebViews(e.Element);
-            PopupNavigation.Instance.Pushed += (s, e) => AttachWebViews(e.Page);
+            // Each WebView is shown to the browser stand-in as it comes on screen: in the app's
+            // tree, on a modal page (Shell navigates to it) or in a popup.
+            WatchWebViews(app);
+            PopupNavigation.Instance.Pushed += (s, e) => WatchWebViews(e.Page);
+            if (app.MainPage is Shell modalHolder)
+                modalHolder.Navigated += (s, e) =>
+                {
+                    foreach (var modal in modalHolder.Navigation.ModalStack)
+                        WatchWebViews(modal);
+                };
             Screen.BrowserUrl = view => Web.Find(view)?.Url;
             if (app.MainPage is Shell shell)
                 WatchShell(shell);
@@ -96,6 +107,18 @@ namespace QuadaFen.Host
                     section.PropertyChanged += OnChanged;
             }
             Show();
+        }
+
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, object> watched = new System.Runtime.CompilerServices.ConditionalWeakTable<Element, object>();
+
+        /// <summary>Attaches the WebViews in root's tree, now and as they are added.</summary>
+        void WatchWebViews(Element root)
+        {
+            if (watched.TryGetValue(root, out _))
+                return;
+            watched.Add(root, null);
+            root.DescendantAdded += (s, e) => AttachWebViews(e.Element);
+            AttachWebViews(root);
         }
 
         void AttachWebViews(Element element)

@@ -435,7 +435,11 @@ namespace QuadaFen.Host
                 return;
             }
             if (!main.SendBackButtonPressed())
+            {
+                // The activity goes to the background (Android 12 and later keep it): the app sleeps.
                 Console.WriteLine("[phone] back: the app goes to the background");
+                Application.Current.SendSleep();
+            }
         }
 
         /// <summary>Submits the form of the web page on screen with the given field=value pairs.</summary>

@@ -121,7 +121,13 @@ namespace QuadaFen.Host
                     if (e.PropertyName == WebView.SourceProperty.PropertyName)
                         view.Source?.Load(this);
                 };
-                Controller.EvaluateJavaScriptRequested += script => Task.FromResult(Evaluate(script));
+                // The phone's WebView answers later, on the main thread.
+                Controller.EvaluateJavaScriptRequested += script =>
+                {
+                    var answer = new TaskCompletionSource<string>();
+                    Device.BeginInvokeOnMainThread(() => answer.SetResult(Evaluate(script)));
+                    return answer.Task;
+                };
                 Controller.GoBackRequested += (s, e) =>
                 {
                     if (current > 0)
@@ -248,13 +254,39 @@ namespace QuadaFen.Host
                     return "null";
                 try
                 {
-                    using (var reader = new JsonTextReader(new StringReader(Html.Substring(match.Index + match.Length))))
-                        return JToken.ReadFrom(reader).ToString(Formatting.None);
+                    return JToken.Parse(Statement(Html, match.Index + match.Length)).ToString(Formatting.None);
                 }
                 catch (JsonException)
                 {
                     return "null";
                 }
+            }
+
+            /// <summary>The text from start to the end of its statement (a ';' or line end outside brackets and strings).</summary>
+            static string Statement(string text, int start)
+            {
+                int depth = 0;
+                char quote = '\0';
+                for (int i = start; i < text.Length; i++)
+                {
+                    char c = text[i];
+                    if (quote != '\0')
+                    {
+                        if (c == '\\')
+                            i++;
+                        else if (c == quote)
+                            quote = '\0';
+                    }
+                    else if (c == '"' || c == '\'' || c == '`')
+                        quote = c;
+                    else if (c == '{' || c == '[' || c == '(')
+                        depth++;
+                    else if (c == '}' || c == ']' || c == ')')
+                        depth--;
+                    else if (depth == 0 && (c == ';' || c == '\n' || c == '<'))
+                        return text.Substring(start, i - start);
+                }
+                return text.Substring(start);
             }
 
             /// <summary>

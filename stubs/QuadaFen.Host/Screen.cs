@@ -71,8 +71,8 @@ namespace QuadaFen.Host
                 var modal = main.Navigation.ModalStack.Count > 0;
                 text.AppendLine($"== {page.GetType().Name}{(modal ? " (modal)" : "")}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)}");
                 PrintContainers(text, page);
-                foreach (var item in page.ToolbarItems)
-                    text.AppendLine("ToolbarItem: " + item.Text);
+                foreach (var item in ToolbarItems(page))
+                    text.AppendLine("ToolbarItem: " + ToolbarText(item));
                 new Printer(text, page).Walk(page, "");
             }
             foreach (var popup in PopupNavigation.Instance.PopupStack)
@@ -157,8 +157,19 @@ namespace QuadaFen.Host
             var shown = Shown().Where(s => s.Layer == top).ToList();
             return shown.FirstOrDefault(s => s.Name == nameOrText).Element
                 ?? shown.FirstOrDefault(s => ShownText(s.Element) == nameOrText).Element
-                ?? top.ToolbarItems.FirstOrDefault(t => t.Text == nameOrText);
+                ?? ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText);
         }
+
+        /// <summary>The toolbar items the navigation bar shows over a page: its own and its containers'.</summary>
+        public static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            for (var p = page; p != null && !(p is Shell); p = p.Parent as Page)
+                foreach (var item in p.ToolbarItems)
+                    yield return item;
+        }
+
+        /// <summary>A toolbar item's text, or the name of its icon.</summary>
+        public static string ToolbarText(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
 
         /// <summary>The text an element shows: its text, or for an image (button) its image's name.</summary>
         public static string ShownText(Element element)

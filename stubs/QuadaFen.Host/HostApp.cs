@@ -25,6 +25,9 @@ namespace QuadaFen.Host
         /// <summary>The app's main thread.</summary>
         public MainLoop Loop { get; private set; }
 
+        /// <summary>The platform's alert and action-sheet dialogs that are open.</summary>
+        public Dialogs Dialogs { get; private set; }
+
         /// <summary>The browser behind the app's WebViews, and the phone's cookies.</summary>
         public WebViewStandIn Web { get; } = new WebViewStandIn();
 
@@ -58,6 +61,7 @@ namespace QuadaFen.Host
                 Device.Info = new HostDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HostSystemResourcesProvider>();
+                Dialogs = new Dialogs();
             });
         }
 
@@ -67,15 +71,15 @@ namespace QuadaFen.Host
         /// </summary>
         void LoadApplication(Application app)
         {
-            // Each WebView is shown to the browser stand-in as it comes on screen: in the app's
-            // tree, on a modal page (Shell navigates to it) or in a popup.
-            WatchWebViews(app);
-            PopupNavigation.Instance.Pushed += (s, e) => WatchWebViews(e.Page);
+            // The platform takes over each element as it comes on screen: in the app's tree, on a
+            // modal page (Shell navigates to it) or in a popup.
+            WatchTree(app);
+            PopupNavigation.Instance.Pushed += (s, e) => WatchTree(e.Page);
             if (app.MainPage is Shell modalHolder)
                 modalHolder.Navigated += (s, e) =>
                 {
                     foreach (var modal in modalHolder.Navigation.ModalStack)
-                        WatchWebViews(modal);
+                        WatchTree(modal);
                 };
             Screen.BrowserUrl = view => Web.Find(view)?.Url;
             if (app.MainPage is Shell shell)
@@ -111,22 +115,28 @@ namespace QuadaFen.Host
 
         readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, object> watched = new System.Runtime.CompilerServices.ConditionalWeakTable<Element, object>();
 
-        /// <summary>Attaches the WebViews in root's tree, now and as they are added.</summary>
-        void WatchWebViews(Element root)
+        /// <summary>Renders the elements of root's tree, now and as they are added.</summary>
+        void WatchTree(Element root)
         {
             if (watched.TryGetValue(root, out _))
                 return;
             watched.Add(root, null);
-            root.DescendantAdded += (s, e) => AttachWebViews(e.Element);
-            AttachWebViews(root);
+            root.DescendantAdded += (s, e) => Render(e.Element);
+            Render(root);
         }
 
-        void AttachWebViews(Element element)
+        /// <summary>
+        /// What a renderer does for the element and those below it: a page becomes
+        /// platform-enabled (its alerts can show), a WebView gets the browser stand-in.
+        /// </summary>
+        void Render(Element element)
         {
+            if (element is Page page)
+                page.IsPlatformEnabled = true;
             if (element is WebView view)
                 Web.Attach(view);
             foreach (var child in ((IElementController)element).LogicalChildren)
-                AttachWebViews(child);
+                Render(child);
         }
 
         /// <summary>Runs one command line and returns what it printed: lines the app wrote, then the screen.</summary>
@@ -169,8 +179,15 @@ namespace QuadaFen.Host
             if (Quit)
                 return Take();
             Settle();
-            var screen = Loop.Invoke(() => Screen.Print());
-            return Take() + screen;
+            return Take() + Loop.Invoke(Print);
+        }
+
+        /// <summary>What the screen shows: the page, the popups over it and any open dialog.</summary>
+        public string Print()
+        {
+            var text = new StringBuilder(Screen.Print());
+            Dialogs.Print(text);
+            return text.ToString();
         }
 
         /// <summary>Waits until the main thread has been idle for QuietMs with no HTTP request open, or SettleTimeoutMs has passed.</summary>
@@ -228,6 +245,17 @@ namespace QuadaFen.Host
         void Do(string command, string rest)
         {
             var args = rest.Length == 0 ? new string[0] : rest.Split(new[] { ' ' }, 2);
+            if (Dialogs.IsOpen)
+            {
+                // A dialog takes every touch until it is answered.
+                if (command == "tap")
+                    Dialogs.Tap(rest);
+                else if (command == "back")
+                    Dialogs.Back();
+                else
+                    throw new ArgumentException("a dialog is open: tap one of its buttons, or back");
+                return;
+            }
             switch (command)
             {
                 case "tap":

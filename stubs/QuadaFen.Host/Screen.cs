@@ -179,6 +179,7 @@ namespace QuadaFen.Host
                 case Label label: return LabelText(label);
                 case Button button: return button.Text;
                 case ImageButton imageButton: return Source(imageButton.Source);
+                case Image image: return Source(image.Source);
                 case Span span: return span.Text;
                 default: return null;
             }

@@ -1,6 +1,7 @@
 using Android.Content;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(QuadaFen.Controls.ContentPageNoBack), typeof(QuadaFen.Droid.Controls.ContentPageNoBackRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.EditorNoUnderline), typeof(QuadaFen.Droid.Controls.EditorNoUnderlineRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     class EditorNoUnderlineRenderer : EditorRenderer

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.EntryBorder), typeof(QuadaFen.Droid.Controls.EntryBorderRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     class EntryBorderRenderer : EntryRenderer

@@ -2,6 +2,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.EntryNoUnderline), typeof(QuadaFen.Droid.Controls.EntryNoUnderlineRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     class EntryNoUnderlineRenderer : EntryRenderer

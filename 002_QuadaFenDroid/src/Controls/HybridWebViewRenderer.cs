@@ -28,6 +28,7 @@ using QuadaFen.Util;
 using QuadaFen.Views;
 using QuadaFen.Controls;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.HybridWebView), typeof(QuadaFen.Droid.Controls.HybridWebViewRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     /// <summary>

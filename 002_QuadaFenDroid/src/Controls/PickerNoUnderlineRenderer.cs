@@ -4,6 +4,7 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.PickerNoUnderline), typeof(QuadaFen.Droid.Controls.PickerNoUnderlineRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     class PickerNoUnderlineRenderer: PickerRenderer

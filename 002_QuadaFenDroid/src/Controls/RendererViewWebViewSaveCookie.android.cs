@@ -8,6 +8,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.WebViewSaveCookie), typeof(QuadaFen.Droid.Controls.WebViewSaveCookieRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     /// <summary>

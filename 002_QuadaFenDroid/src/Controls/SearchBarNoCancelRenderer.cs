@@ -4,6 +4,7 @@ using QuadaFen.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(QuadaFen.Controls.SearchBarNoCancel), typeof(QuadaFen.Droid.Controls.SearchBarNoCancelRenderer))]
 namespace QuadaFen.Droid.Controls
 {
     public class SearchBarNoCancelRenderer : SearchBarRenderer

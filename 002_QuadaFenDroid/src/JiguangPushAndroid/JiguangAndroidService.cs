@@ -34,6 +34,7 @@ namespace JiguangPushAndroid
         {
             androidContext = context;
             eventsHandler = callerEventsHandler;
+            JPush.Service = this;
         }
 
         public void StartService()
@@ -43,7 +44,7 @@ namespace JiguangPushAndroid
             // context.
             JPushInterface.Init(androidContext);
             var b = new BasicPushNotificationBuilder(androidContext);
-            b.StatusBarDrawable = Resource.Id.icon;
+            b.StatusBarDrawable = QuadaFen.Droid.Resource.Mipmap.icon;
             b.NotificationFlags = (int) NotificationFlags.AutoCancel |
                                   (int) NotificationFlags.ShowLights;
             b.NotificationDefaults = (int) NotificationDefaults.Sound |

@@ -12,6 +12,7 @@ using Android.App;
 using Android.Net;
 using Android.Database;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.ExternalFilesStorage))]
 namespace QuadaFen.Droid.PlatformServices
 {
     public class ExternalFilesStorage : IExternalFilesStorage

@@ -2,6 +2,7 @@ using Android.Graphics;
 using QuadaFen.PlatformServices;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.ImpCompressImage))]
 namespace QuadaFen.Droid.PlatformServices
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using QuadaFen.PlatformServices;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.ImpDroidCloseAppService))]
 namespace QuadaFen.Droid.PlatformServices
 {
     public class ImpDroidCloseAppService : ICloseAppService

@@ -10,6 +10,7 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.OSThemeService))]
 namespace QuadaFen.Droid.PlatformServices
 {
     class OSThemeService : IOSThemeService
@@ -25,15 +26,15 @@ namespace QuadaFen.Droid.PlatformServices
             // Configuration.UiMode exists from API 8; older releases default to light.
             if ((int)Android.OS.Build.VERSION.SdkInt < 8)
             {
-                return ThemeService.Mode.Light;
+                return ThemeService.Mode.LightMode;
             }
 
             var uiMode = Application.Context.Resources.Configuration.UiMode;
             // Only the night-yes bit selects Dark. Night-no, undefined and anything else all give
             // Light.
-            return uiMode.HasFlag(UiMode.NightYes) ? ThemeService.Mode.Dark :
-                   uiMode.HasFlag(UiMode.NightNo) ? ThemeService.Mode.Light :
-                   ThemeService.Mode.Light; 
+            return uiMode.HasFlag(UiMode.NightYes) ? ThemeService.Mode.DarkMode :
+                   uiMode.HasFlag(UiMode.NightNo) ? ThemeService.Mode.LightMode :
+                   ThemeService.Mode.LightMode; 
         }
 
         /// <summary>
@@ -44,8 +45,8 @@ namespace QuadaFen.Droid.PlatformServices
         {
             switch (mode)
             {
-                case ThemeService.Mode.Dark: AppCompatDelegate.DefaultNightMode = AppCompatDelegate.ModeNightYes; break;
-                case ThemeService.Mode.Light: AppCompatDelegate.DefaultNightMode = AppCompatDelegate.ModeNightNo; break;
+                case ThemeService.Mode.DarkMode: AppCompatDelegate.DefaultNightMode = AppCompatDelegate.ModeNightYes; break;
+                case ThemeService.Mode.LightMode: AppCompatDelegate.DefaultNightMode = AppCompatDelegate.ModeNightNo; break;
                 case ThemeService.Mode.System: AppCompatDelegate.DefaultNightMode = AppCompatDelegate.ModeNightFollowSystem; break;
                 default: break;
             }

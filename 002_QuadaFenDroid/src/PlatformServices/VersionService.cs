@@ -3,6 +3,7 @@ using System.Reflection;
 using QuadaFen.PlatformServices;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.VersionService))]
 namespace QuadaFen.Droid.PlatformServices
 {
     class VersionService : IVersionService

@@ -2,6 +2,7 @@ using System;
 using QuadaFen.PlatformServices;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.PlatformServices.VersionUpdate))]
 namespace QuadaFen.Droid.PlatformServices
 {
     class VersionUpdate : IVersionUpdate

@@ -2,6 +2,7 @@ using QuadaFen.Util;
 using Android.Webkit;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuadaFen.Droid.Util.HybridCookieSaver))]
 namespace QuadaFen.Droid.Util
 {
     /// <summary>

@@ -108,7 +108,15 @@ namespace QuadaFen.Host
             {
                 // The app's WebView renderers report the page's loading progress.
                 (view as Controls.WebViewSaveCookie)?._LoadingPage(url, 100);
-                (view as Controls.HybridWebView)?._LoadingPage(url, 100);
+                if (view is Controls.HybridWebView hybrid)
+                {
+                    hybrid._LoadingPage(url, 100);
+                    // The page's script tells the Android bridge (jsObj.CurrentPage, on a thread
+                    // of the WebView's) which page it is; a page names that as "var bridgeCurrentPage".
+                    var bridge = Web.Find(view).Evaluate("bridgeCurrentPage");
+                    if (bridge != "null")
+                        System.Threading.Tasks.Task.Run(() => hybrid.InvokeAction(Newtonsoft.Json.Linq.JToken.Parse(bridge).ToString()));
+                }
             };
 
             Push = new PushStandIn(Loop);

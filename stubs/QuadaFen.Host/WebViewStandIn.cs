@@ -1,10 +1,10 @@
 // Part of the host: stands in for the phone's browser behind each Xamarin.Forms WebView (the
 // Android WebViewRenderer and the app's WebViewSaveCookie/HybridWebView renderers). It loads a
-// WebView's Source with HttpClient (cookies from the phone's one cookie store, redirects followed),
-// sending requests for the portal's host names to the stand-in server, raises Navigating/Navigated
-// with the URLs under the names the app uses, answers EvaluateJavaScriptAsync("name") from the
-// page's "var name = ...;" and submits the page's form for the host's `web` command. No script
-// runs: any other JavaScript evaluates to null.
+// WebView's Source with HttpClient (cookies from the phone's one cookie store, redirects and meta
+// refreshes followed), sending requests for the portal's host names to the stand-in server,
+// raises Navigating/Navigated with the URLs under the names the app uses, answers
+// EvaluateJavaScriptAsync("name") from the page's "var name = ...;" and submits the page's form
+// for the host's `web` command. No script runs: any other JavaScript evaluates to null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -227,6 +227,23 @@ namespace QuadaFen.Host
                     owner.PageLoaded?.Invoke(view, url);
                 }
                 Controller.SendNavigated(new WebNavigatedEventArgs(navigationEvent, new UrlWebViewSource { Url = url }, url, result));
+                if (result == WebNavigationResult.Success)
+                    FollowRefresh(url, html);
+            }
+
+            /// <summary>A page's &lt;meta http-equiv="refresh" content="N; url=…"&gt;: the browser goes there after N seconds.</summary>
+            void FollowRefresh(string url, string html)
+            {
+                var refresh = Regex.Match(html ?? "", @"<meta\s+http-equiv\s*=\s*[""']?refresh[""']?\s+content\s*=\s*[""']?\s*(\d+)\s*;\s*url\s*=\s*([^""'>\s]+)", RegexOptions.IgnoreCase);
+                if (!refresh.Success)
+                    return;
+                var target = new Uri(new Uri(url), WebUtility.HtmlDecode(refresh.Groups[2].Value)).ToString();
+                Device.StartTimer(TimeSpan.FromSeconds(int.Parse(refresh.Groups[1].Value)), () =>
+                {
+                    if (Url == url)
+                        _ = Navigate(target, HttpMethod.Get, null, WebNavigationEvent.NewPage);
+                    return false;
+                });
             }
 
             bool SendNavigating(string url, WebNavigationEvent navigationEvent)
@@ -237,9 +254,9 @@ namespace QuadaFen.Host
             }
 
             /// <summary>
-            /// What the phone's WebView answers (a JSON text): for a name, the value the page gives
-            /// it with "var name = value;", and whether typeof name is 'undefined'; for anything
-            /// else (a call, say), null.
+            /// What the phone's WebView answers (a JSON text): for a name, or a call name() without
+            /// arguments, the value the page gives with "var name = value;", and whether typeof
+            /// name is 'undefined'; for anything else (a call with arguments, say), null.
             /// </summary>
             public string Evaluate(string script)
             {
@@ -247,6 +264,10 @@ namespace QuadaFen.Host
                 var typeOf = Regex.Match(script ?? "", @"^\s*\(?\s*typeof\s+([A-Za-z_$][\w$]*)\s*===?\s*['""]undefined['""]\s*\)?\s*;?\s*$");
                 if (typeOf.Success)
                     return Evaluate(typeOf.Groups[1].Value) == "null" ? "true" : "false";
+                // name(): what the page declares the function gives, as "var name = value;".
+                var call = Regex.Match(script ?? "", @"^\s*([A-Za-z_$][\w$]*)\s*\(\s*\)\s*;?\s*$");
+                if (call.Success)
+                    return Evaluate(call.Groups[1].Value);
                 if (Html == null || !Regex.IsMatch(script ?? "", @"^\s*[A-Za-z_$][\w$]*\s*;?\s*$"))
                     return "null";
                 var match = Regex.Match(Html, @"\bvar\s+" + Regex.Escape(script.Trim().TrimEnd(';').Trim()) + @"\s*=\s*");

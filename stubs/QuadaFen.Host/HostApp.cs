@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using Switch = Xamarin.Forms.Switch;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,6 +13,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Rg.Plugins.Popup.Services;
+using Switch = Xamarin.Forms.Switch;
 
 namespace QuadaFen.Host
 {
@@ -75,15 +75,16 @@ namespace QuadaFen.Host
             // modal page (Shell navigates to it) or in a popup.
             WatchTree(app);
             PopupNavigation.Instance.Pushed += (s, e) => WatchTree(e.Page);
-            if (app.MainPage is Shell modalHolder)
-                modalHolder.Navigated += (s, e) =>
-                {
-                    foreach (var modal in modalHolder.Navigation.ModalStack)
-                        WatchTree(modal);
-                };
             Screen.BrowserUrl = view => Web.Find(view)?.Url;
             if (app.MainPage is Shell shell)
+            {
+                shell.Navigated += (s, e) =>
+                {
+                    foreach (var modal in shell.Navigation.ModalStack)
+                        WatchTree(modal);
+                };
                 WatchShell(shell);
+            }
             app.MainPage?.SendAppearing();
         }
 
@@ -237,7 +238,7 @@ namespace QuadaFen.Host
         public T OnMain<T>(Func<T> func) => Loop.Invoke(func);
 
         /// <summary>Lets an asynchronous step run on; a failure is printed as the phone would log it.</summary>
-        static void Start(Task task, string what)
+        static void Follow(Task task, string what)
         {
             task.ContinueWith(t => Console.WriteLine($"! {what}: {t.Exception.InnerException?.Message}"), TaskContinuationOptions.OnlyOnFaulted);
         }
@@ -274,7 +275,7 @@ namespace QuadaFen.Host
                     Back();
                     break;
                 case "goto":
-                    Start(Shell.Current.GoToAsync(rest), "goto");
+                    Follow(Shell.Current.GoToAsync(rest), "goto");
                     break;
                 case "web":
                     WebSubmit(rest);
@@ -360,7 +361,7 @@ namespace QuadaFen.Host
             }
             if (Application.Current.MainPage is Shell shell && shell.CurrentItem?.Items.FirstOrDefault(s => s.Title == title) is ShellSection section)
             {
-                Start(shell.GoToAsync("//" + section.CurrentItem.Route), "tab");
+                Follow(shell.GoToAsync("//" + section.CurrentItem.Route), "tab");
                 return true;
             }
             return false;
@@ -459,7 +460,7 @@ namespace QuadaFen.Host
             if (modal != null)
             {
                 if (!modal.SendBackButtonPressed())
-                    Start(main.Navigation.PopModalAsync(), "back");
+                    Follow(main.Navigation.PopModalAsync(), "back");
                 return;
             }
             if (!main.SendBackButtonPressed())
@@ -483,7 +484,7 @@ namespace QuadaFen.Host
             }
             var browser = Screen.Shown().Select(s => s.Element).OfType<WebView>().Select(Web.Find).FirstOrDefault(b => b?.Html != null)
                 ?? throw new ArgumentException("no web page on screen");
-            Start(browser.Submit(values), "web");
+            Follow(browser.Submit(values), "web");
         }
 
         string Take()

@@ -1,5 +1,22 @@
-// The host's command line: starts the phone with the app, then runs one command a line from
-// standard input and prints what the screen shows after each.
+// The host's command line: starts the phone with the app (HostApp.Start), then runs one command a
+// line from standard input (HostApp.Run) and prints what the screen shows after each:
+//   show                       print the screen again
+//   tap <x:Name or text>       a button, image button, toolbar item, tab, check box, switch, a view or
+//                              span with a tap gesture; on an entry or search bar: the keyboard's
+//                              enter/search key; on an open dialog: its button
+//   type <x:Name> <text>       text into an entry, editor or search bar
+//   pick <x:Name> <index|date> a picker's item, or a date/time picker's value
+//   item <x:Name> <index>      a row of a list (rows up to it appear first)
+//   back                       Android's back button
+//   goto <route>               Shell.Current.GoToAsync(route)
+//   web <field>=<value> …      submit the first form of the web page on screen
+//   sleep [seconds]            the app goes to the background (and stays there that long)
+//   resume                     the app comes back
+//   push <json>                the user opens a notification: {"title":…,"body":…,"extras":{…}}
+//   wait <ms>                  let the app run
+//   quit
+// Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one
+// is started in this process), QUADAFEN_OFFLINE.
 using System;
 
 namespace QuadaFen.Host

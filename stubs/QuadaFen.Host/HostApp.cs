@@ -31,7 +31,7 @@ namespace QuadaFen.Host
         /// <summary>The browser behind the app's WebViews, and the phone's cookies.</summary>
         public WebViewStandIn Web { get; } = new WebViewStandIn();
 
-        /// <summary>How long the main thread must stay idle (no post run, no HTTP request open) to count as settled.</summary>
+        /// <summary>How long the main thread must stay idle (no post run, no HTTP request open or just ended) to count as settled.</summary>
         public int QuietMs { get; set; } = 150;
 
         /// <summary>The longest a command waits for the app to settle.</summary>
@@ -197,7 +197,7 @@ namespace QuadaFen.Host
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < SettleTimeoutMs)
             {
-                if (Loop.IsQuiet(QuietMs) && HttpWatch.InFlight == 0 && !Loop.Invoke(ShowRows))
+                if (Loop.IsQuiet(QuietMs) && HttpWatch.InFlight == 0 && HttpWatch.MsSinceLastChange >= QuietMs && !Loop.Invoke(ShowRows))
                     return;
                 Thread.Sleep(10);
             }
@@ -269,7 +269,8 @@ namespace QuadaFen.Host
                     Pick(args[0], args[1]);
                     break;
                 case "item":
-                    Item(args[0], int.Parse(args[1]));
+                    var rowArgs = rest.Split(new[] { ' ' }, 3);
+                    Item(rowArgs[0], int.Parse(rowArgs[1]), rowArgs.Length > 2 ? rowArgs[2] : null);
                     break;
                 case "back":
                     Back();
@@ -403,10 +404,11 @@ namespace QuadaFen.Host
         }
 
         /// <summary>
-        /// A finger on a row: the list is scrolled to it (each row up to it appears), then the row's
-        /// own tap gesture takes the tap, as on the phone; without one the list reports the tap.
+        /// A finger on a row (on the part of it that shows text, if given): the list is scrolled
+        /// to it (each row up to it appears), then the nearest tap gesture takes the tap, as on the
+        /// phone (without text: the row's outermost one); without one the list reports the tap.
         /// </summary>
-        void Item(string name, int index)
+        void Item(string name, int index, string text)
         {
             var list = Find(name);
             var items = Screen.Items(list);
@@ -418,8 +420,23 @@ namespace QuadaFen.Host
             if (listView != null)
                 Appear(listView, index);
             var view = row is ViewCell cell ? cell.View : row as View;
-            var gesture = new[] { view }.Concat(view == null ? Enumerable.Empty<Element>() : ScreenDescendants(view)).OfType<View>()
-                .FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            var inRow = view == null ? new List<Element>() : new[] { (Element)view }.Concat(ScreenDescendants(view)).ToList();
+            View gesture;
+            if (text != null)
+            {
+                var part = inRow.FirstOrDefault(e => Screen.ShownText(e) == text) ?? throw new ArgumentException($"row {index} of '{name}' does not show '{text}'");
+                gesture = null;
+                for (var e = part; e != null && e != list; e = e.Parent)
+                    if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    {
+                        gesture = v;
+                        break;
+                    }
+            }
+            else
+            {
+                gesture = inRow.OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            }
             if (gesture != null)
             {
                 foreach (var tap in gesture.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())

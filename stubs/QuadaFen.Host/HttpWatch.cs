@@ -12,9 +12,13 @@ namespace QuadaFen.Host
         const string RequestEvent = "System.Net.Http.Request";
         const string ResponseEvent = "System.Net.Http.Response";
         static int inFlight;
+        static long lastChange;
         static IDisposable subscription;
 
         public static int InFlight => Volatile.Read(ref inFlight);
+
+        /// <summary>Milliseconds since a request last started or ended (its continuation is posted just after).</summary>
+        public static long MsSinceLastChange => Environment.TickCount64 - Volatile.Read(ref lastChange);
 
         public static void Start()
         {
@@ -34,6 +38,7 @@ namespace QuadaFen.Host
                 Interlocked.Increment(ref inFlight);
             else if (e.Key == ResponseEvent)
                 Interlocked.Decrement(ref inFlight);
+            Volatile.Write(ref lastChange, Environment.TickCount64);
         }
 
         void IObserver<DiagnosticListener>.OnCompleted() { }

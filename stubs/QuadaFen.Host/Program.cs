@@ -6,7 +6,8 @@
 //                              enter/search key; on an open dialog: its button
 //   type <x:Name> <text>       text into an entry, editor or search bar
 //   pick <x:Name> <index|date> a picker's item, or a date/time picker's value
-//   item <x:Name> <index>      a row of a list (rows up to it appear first)
+//   item <x:Name> <index> [<text>]  a row of a list (rows up to it appear first), on its part
+//                              that shows text if given
 //   back                       Android's back button
 //   goto <route>               Shell.Current.GoToAsync(route)
 //   web <field>=<value> …      submit the first form of the web page on screen

@@ -134,10 +134,33 @@ namespace QuadaFen.Host
         {
             if (element is Page page)
                 page.IsPlatformEnabled = true;
+            if (element is MultiPage<Page> tabs && !watched.TryGetValue(tabs, out _))
+            {
+                watched.Add(tabs, null);
+                WatchTabs(tabs);
+            }
             if (element is WebView view)
                 Web.Attach(view);
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Render(child);
+        }
+
+        /// <summary>
+        /// A tabbed page's renderer shows the page of the tab chosen: on screen, the page left
+        /// disappears and the one chosen appears (Xamarin.Forms leaves this to the platform).
+        /// </summary>
+        void WatchTabs(MultiPage<Page> tabs)
+        {
+            var shown = tabs.CurrentPage;
+            tabs.CurrentPageChanged += (s, e) =>
+            {
+                var left = shown;
+                shown = tabs.CurrentPage;
+                if (Screen.CurrentPage() != shown)
+                    return;
+                left?.SendDisappearing();
+                shown?.SendAppearing();
+            };
         }
 
         /// <summary>Runs one command line and returns what it printed: lines the app wrote, then the screen.</summary>

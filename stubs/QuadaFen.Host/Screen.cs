@@ -73,12 +73,12 @@ namespace QuadaFen.Host
                 PrintContainers(text, page);
                 foreach (var item in ToolbarItems(page))
                     text.AppendLine("ToolbarItem: " + ToolbarText(item));
-                new Printer(text, page).Walk(page, "");
+                new Printer(text, page).Walk(page);
             }
             foreach (var popup in PopupNavigation.Instance.PopupStack)
             {
                 text.AppendLine($"-- popup {popup.GetType().Name}");
-                new Printer(text, popup).Walk(popup, "");
+                new Printer(text, popup).Walk(popup);
             }
             return text.ToString();
         }
@@ -109,15 +109,6 @@ namespace QuadaFen.Host
             if (element is ListView || element is ItemsView)
                 return Enumerable.Empty<Element>();
             return ((IElementController)element).LogicalChildren;
-        }
-
-        /// <summary>Whether the element and all above it are visible.</summary>
-        public static bool IsShown(Element element)
-        {
-            for (var e = element; e != null && !(e is Page); e = e.Parent)
-                if (e is VisualElement visual && !visual.IsVisible)
-                    return false;
-            return true;
         }
 
         /// <summary>The elements on screen, topmost layer first, each layer in tree order.</summary>
@@ -281,7 +272,7 @@ namespace QuadaFen.Host
 
             string Name(Element element) => names.TryGetValue(element, out var name) ? " " + name : "";
 
-            public void Walk(Element element, string indent)
+            public void Walk(Element element)
             {
                 foreach (var child in Children(element))
                 {
@@ -292,7 +283,7 @@ namespace QuadaFen.Host
                         text.AppendLine(line);
                     if (child is ListView || child is ItemsView)
                         PrintRows(child);
-                    Walk(child, indent);
+                    Walk(child);
                 }
             }
 

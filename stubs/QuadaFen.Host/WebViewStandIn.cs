@@ -55,13 +55,6 @@ namespace QuadaFen.Host
 
         public Browser Find(WebView view) => browsers.TryGetValue(view, out var browser) ? browser : null;
 
-        /// <summary>Forgets every cookie (the app's "clear cookies").</summary>
-        public void ClearCookies()
-        {
-            foreach (Cookie cookie in Cookies.GetAllCookies())
-                cookie.Expired = true;
-        }
-
         /// <summary>The address the request goes to: the server for the portal's names (the fragment, which a browser keeps to itself, passed as the query parameter "__fragment", as the server takes it).</summary>
         public Uri ToServer(Uri appUri)
         {

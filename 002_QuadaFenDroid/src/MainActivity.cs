@@ -89,6 +89,10 @@ namespace QuadaFen.Droid
             App.ScreenWidth = (double)((w - 0.5f) / density);
             App.ScreenHeight = (double)((h - 0.5f) / density);
 
+            // The Terms of Use and Privacy Notice pages are served by the app itself, on this device.
+            QuadaFen.Consts.Config.LocalUrl = "http://127.0.0.1:8089/";
+            WebServer.Start();
+
             theApp = new App();
             LoadApplication(theApp);
         }

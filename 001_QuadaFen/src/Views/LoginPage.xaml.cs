@@ -236,6 +236,7 @@ namespace QuadaFen.Views
                 callBackinfo.LastTokenTime = DateTime.Now;
                 callBackinfo.LastRefreshTokenTime = DateTime.Now;
                 AuthService.I.Login(callBackinfo);        // Store api key and login info
+                AuthService.I.SaveProfile();
                 // Completes the wait started by WaitForComplete; stays null when nobody waited.
                 // SetResult throws if the same source is completed twice, and that exception is
                 // caught and logged below.

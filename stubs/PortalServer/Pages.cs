@@ -256,7 +256,8 @@ static class Pages
 				if (who == null || secret.TrimEnd('/') != store.H5Secret)
 					return Html("H5", "<p class=\"error\">Sign-in refused.</p>", dark, Script("login", null, "", "login"), 401);
 				c.Response.Cookies.Append(H5Cookie, store.IssueAccessToken(who), new CookieOptions { Path = "/ecservice/", MaxAge = TimeSpan.FromDays(365) });
-				return Html("H5", "<p>Signed in as " + H(who.UserLoginName) + ".</p>", dark, Script("index", null, "", "index"));
+				// The web app then opens its start page, as its script does after sign-in.
+				return Html("H5", "<meta http-equiv=\"refresh\" content=\"0; url=/ecservice/\"><p>Signed in as " + H(who.UserLoginName) + ".</p>", dark, Script("index", null, "", "index"));
 			}
 			user = store.UserByIssuedToken(c.Request.Cookies[H5Cookie]);
 		}

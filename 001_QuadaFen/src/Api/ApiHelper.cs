@@ -305,10 +305,10 @@ namespace QuadaFen.Api
         /// <summary>
         /// True when the call succeeded and its result is true.
         /// </summary>
-        private static async Task<bool> IsDoneAsync(string path, object body)
+        private static async Task<bool> IsTrueAsync(HttpMethod method, string path, object body = null)
         {
-            var response = await TryCallAsync<CommonResponse, string>(HttpMethod.Post, path, body);
-            return response != null && response.success && bool.TryParse(response.result, out bool done) && done;
+            var response = await TryCallAsync<CommonResponse, string>(method, path, body);
+            return response != null && response.success && bool.TryParse(response.result, out bool isTrue) && isTrue;
         }
 
         private static T Parse<T>(string text) where T : class
@@ -391,7 +391,7 @@ namespace QuadaFen.Api
         public static async Task<bool> UpdateUsersFirstLogin()
         {
             Logger.o.Info("ApiHelper.UpdateUsersFirstLogin");
-            return await IsDoneAsync("services/app/User/UpdateUsersFirstLogin", null);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/UpdateUsersFirstLogin");
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace QuadaFen.Api
         public static async Task<bool> PostFirstLoginInfo(string customerCompany, string country, string province, string city, string district, string email, string phone)
         {
             Logger.o.Info("ApiHelper.PostFirstLoginInfo");
-            return await IsDoneAsync("services/app/User/PostFirstLoginInfo", new UserFirstLoginDto
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/PostFirstLoginInfo", new UserFirstLoginDto
             {
                 CustomerBelonged = customerCompany,
                 NationCode = country,
@@ -425,25 +425,25 @@ namespace QuadaFen.Api
         public static async Task<bool> GetVerifyCode(string phone)
         {
             Logger.o.Info("ApiHelper.GetVerifyCode");
-            return await IsDoneAsync("services/app/User/GetVerifyCode", new { mobile = phone });
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/GetVerifyCode", new { mobile = phone });
         }
 
         public static async Task<bool> ChangeUserMobile(string code, string phone)
         {
             Logger.o.Info("ApiHelper.ChangeUserMobile");
-            return await IsDoneAsync("services/app/User/ChangeUserMobile", new { code, mobile = phone });
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/ChangeUserMobile", new { code, mobile = phone });
         }
 
         public static async Task<bool> GetEmailVerifyCode(string email)
         {
             Logger.o.Info("ApiHelper.GetEmailVerifyCode");
-            return await IsDoneAsync("services/app/User/GetEmailVerifyCode", new { email });
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/GetEmailVerifyCode", new { email });
         }
 
         public static async Task<bool> PostEmailVerifyCode(string email, string code)
         {
             Logger.o.Info("ApiHelper.PostEmailVerifyCode");
-            return await IsDoneAsync("services/app/User/PostEmailVerifyCode", new { email, code });
+            return await IsTrueAsync(HttpMethod.Post, "services/app/User/PostEmailVerifyCode", new { email, code });
         }
 
         /// <summary>
@@ -473,8 +473,7 @@ namespace QuadaFen.Api
         public static async Task<bool> GetIsFeedback()
         {
             Logger.o.Info("ApiHelper.GetIsFeedback");
-            var response = await TryCallAsync<CommonResponse, string>(HttpMethod.Get, "services/app/Feedback/GetIsFeedback");
-            return response != null && response.success && bool.TryParse(response.result, out bool isFeedback) && isFeedback;
+            return await IsTrueAsync(HttpMethod.Get, "services/app/Feedback/GetIsFeedback");
         }
 
         public static async Task<FeedbackModel> GetFeedbackModules()
@@ -526,7 +525,7 @@ namespace QuadaFen.Api
         public static async Task<bool> UpdateEquipmentInfo(EquipmentEditDto dto)
         {
             Logger.o.Info("ApiHelper.UpdateEquipmentInfo");
-            return await IsDoneAsync("services/app/Equipment/UpdateEquipmentInfo", dto);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/Equipment/UpdateEquipmentInfo", dto);
         }
 
         public static async Task<List<SelectListItem>> GetEquipmentCategory()
@@ -582,13 +581,13 @@ namespace QuadaFen.Api
         public static async Task<bool> CreateBindRequest(BindRequestCreateDto dto)
         {
             Logger.o.Info("ApiHelper.CreateBindRequest");
-            return await IsDoneAsync("services/app/BindRequest/CreateBindRequest", dto);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/BindRequest/CreateBindRequest", dto);
         }
 
         public static async Task<bool> UnbindRequest(UnBindRequest dto)
         {
             Logger.o.Info("ApiHelper.UnbindRequest");
-            return await IsDoneAsync("services/app/BindRequest/UnbindRequest", dto);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/BindRequest/UnbindRequest", dto);
         }
 
         #endregion
@@ -701,13 +700,13 @@ namespace QuadaFen.Api
         public static async Task<bool> DeleteFence(string[] fenceIds)
         {
             Logger.o.Info("ApiHelper.DeleteFence");
-            return await IsDoneAsync("services/app/Fence/DeleteFence", fenceIds);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/Fence/DeleteFence", fenceIds);
         }
 
         public static async Task<bool> SetFenceSn(FenceAddSnDto dto)
         {
             Logger.o.Info("ApiHelper.SetFenceSn");
-            return await IsDoneAsync("services/app/Fence/SetFenceSn", dto);
+            return await IsTrueAsync(HttpMethod.Post, "services/app/Fence/SetFenceSn", dto);
         }
 
         /// <summary>
@@ -802,10 +801,18 @@ namespace QuadaFen.Api
         /// </summary>
         private static async Task<object> DownloadPdfAsync(string checkPath, string downloadPath, string kind, string fileName, int type, int checkError, int downloadFailed)
         {
+            // The server answers 1 when the file can be downloaded; a refusal carries its code in
+            // the error, or in the result.
             var check = await TryCallAsync<CommonResponse, string>(HttpMethod.Get, checkPath);
-            int result = check == null ? checkError
-                : !check.success ? check.error?.code ?? checkError
-                : int.TryParse(check.result, out int code) ? code : checkError;
+            int result = checkError;
+            if (check != null && !check.success && check.error != null)
+            {
+                result = check.error.code;
+            }
+            else if (check != null && check.success && int.TryParse(check.result, out int code))
+            {
+                result = code;
+            }
             if (result != 1)
             {
                 return new { result, path = (string)null };

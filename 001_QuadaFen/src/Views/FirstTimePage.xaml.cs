@@ -2,6 +2,7 @@ using Rg.Plugins.Popup;
 using Rg.Plugins.Popup.Services;
 using QuadaFen.Controls;
 using QuadaFen.Resources;
+using QuadaFen.Services;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
@@ -14,13 +15,80 @@ namespace QuadaFen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FirstTimePage : ContentPage
     {
+        private AbsoluteLayout WelcomeView;
+        private Image WelcomeBackground;
+        private Image launchSlogan;
+        private Grid WelcomeContent;
+        private Image globalSolmevo;
+        private Image launchProduct;
+        private Label ecVersion;
+        private Grid TermsGrid;
+        private CheckBox TermsCheckbox;
+        private CheckBox ShareThirdPartyCheckbox;
+        private CheckBox ShareOverseasCheckbox;
+        private Button LoginButton;
+        private Label TermsLabelCN;
+        private Label PrivacyLabelCN;
+        private Label TermsLabelEN;
+        private Grid PrivacyLabelEN;
+        private Label ShareThirdPartyCNLabel;
+        private Label ShareThirdPartyENLabel;
+        private Label ShareOverseasCNLabel;
+        private Label ShareOverseasENLabel;
+        private WebView WebViewPreview;
+        private HtmlWebViewSource LoadingWebViewContent;
+        private WebViewSaveCookie LoadingWebView;
+
         /// <summary>
         /// Builds the page only in code; there is no XAML to load.
         /// </summary>
         public FirstTimePage()
         {
             InitializeComponent();            
+
+            // The Chinese and English texts share their grid cells, so only one of each pair is
+            // shown; as in PopupPrivacyNotice, only an exact "zh-CN" shows the Chinese ones.
+            var isCN = System.Globalization.CultureInfo.CurrentUICulture.Name.Equals("zh-CN");
+            TermsLabelCN.IsVisible = PrivacyLabelCN.IsVisible = isCN;
+            ShareThirdPartyCNLabel.IsVisible = ShareOverseasCNLabel.IsVisible = isCN;
+            TermsLabelEN.IsVisible = PrivacyLabelEN.IsVisible = !isCN;
+            ShareThirdPartyENLabel.IsVisible = ShareOverseasENLabel.IsVisible = !isCN;
         }       
+
+        /// <summary>
+        /// Set from the route (//FirstTimePage?isfirsttime=true); "true" shows the consent boxes and
+        /// the Sign-in button, which start hidden.
+        /// </summary>
+        public string IsFirstTime
+        {
+            get => TermsGrid.IsVisible.ToString();
+            set => TermsGrid.IsVisible = "true".Equals(value, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Stores the acceptance that App.OnStart checks, starts push as MainActivity does once the
+        /// policy is accepted, and goes on to sign-in as App.OnStart does without a PIN (OnStart
+        /// cleared any PIN before coming here). The same consents are the ones the privacy popup on
+        /// the index page asks for, so the new policy counts as accepted too.
+        /// </summary>
+        private async void SignInButton_Clicked(object sender, EventArgs e)
+        {
+            AuthService.IsPolicyAccept = true;
+            AuthService.IsNewPolicyAccept = true;
+            JiguangPush.JPush.Service.StartService();
+
+            await Shell.Current.Navigation.PushModalAsync(new LoginPage("//IndexPage", true));
+        }
+
+        private async void TermsOfUseHyperlink_Tapped(object sender, EventArgs e)
+        {
+            await Shell.Current.Navigation.PushAsync(new TermsOfUsePage(AppResources.TermsOfUseContent, AppResources.TermsOfUse));
+        }
+
+        private async void PrivacyNoticeHyperlink_Tapped(object sender, EventArgs e)
+        {
+            await Shell.Current.Navigation.PushAsync(new LegalNoticePage(AppResources.PrivacyNoticeContent, AppResources.PrivacyNotice));
+        }
 
         /// <summary>
         /// Sign-in becomes enabled only while all three consent boxes are checked, through a

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using QuadaFen.Resources;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -78,7 +79,7 @@ namespace QuadaFen.Views
                 // document.
                 await PopupNavigation.Instance.RemovePageAsync(this, true);
             }
-            await Shell.Current.Navigation.PushAsync(new TermsOfUsePage(Resources.AppResources.TermsOfUseContent, Resources.AppResources.TermsOfUse));
+            await Shell.Current.Navigation.PushAsync(new TermsOfUsePage(AppResources.TermsOfUseContent, AppResources.TermsOfUse));
         }
 
         private async void PrivacyNoticeHyperlink_Tapped(object sender, EventArgs e)
@@ -88,7 +89,7 @@ namespace QuadaFen.Views
             {
                 await PopupNavigation.Instance.RemovePageAsync(this, true);
             }
-            await Shell.Current.Navigation.PushAsync(new LegalNoticePage(Resources.AppResources.PrivacyNoticeContent, Resources.AppResources.PrivacyNotice));
+            await Shell.Current.Navigation.PushAsync(new LegalNoticePage(AppResources.PrivacyNoticeContent, AppResources.PrivacyNotice));
         }
 
         private void RejectButton_Clicked(object sender, EventArgs e)

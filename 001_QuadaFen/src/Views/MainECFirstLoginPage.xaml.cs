@@ -19,6 +19,7 @@ namespace QuadaFen.Views
             Logger.o.Info("MainECFirstLoginPage");
             Shell.SetTabBarIsVisible(this, false);
             InitializeComponent();
+            ApplyBindings();
 
             firstLoginViewModel = new FirstLoginViewModel(CountryPicker);
             BindingContext = firstLoginViewModel;

@@ -9,11 +9,6 @@ namespace QuadaFen.Views
 {
     public partial class IndexPage : ContentPage
     {
-        public IndexPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Each call builds a new, independent card tree. All bindings are relative, so they
         /// resolve against whichever equipment item becomes the card's BindingContext.

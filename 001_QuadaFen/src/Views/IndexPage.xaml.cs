@@ -18,6 +18,7 @@ namespace QuadaFen.Views
         {
             Logger.o.Info("IndexPage constructor");
             InitializeComponent();
+            BindableLayout.SetItemTemplate(EquipmentListLayout, new DataTemplate(LoadEquipmentDataTemplate));
 
             indexViewMode = new IndexViewModel();
             BindingContext = indexViewMode;

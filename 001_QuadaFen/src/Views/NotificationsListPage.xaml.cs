@@ -48,9 +48,9 @@ namespace QuadaFen.Views
         private async Task UpdateSubPages()
         {
             // The three reloads run one after another, each awaited before the next starts.
-            await viewModelAll.ExecuteLoadItemsCommand(refresh: true);
-            await viewModelSystem.ExecuteLoadItemsCommand(refresh: true);
-            await viewModelProduct.ExecuteLoadItemsCommand(refresh: true);
+            await viewModelAll.ExecuteLoadItemsCommand(isReload: true);
+            await viewModelSystem.ExecuteLoadItemsCommand(isReload: true);
+            await viewModelProduct.ExecuteLoadItemsCommand(isReload: true);
         }
 
         private async void SearchBar_ButtonPressed(object sender, EventArgs e)

@@ -9,6 +9,11 @@ namespace QuadaFen.Views
         private sealed partial class kc
         {
             /// <summary>
+            /// The page whose Resources and Content_Clicked each row uses.
+            /// </summary>
+            internal SearchNotificationDetailPage root;
+
+            /// <summary>
             /// Builds one list row; the list invokes this per row, so every row gets its own
             /// controls, bindings and name scope, and nothing here may be shared between rows.
             /// </summary>

@@ -19,6 +19,7 @@ namespace QuadaFen.Views
         public SearchNotificationDetailPage()
         {
             InitializeComponent();
+            SearchListView.ItemTemplate = new DataTemplate(new kc { root = this }.LoadDataTemplate);
             this.BindingContext =  _viewModel = new SearchNotificationDetailViewModel();
             _viewModel.IsNotificationTypeVisible = false;
             _viewModel.IsPublishDateVisible = false;
@@ -76,7 +77,7 @@ namespace QuadaFen.Views
             // The tapped row's ClassId holds the item id, which goes into the route as the ItemId
             // query value.
             var ItemId = ((StackLayout)sender).ClassId;
-            await Xamarin.Forms.Shell.Current.GoToAsync($"NotificationDetailPage?{nameof(NotificationDetailViewModel.ItemId)}={ItemId}");
+            await Xamarin.Forms.Shell.Current.GoToAsync($"NotificationDetailPage?{nameof(NoticeDetailViewModel.ItemId)}={ItemId}");
         }
 
         /// <summary>

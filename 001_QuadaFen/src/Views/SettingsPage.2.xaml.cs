@@ -15,13 +15,8 @@ using iOSNavigationPage = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Naviga
 
 namespace QuadaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPage : ContentPage
     {
-        Logger Logger = LogManager.GetLogger("SettingsPage");
-        SettingViewModel _viewModel;
-        PopUpService popUpService;
-
         /// <summary>
         /// Both message buttons occupy the same cell and handler; which one shows per platform is
         /// decided outside this method.
@@ -38,49 +33,6 @@ namespace QuadaFen.Views
         Grid ContactUsGrid;
         Grid VersionGrid;
         Grid FeedbackGrid;
-
-        public SettingsPage()
-        {
-            Title = AppResources.Settings;
-            currentPage = CurrentPageEnum.SettingsPage;
-
-            InitializeComponent();
-
-            BindingContext = _viewModel = new SettingViewModel(Navigation, this);
-
-            popUpService = new PopUpService(Navigation);
-        }
-
-        /// <summary>
-        /// Guards NotificationButton_Clicked against re-entry; shared by both message buttons.
-        /// </summary>
-        Boolean NavigationFlag = true;
-
-        async void NotificationButton_Clicked(object sender, System.EventArgs e)
-        {
-            try
-            {
-                if (NavigationFlag)
-                {
-                    var vm = new MessageCenterViewModel(Navigation);
-                    var page = new MessageCenterPage(vm);
-                    // Drops one entry from the navigation stack before pushing the message center,
-                    // so repeated visits do not keep stacking pages; which entry is dropped is
-                    // decided by NavigationControl.
-                    NavigationControl.RemoveOneElement(Navigation);
-                    // Cleared for the length of the push so a second tap while the page is being
-                    // pushed is ignored; it is not restored if PushAsync throws.
-                    NavigationFlag = false;
-                    await Navigation.PushAsync(page);
-                    NavigationFlag = true;
-                }
-            }
-            catch (Exception ex)
-            {
-                
-                Logger.Error(ex, "error");
-            }
-        }
 
         /// <summary>
         /// Builds the whole page in code; the three implicit styles apply to every Image,

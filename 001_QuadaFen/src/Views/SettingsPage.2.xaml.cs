@@ -136,7 +136,7 @@ namespace QuadaFen.Views
             refreshView.SetBinding(RefreshView.IsRefreshingProperty, "IsBusy");
             refreshView.SetBinding(RefreshView.CommandProperty, "RefreshCommand");
 
-            var scrollView = new ScrollView();
+            var scrollView = new Xamarin.Forms.ScrollView();
 
             TopLevelLayout = new StackLayout();
             TopLevelLayout.SetDynamicResource(BackgroundColorProperty, "PageBackgroundColor");
@@ -375,7 +375,7 @@ namespace QuadaFen.Views
                 Text = AppResources.SignOut,
                 HeightRequest = 48,
                 VerticalOptions = LayoutOptions.EndAndExpand,
-                Style = (Style)Application.Current.Resources["transparentBackgroundButton"],
+                Style = (Style)Xamarin.Forms.Application.Current.Resources["transparentBackgroundButton"],
                 Margin = new Thickness(20),
                 BorderWidth = 2
             };

@@ -23,6 +23,7 @@ namespace QuadaFen.Views
             userProfile = AuthService.I.UserProfile;
             Logger.o.Info("BasicInfoPage");
             InitializeComponent();
+            ApplyBindings();
             BindingContext = equipmentDetailViewModel = viewModel;
             // The unbind button is hidden only for the exact user type "EndCustomer2"; the
             // comparison is case-sensitive.

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace QuadaFen.Views
 {
-    public class BindRequestDetailPage : ContentPage
+    public partial class BindRequestDetailPage : ContentPage
     {
         private Grid EquipmentInfoGrid;
         private Grid ApprovalInfoGrid;

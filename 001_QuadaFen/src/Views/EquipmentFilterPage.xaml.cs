@@ -27,6 +27,7 @@ namespace QuadaFen.Views
             _taskCompletionSource = new TaskCompletionSource<bool>();
             Logger.o.Info("EquipmentFilterPage");
             InitializeComponent();
+            ApplyFilterBindings();
             BindingContext = equipmentFilterViewModel = viewModel;
             popupResult = false;
             // This must run after InitializeComponent and after the view model is assigned,

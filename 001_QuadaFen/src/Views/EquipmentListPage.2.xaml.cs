@@ -338,8 +338,8 @@ namespace QuadaFen.Views
                 IsPullToRefreshEnabled = true,
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(LoadItemTemplate),
-                FooterTemplate = new DataTemplate(LoadFooterTemplate)
+                ItemTemplate = new DataTemplate(new ei { parentValues = new object[] { this } }.LoadDataTemplate),
+                FooterTemplate = new DataTemplate(LoadDataTemplate)
             };
             EquipmentListView.SetBinding(ListView.RefreshCommandProperty, "ReloadItemsCommand");
             EquipmentListView.SetBinding(VisualElement.IsVisibleProperty, "HasValue");

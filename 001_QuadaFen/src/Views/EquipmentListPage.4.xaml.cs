@@ -10,6 +10,8 @@ namespace QuadaFen.Views
     {
         private sealed partial class ei
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

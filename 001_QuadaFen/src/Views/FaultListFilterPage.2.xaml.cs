@@ -13,6 +13,23 @@ namespace QuadaFen.Views
 {
     public partial class FenceListFilterPage : PopupPage
     {
+        EntryNoUnderline serialNumber;
+        Frame serialNumberFrame;
+        Label DealerLabel;
+        Label EquipmentModelLabel;
+        Frame EquipmentTypeAllFrame;
+        Label EquipmentTypeAllLabel;
+        Frame WheelLoaderFrame;
+        Label WheelLoaderLabel;
+        Frame TrackTypeTractorFrame;
+        Label TrackTypeTractorLabel;
+        Frame MotorGraderFrame;
+        Label MotorGraderLabel;
+        Frame SoilCompactorFrame;
+        Label SoilCompactorLabel;
+        Button Cancel;
+        Button Commit;
+
         /// <summary>
         /// Builds the whole panel in code; the All type frame starts with the selected colours.
         /// </summary>

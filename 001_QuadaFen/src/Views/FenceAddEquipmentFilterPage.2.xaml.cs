@@ -10,6 +10,25 @@ namespace QuadaFen.Views
 {
     public partial class FenceAddEquipmentFilterPage : PopupPage
     {
+        Frame IncludeFrame;
+        Label IncludeTab;
+        Frame ExcludeFrame;
+        Label ExcludeTab;
+        EntryNoUnderline serialNumber;
+        Label EquipmentModelLabel;
+        Frame EquipmentTypeAllFrame;
+        Label EquipmentTypeAllLabel;
+        Frame WheelLoaderFrame;
+        Label WheelLoaderLabel;
+        Frame TrackTypeTractorFrame;
+        Label TrackTypeTractorLabel;
+        Frame MotorGraderFrame;
+        Label MotorGraderLabel;
+        Frame SoilCompactorFrame;
+        Label SoilCompactorLabel;
+        Button Cancel;
+        Button Commit;
+
         /// <summary>
         /// Builds the popup in code; named controls are registered and then looked up into fields
         /// after Content is set.

@@ -13,22 +13,11 @@ using QuadaFen.Resources;
 
 namespace QuadaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FenceListPage : ContentPage
     {
-        FenceListViewModel viewModel;
-
         private ToolbarItem CreateIcon;
         private SearchBarNoCancel searchBar;
         private ListView FenceListView;
-
-        public FenceListPage()
-        {
-            InitializeComponent();
-            // The view model has to exist before the bindings built in InitializeComponent can
-            // resolve.
-            this.BindingContext = viewModel = new FenceListViewModel();
-        }
 
         private void InitializeComponent()
         {
@@ -173,8 +162,8 @@ namespace QuadaFen.Views
             FenceListView.SetBinding(ListView.ItemsSourceProperty, "ListItems");
             FenceListView.ItemAppearing += ListView_ItemAppearing;
             FenceListView.SetBinding(ListView.FooterProperty, ".");
-            FenceListView.ItemTemplate = new DataTemplate(CreateFenceItemCell);
-            FenceListView.FooterTemplate = new DataTemplate(CreateFooterView);
+            FenceListView.ItemTemplate = CreateFenceItemTemplate();
+            FenceListView.FooterTemplate = CreateFooterTemplate();
 
             // Empty list hint
             var noDataImage = new Image
@@ -217,103 +206,6 @@ namespace QuadaFen.Views
             rootLayout.Children.Add(noDataRefreshView);
 
             Content = rootLayout;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // The view model decides whether a reload is needed, so coming back from the create or
-            // map screens does not always refetch.
-            viewModel.CheckAndReloadItemsIfNeeded();
-        }
-
-        async void Map_Tapped(object sender, EventArgs e)
-        {
-            try
-            {
-              // This assumes the page sits two levels below a Shell whose current item is a
-              // TabbedPage. Any other parent chain makes the casts throw, and the catch below logs
-              // that.
-              await  ((TabbedPage)(((Shell)this.Parent.Parent).CurrentItem)).CurrentPage.Navigation.PushAsync(new FenceMapPage());
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Logger.Error("Exception At FenceListPage Map_Tapped: " + ex.ToString() + Environment.NewLine);
-            }
-        }
-
-        private async void CreateIcon_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Navigation is blocked while a load or refresh is in progress.
-                if (viewModel != null && !viewModel.IsBusy)
-                {
-                    await Shell.Current.GoToAsync($"CreateFencePage");
-                }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Logger.Error("Exception At FenceListPage CreateIcon_Clicked: " + ex.ToString() + Environment.NewLine);
-            }
-        }
-
-        private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            try
-            {
-                // Clearing the text resets the list only when no search is running, so a reload
-                // never overlaps an active query.
-                if (string.IsNullOrEmpty((sender as SearchBar).Text) 
-                    && !viewModel.IsSearchActive)
-                {
-                    viewModel.ClearSearchCommand.Execute(null);
-                    // When the list is empty this scrolls to null.
-                    FenceListView.ScrollTo(viewModel.ListItems.FirstOrDefault(), ScrollToPosition.Start, false);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Logger.Error("Exception At FenceListPage SearchBar_TextChanged: " + ex.ToString() + Environment.NewLine);
-            }
-        }
-
-        private void SearchBar_ButtonPressed(object sender, EventArgs e)
-        {
-            try
-            {
-                // An empty query is ignored here. Clearing is handled by the text-changed handler
-                // instead.
-                if (!string.IsNullOrEmpty((sender as SearchBar).Text)
-                    && !viewModel.IsSearchActive)
-                {
-                    viewModel.SearchGridListCommand.Execute((sender as SearchBar).Text);
-                    FenceListView.ScrollTo(viewModel.ListItems.FirstOrDefault(), ScrollToPosition.Start, false);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Logger.Error("Exception At FenceListPage SearchBar_ButtonPressed: " + ex.ToString() + Environment.NewLine);
-            }
-        }
-
-        void ListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
-        {
-            try
-            {
-                // Paging starts when the second-to-last item appears, so the next page loads
-                // before the user reaches the end. With fewer than two items the index is
-                // negative, and the catch below logs the exception.
-                if (e.Item == viewModel.ListItems[viewModel.ListItems.Count - 2] && viewModel.HasMorePages)
-                {
-                    viewModel.IsLoadingMore = true;
-                    viewModel.NextPage();
-                }
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Logger.Error("Exception At FenceListPage ListView_ItemAppearing: " + ex.ToString() + Environment.NewLine);
-            }
         }
     }
      

@@ -11,30 +11,8 @@ using QuadaFen.Services;
 
 namespace QuadaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FenceListPage : ContentPage
     {
-        /// <summary>
-        /// Kept as a typed field so OnAppearing can reach the commands without casting
-        /// BindingContext.
-        /// </summary>
-        FenceListViewModel viewModel;
-
-        public FenceListPage()
-        {
-            InitializeComponent();
-            
-            this.BindingContext = viewModel = new FenceListViewModel();
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // Runs on every appearance, not just the first, so returning to this page reloads the
-            // list.
-            viewModel.LoadListCommand.Execute(null);
-        }
-
         private DataTemplate CreateFooterTemplate()
         {
             // Bindings carry no source, so they resolve against the footer's inherited

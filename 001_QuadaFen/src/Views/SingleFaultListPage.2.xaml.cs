@@ -13,23 +13,10 @@ using QuadaFen.Controls;
 
 namespace QuadaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SingleFaultListPage : ContentPage
     {
-        public SingleFaultListPage()
-        {
-            try
-            {
-                // A failure here is shown and logged instead of thrown, so the page can still open
-                // with partial or empty content.
-                InitializeComponent();
-            }
-            catch (Exception ex)
-            {
-                DisplayAlert("系统提示", ex.Message, StringHelper.GetString("kOK"));
-                GlobalHelper.FileLogger().Error($"SingleFaultListPage: 异常捕获{ex.Message}\n");
-            }
-        }
+        ToolbarItem FilterIcon;
+        ListView SingleFaultListView;
 
         /// <summary>
         /// 构建页面布局
@@ -40,7 +27,7 @@ namespace QuadaFen.Views
 
             Resources = new ResourceDictionary();
             Resources.Add("oppositeBoolConverter", oppositeBoolConverter);
-            Resources.Add("DateTimeLongConverter", new DateTimeLongConverter());
+            Resources.Add("DateTimeLongConverter", new IsNullConverterEq());
             Resources.Add("faultGradeColorConverter", new FaultGradeColorConverter());
             Resources.Add("faultGradeTextConverter", new FaultGradeTextConverter());
             Resources.Add("machineTypeImagePathConverter", new MachineTypeImagePathConverter());
@@ -93,21 +80,8 @@ namespace QuadaFen.Views
             SingleFaultListView.ItemAppearing += ListView_ItemAppearing;
             SingleFaultListView.SetBinding(ListView.FooterProperty, ".");
 
-            var itemTemplate = new DataTemplate();
-            ((Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = new ItemDataTemplate
-            {
-                parentValues = new object[] { itemTemplate, SingleFaultListView, rootLayout, this },
-                root = this
-            }.LoadDataTemplate;
-            SingleFaultListView.ItemTemplate = itemTemplate;
-
-            var footerTemplate = new DataTemplate();
-            ((Xamarin.Forms.Internals.IDataTemplate)footerTemplate).LoadTemplate = new FooterDataTemplate
-            {
-                parentValues = new object[] { footerTemplate, SingleFaultListView, rootLayout, this },
-                root = this
-            }.LoadDataTemplate;
-            SingleFaultListView.FooterTemplate = footerTemplate;
+            SingleFaultListView.ItemTemplate = new DataTemplate(CreateFaultItemCell);
+            SingleFaultListView.FooterTemplate = new DataTemplate(LoadDataTemplate);
 
             rootLayout.Children.Add(SingleFaultListView);
 
@@ -145,56 +119,6 @@ namespace QuadaFen.Views
             rootLayout.Children.Add(refreshView);
 
             Content = rootLayout;
-        }
-
-
-        /// <summary>
-        /// 跳转筛选页
-        /// </summary>
-        private async void FilterIcon_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Navigation failures are logged only; the list page stays where it is.
-                await Navigation.PushAsync(new SingleFaultListFilterPage(), true);
-            }
-            catch (Exception ex)
-            {
-                GlobalHelper.FileLogger().Error($"跳转过滤器异常 exception掉: {ex.Message}");
-            }
-        }
-
-
-        /// <summary>
-        /// 加载更多
-        /// </summary>
-        private void ListView_ItemAppearing(object sender, ItemVisibilityEventArgs e)
-        {
-            try
-            {
-                // ItemIndex can be -1 when the platform does not report a position, which never
-                // matches the last row.
-                var item = e?.ItemIndex;
-                var lastcount = (this.BindingContext as FaultSingleListViewModel)?.ListItems.Count;
-
-                // Only the last row loads more: with 20 items, appearing index 19 matches count 20
-                // minus 1. If the binding context is not a FaultSingleListViewModel, lastcount is
-                // null, the comparison is false and nothing loads.
-                if (item == lastcount - 1)
-                {
-                    // 防止连续多次触发onappear
-                    if (!(BindingContext as FaultSingleListViewModel).IsBusy)
-                    {
-                        (BindingContext as FaultSingleListViewModel).LoadMoreDataCommand.Execute(null);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                // Load-more errors are swallowed so that scrolling never crashes the page.
-                GlobalHelper.FileLogger().Fatal($"{ex.Message}\n");
-                Console.WriteLine($"异常报错{ex.Message}");
-            }
         }
     }
 }

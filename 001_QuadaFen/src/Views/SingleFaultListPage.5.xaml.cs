@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuadaFen.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SingleFaultListPage : ContentPage
     {
         /// <summary>

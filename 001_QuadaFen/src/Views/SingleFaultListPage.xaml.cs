@@ -13,6 +13,11 @@ namespace QuadaFen.Views
         private FaultSingleFilterViewModel filterViewModel;
 
         private FaultSingleListViewModel viewModel;
+        /// <summary>
+        /// Query key of the "FaultAlert" push route. Shell applies the query to the page's
+        /// BindingContext too, so the view model's own QueryProperty receives it from a route.
+        /// </summary>
+        public string NewSerialNumber { set => viewModel.NewSerialNumber = value; }
         public SingleFaultListPage()
         {
             Logger.o.Info("SingleFaultListPage");

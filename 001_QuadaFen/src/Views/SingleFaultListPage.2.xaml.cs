@@ -27,7 +27,7 @@ namespace QuadaFen.Views
 
             Resources = new ResourceDictionary();
             Resources.Add("oppositeBoolConverter", oppositeBoolConverter);
-            Resources.Add("DateTimeLongConverter", new IsNullConverterEq());
+            Resources.Add("DateTimeLongConverter", new DateTimeLongConverter());
             Resources.Add("faultGradeColorConverter", new FaultGradeColorConverter());
             Resources.Add("faultGradeTextConverter", new FaultGradeTextConverter());
             Resources.Add("machineTypeImagePathConverter", new MachineTypeImagePathConverter());

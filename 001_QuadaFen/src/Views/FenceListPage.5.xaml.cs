@@ -6,7 +6,6 @@ using QuadaFen.Models;
 using Xamarin.Essentials;
 using QuadaFen.Resources;
 using Rg.Plugins.Popup.Services;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using QuadaFen.Services;
 
 namespace QuadaFen.Views

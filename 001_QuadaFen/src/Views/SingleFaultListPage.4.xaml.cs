@@ -42,7 +42,7 @@ namespace QuadaFen.Views {
                 ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("Auto,*,*,Auto"),
                 StyleId = "HeadlineGrid"
             };
-            nameScope.RegisterName("HeadlineGrid", headlineGrid);
+            ((INameScope)nameScope).RegisterName("HeadlineGrid", headlineGrid);
             Grid.SetRow(headlineGrid, 0);
 
             var headlineTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };

@@ -817,7 +817,7 @@ static class Api
 			return Ok(new { fence_id = f.FenceID, status = "1", message = "success" });
 		}
 
-		On("POST", "/Fence/CreateFence", (u, r, c) =>
+		IResult CreateFence(User u, Req r)
 		{
 			var id = (store.Fences.Select(f => int.TryParse(f.FenceID, out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString(CultureInfo.InvariantCulture);
 			var fence = new Fence { FenceID = id, Owner = u.UserLoginName };
@@ -825,10 +825,15 @@ static class Api
 			if (fence.LatLon != null)
 				store.Fences.Add(fence);
 			return result;
-		});
+		}
 
+		On("POST", "/Fence/CreateFence", (u, r, c) => CreateFence(u, r));
+
+		// The create page's "Confirm save" sends an update without an id: that saves a new fence.
 		On("POST", "/Fence/UpdateFence", (u, r, c) =>
 		{
+			if (string.IsNullOrEmpty(r.Str("fenceID")))
+				return CreateFence(u, r);
 			var fence = Fences(u).FirstOrDefault(f => f.FenceID == r.Str("fenceID"));
 			return fence == null ? Fail(0, "Fence " + r.Str("fenceID") + " was not found.") : SaveFence(u, r, fence);
 		});

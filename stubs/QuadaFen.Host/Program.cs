@@ -16,6 +16,7 @@
 //   push <json>                the user opens a notification: {"title":…,"body":…,"extras":{…}}
 //   wait <ms>                  let the app run
 //   quit
+// A name may also be the kind of a view that has no x:Name (Switch, Entry …): the first one shown.
 // Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one
 // is started in this process), QUADAFEN_OFFLINE.
 using System;

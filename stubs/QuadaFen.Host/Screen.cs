@@ -138,7 +138,8 @@ namespace QuadaFen.Host
 
         /// <summary>
         /// The element on the topmost layer (a popup covers the page under it) with this x:Name,
-        /// else the one that shows this text, else the page's toolbar item with this text.
+        /// else the one that shows this text, else the page's toolbar item with this text, else the
+        /// first view of this kind that has no x:Name (e.g. "Switch", "Entry").
         /// </summary>
         public static Element Find(string nameOrText)
         {
@@ -148,7 +149,8 @@ namespace QuadaFen.Host
             var shown = Shown().Where(s => s.Layer == top).ToList();
             return shown.FirstOrDefault(s => s.Name == nameOrText).Element
                 ?? shown.FirstOrDefault(s => ShownText(s.Element) == nameOrText).Element
-                ?? ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText);
+                ?? (Element)ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText)
+                ?? shown.FirstOrDefault(s => s.Name == null && s.Element.GetType().Name == nameOrText).Element;
         }
 
         /// <summary>The toolbar items the navigation bar shows over a page: its own and its containers'.</summary>

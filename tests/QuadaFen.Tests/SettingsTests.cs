@@ -64,7 +64,7 @@ namespace QuadaFen.Tests
             {
                 var screens = phone.Run(FirstStartToSettings("tap Contact Us", "tap service@support.example", "tap Contact Number"));
                 Assert.Contains("[phone] Email.ComposeAsync to=service@support.example", screens.After("tap service@support.example"));
-                Assert.Contains("[phone] PhoneDialer.Open 4000000000", screens.After("tap Contact Number"));
+                Assert.Contains("[phone] PhoneDialer.Open 4000000000", screens.After("tap Contact Number").Split('\n'));
             }
         }
 

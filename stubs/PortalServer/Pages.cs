@@ -84,7 +84,6 @@ static class Pages
 				var (access, refresh) = store.IssueTokens(user);
 				bool Can(string permission) => user.Permissions.Contains(permission);
 				var now = Store.Now();
-				var main = store.Dealer(user.MainDealer);
 				info = new
 				{
 					status = "success",
@@ -110,10 +109,8 @@ static class Pages
 					MenuPeriodParts = Can("MenuPeriodParts"),
 					EbookPDFDownLoad = Can("EbookPDFDownLoad"),
 					MenuServiceManualSearch = Can("MenuServiceManualSearch"),
-					user.UserName_EN,
-					user.UserName_CN,
-					main?.DealerName_CN,
-					main?.DealerName_EN,
+					// The names are left to the user's dealer info, which the app asks for after
+					// sign-in (AuthService.Login clears the stored ones).
 					PhoneNumber = user.Mobile,
 					user.Email,
 					user.UserType,

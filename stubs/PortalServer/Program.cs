@@ -861,15 +861,15 @@ static class Api
 		});
 
 		// The machines that can go into a fence: the user's machines that report a position.
+		// "contains" is the filter's include ("Y") or exclude ("N") choice for the serial numbers.
 		On("POST", "/Fence/GetFenceEqList", (u, r, c) =>
 		{
-			var contains = r.Str("contains");
+			var exclude = r.Str("contains") == "N";
 			var serials = r.List("serialNumbers");
 			var models = r.List("model");
 			var types = r.List("eqptType");
 			return Ok(store.VisibleEquipment(u).Where(e => e.Connected
-				&& (string.IsNullOrEmpty(contains) || Has(e.SerialNumber, contains) || Has(e.NameNote, contains))
-				&& (serials.Count == 0 || serials.Any(s => Has(e.SerialNumber, s)))
+				&& (serials.Count == 0 || serials.Any(s => Has(e.SerialNumber, s)) != exclude)
 				&& In(models, e.Model) && In(types, TypeOf(e)))
 				.Select(e => e.SerialNumber).OrderBy(s => s).ToList());
 		});

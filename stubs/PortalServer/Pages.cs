@@ -215,7 +215,7 @@ static class Pages
 	{
 		"machine/ebook/filter" => new[] { "machineModel", "serialNumber" },
 		"parts/ebook/filter" => new[] { "modelType" },
-		"main/servicemanual" => new[] { "contentID", "language" },
+		"main/servicemanual" => new[] { "contentID", "language", "video" },
 		"fencecreatecircle" => new[] { "latlon", "radius" },
 		"fencecreatetriangle" or "fencecreatesquare" => new[] { "latlon" },
 		_ => new string[0],
@@ -268,7 +268,9 @@ static class Pages
 		foreach (var f in fields)
 			param.TryAdd(f, f == "radius" ? null : "");
 		query.TryGetValue("modelType", out var modelType);
-		string bridge = page == "info" ? "contentID=" + query["contentID"] + "&language=" + (query.TryGetValue("language", out var l) ? l : "") : page;
+		// A video picked on the service manual page: the bridge gets its address, which the app plays.
+		string bridge = query.TryGetValue("video", out var video) && video != "" ? video
+			: page == "info" ? "contentID=" + query["contentID"] + "&language=" + (query.TryGetValue("language", out var l) ? l : "") : page;
 		if (user == null && route != "")
 			page = bridge = "login";
 

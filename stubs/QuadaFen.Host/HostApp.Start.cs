@@ -113,9 +113,10 @@ namespace QuadaFen.Host
                     hybrid._LoadingPage(url, 100);
                     // The page's script tells the Android bridge (jsObj.CurrentPage, on a thread
                     // of the WebView's) which page it is; a page names that as "var bridgeCurrentPage".
+                    // The script runs while the page loads, so the call is made before Navigated.
                     var bridge = Web.Find(view).Evaluate("bridgeCurrentPage");
                     if (bridge != "null")
-                        System.Threading.Tasks.Task.Run(() => hybrid.InvokeAction(Newtonsoft.Json.Linq.JToken.Parse(bridge).ToString()));
+                        System.Threading.Tasks.Task.Run(() => hybrid.InvokeAction(Newtonsoft.Json.Linq.JToken.Parse(bridge).ToString())).Wait();
                 }
             };
 

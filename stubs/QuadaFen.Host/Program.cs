@@ -1,6 +1,7 @@
 // The host's command line: starts the phone with the app (HostApp.Start), then runs one command a
 // line from standard input (HostApp.Run) and prints what the screen shows after each:
 //   show                       print the screen again
+// (a view without x:Name or text can be named by its type and place on screen: Entry#2, ListView#1)
 //   tap <x:Name or text>       a button, image button, toolbar item, tab, check box, switch, a view or
 //                              span with a tap gesture; on an entry or search bar: the keyboard's
 //                              enter/search key; on an open dialog: its button

@@ -148,7 +148,18 @@ namespace QuadaFen.Host
             var shown = Shown().Where(s => s.Layer == top).ToList();
             return shown.FirstOrDefault(s => s.Name == nameOrText).Element
                 ?? shown.FirstOrDefault(s => ShownText(s.Element) == nameOrText).Element
-                ?? ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText);
+                ?? ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText)
+                ?? Nth(shown.Select(s => s.Element), nameOrText);
+        }
+
+        /// <summary>"Entry#2": the second Entry (of that type or one derived from it) on the layer, in printed order.</summary>
+        static Element Nth(IEnumerable<Element> shown, string typeAndNumber)
+        {
+            var parts = typeAndNumber.Split('#');
+            if (parts.Length != 2 || !int.TryParse(parts[1], out var n) || n < 1)
+                return null;
+            bool Is(Type type) => type != null && (type.Name == parts[0] || Is(type.BaseType));
+            return shown.Where(e => Is(e.GetType())).Skip(n - 1).FirstOrDefault();
         }
 
         /// <summary>The toolbar items the navigation bar shows over a page: its own and its containers'.</summary>

@@ -525,15 +525,15 @@ static class Api
 			var dealers = r.List("Dealer");
 			var customers = r.List("EndCustomers");
 			var serials = r.List("SerialNumbers");
-			var contains = r.Str("Contains");
+			// Contains is the filter's Include ("Y") / Exclude ("N") switch for SerialNumbers.
+			var exclude = r.Str("Contains") == "N";
 			var regions = r.List("LocationCountryorRegion").Concat(r.List("LocationProvinceCityCounty")).Distinct().ToList();
 			double? min = r.Num("TotalHoursMin"), max = r.Num("TotalHoursMax");
 			DateTime? from = r.Date("WarrantyDateFrom"), to = Store.EndOf(r.Date("WarrantyDateTo"));
 			string online = r.Str("EquipmentStatus"), secondhand = r.Str("Secondhand"), province = r.Str("Province"), city = r.Str("City");
 			var list = store.VisibleEquipment(u).Where(e =>
 				In(models, e.Model) && In(types, TypeOf(e)) && In(dealers, e.DealerCode) && In(customers, e.Customer)
-				&& (serials.Count == 0 || serials.Any(s => Has(e.SerialNumber, s)))
-				&& (string.IsNullOrEmpty(contains) || Has(e.SerialNumber, contains) || Has(e.Model, contains) || Has(e.NameNote, contains))
+				&& (serials.Count == 0 || serials.Any(s => Has(e.SerialNumber, s)) != exclude)
 				&& InRegion(regions, e)
 				&& (string.IsNullOrEmpty(province) || e.ProvinceId == province) && (string.IsNullOrEmpty(city) || e.CityId == city)
 				&& (min == null || e.TotalHours >= min) && (max == null || e.TotalHours <= max)

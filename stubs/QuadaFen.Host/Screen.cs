@@ -101,6 +101,9 @@ namespace QuadaFen.Host
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                     if (typeof(Element).IsAssignableFrom(field.FieldType) && field.GetValue(page) is Element element && !names.ContainsKey(element))
                         names[element] = field.Name;
+            if (page.Parent is Controls.STabbedPage tabbed)
+                foreach (var name in Names(tabbed))
+                    names.TryAdd(name.Key, name.Value);
             return names;
         }
 
@@ -108,6 +111,9 @@ namespace QuadaFen.Host
         {
             if (element is ListView || element is ItemsView)
                 return Enumerable.Empty<Element>();
+            // A tab of an STabbedPage is shown under the tabbed page's header.
+            if (element is Page && element.Parent is Controls.STabbedPage tabbed && tabbed.Header != null)
+                return new Element[] { tabbed.Header }.Concat(((IElementController)element).LogicalChildren);
             return ((IElementController)element).LogicalChildren;
         }
 

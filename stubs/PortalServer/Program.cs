@@ -579,7 +579,8 @@ static class Api
 			var dealers = r.List("dealer");
 			var matching = store.BindRequests.Where(b => MaySee(u, b)
 				&& (string.IsNullOrEmpty(contains) || Has(b.SerialNumber, contains) || Has(b.Model, contains) || Has(PersonName(u, b.Applicant), contains))
-				&& In(dealers, b.DealerCode))
+				// The filter's dealer is typed text: a dealer's code or part of its name.
+				&& (In(dealers, b.DealerCode) || dealers.Any(d => Has(store.DealerName(u, b.DealerCode), d))))
 				.OrderByDescending(b => b.RequestDate).ThenByDescending(b => b.Id).ToList();
 			var status = r.Str("status");
 			var listed = matching.Where(b => string.IsNullOrEmpty(status) || b.Status == status).ToList();

@@ -23,7 +23,7 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly object locker = new object();
         readonly List<PopupPage> popupStack = new List<PopupPage>();
-        readonly HashSet<PopupPage> removing = new HashSet<PopupPage>();
+        readonly Dictionary<PopupPage, TaskCompletionSource<bool>> removing = new Dictionary<PopupPage, TaskCompletionSource<bool>>();
         readonly ReadOnlyCollection<PopupPage> readOnlyStack;
 
         public PopupStackNavigation()
@@ -82,14 +82,16 @@ namespace Rg.Plugins.Popup.Services
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
+            var removed = new TaskCompletionSource<bool>();
             lock (locker)
             {
                 if (!popupStack.Contains(page))
                     throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
                 // A removal asked for while the page is already being removed (from its own
-                // OnDisappearing, say) joins that removal.
-                if (!removing.Add(page))
-                    return Task.CompletedTask;
+                // OnDisappearing, say) joins that removal: it ends when the page is off the stack.
+                if (removing.TryGetValue(page, out var running))
+                    return running.Task;
+                removing.Add(page, removed);
             }
 
             Popping?.Invoke(this, new PopupNavigationEventArgs(page));
@@ -101,7 +103,8 @@ namespace Rg.Plugins.Popup.Services
                 removing.Remove(page);
             }
             Popped?.Invoke(this, new PopupNavigationEventArgs(page));
-            return Task.CompletedTask;
+            removed.SetResult(true);
+            return removed.Task;
         }
     }
 }

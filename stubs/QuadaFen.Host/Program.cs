@@ -1,7 +1,6 @@
 // The host's command line: starts the phone with the app (HostApp.Start), then runs one command a
 // line from standard input (HostApp.Run) and prints what the screen shows after each:
 //   show                       print the screen again
-// (a view without x:Name or text can be named by its type and place on screen: Entry#2, ListView#1)
 //   tap <x:Name or text>       a button, image button, toolbar item, tab, check box, switch, a view or
 //                              span with a tap gesture; on an entry or search bar: the keyboard's
 //                              enter/search key; on an open dialog: its button
@@ -17,6 +16,8 @@
 //   push <json>                the user opens a notification: {"title":…,"body":…,"extras":{…}}
 //   wait <ms>                  let the app run
 //   quit
+// A name may also be the kind of a view that has no x:Name (Switch, Entry …): the first one shown;
+// with #n, the n-th view of that kind (or one derived from it) on screen (Entry#2, ListView#1).
 // Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one
 // is started in this process), QUADAFEN_OFFLINE.
 using System;

@@ -9,12 +9,8 @@ namespace QuadaFen.Tests
     {
         static readonly string[] ToCreate = { "tap Equipment", "tap Create Binding Application" };
 
-        /// <summary>
-        /// The serial number on the page's keypad. Its keys are named by place (the page's first
-        /// button is Next, then 0-9 and A-Z), as a typed character also shows in a slot above them.
-        /// </summary>
-        static IEnumerable<string> Keys(string serial) =>
-            serial.Select(c => "tap Button#" + (char.IsDigit(c) ? 2 + c - '0' : 12 + c - 'A'));
+        /// <summary>The serial number on the page's keypad.</summary>
+        static IEnumerable<string> Keys(string serial) => serial.Select(c => "tap " + c);
 
         static string[] Commands(params IEnumerable<string>[] parts) => Phone.FirstStart().Concat(parts.SelectMany(p => p)).ToArray();
 

@@ -298,6 +298,9 @@ namespace QuadaFen.Host
                 case "back":
                     Back();
                     break;
+                case "pull":
+                    Pull(rest);
+                    break;
                 case "goto":
                     Follow(Shell.Current.GoToAsync(rest), "goto");
                     break;
@@ -365,13 +368,48 @@ namespace QuadaFen.Host
                         return;
                     }
             for (var e = element; e != null && !(e is Page); e = e.Parent)
-                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                if (e is View view && (Over(view) ?? view) is View touched && touched.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 {
-                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-                        tap.SendTapped(view);
+                    foreach (var tap in touched.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                        tap.SendTapped(touched);
                     return;
                 }
             throw new ArgumentException($"'{nameOrText}' does not react to a tap");
+        }
+
+        /// <summary>A view with a tap gesture laid over this one in the same grid cell (added after it, so drawn on top): it takes the touch.</summary>
+        static View Over(View view)
+        {
+            if (!(view.Parent is Grid grid))
+                return null;
+            bool Overlap(int a, int aSpan, int b, int bSpan) => a < b + bSpan && b < a + aSpan;
+            var children = grid.Children.ToList();
+            for (int i = children.Count - 1; i > children.IndexOf(view); i--)
+            {
+                var over = children[i];
+                if (over.IsVisible && !over.InputTransparent && over.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                    && Overlap(Grid.GetRow(over), Grid.GetRowSpan(over), Grid.GetRow(view), Grid.GetRowSpan(view))
+                    && Overlap(Grid.GetColumn(over), Grid.GetColumnSpan(over), Grid.GetColumn(view), Grid.GetColumnSpan(view)))
+                    return over;
+            }
+            return null;
+        }
+
+        /// <summary>A finger pulls the content down: the RefreshView or pull-to-refresh list on screen (the named one, else the first) refreshes, as its renderer does.</summary>
+        void Pull(string name)
+        {
+            var element = name.Length > 0 ? Find(name) : Screen.Shown().Select(s => s.Element).FirstOrDefault(e => e is RefreshView || e is ListView list && list.IsPullToRefreshEnabled)
+                ?? throw new ArgumentException("nothing on screen can be pulled to refresh");
+            switch (element)
+            {
+                case RefreshView refresh:
+                    ((IVisualElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+                    return;
+                case ListView list when list.IsPullToRefreshEnabled:
+                    ((IListViewController)list).SendRefreshing();
+                    return;
+            }
+            throw new ArgumentException($"'{name}' cannot be pulled to refresh");
         }
 
         /// <summary>A tab of the Shell's tab bar or of a tabbed page, by its title.</summary>

@@ -9,6 +9,7 @@
 //   item <x:Name> <index> [<text>]  a row of a list (rows up to it appear first), on its part
 //                              that shows text if given
 //   back                       Android's back button
+//   pull [x:Name]              pull to refresh (the RefreshView or list named, else the first on screen)
 //   goto <route>               Shell.Current.GoToAsync(route)
 //   web <field>=<value> …      submit the first form of the web page on screen
 //   sleep [seconds]            the app goes to the background (and stays there that long)

@@ -280,8 +280,8 @@ namespace QuadaFen.Host
         {
         }
 
-        /// <summary>Notifications are allowed on this phone.</summary>
-        public Task<bool> HasPermission() => Task.FromResult(true);
+        /// <summary>Notifications are allowed on this phone, unless the setting QUADAFEN_NOTIFICATIONS is 0 (the user turned them off).</summary>
+        public Task<bool> HasPermission() => Task.FromResult(Environment.GetEnvironmentVariable("QUADAFEN_NOTIFICATIONS") != "0");
 
         /// <summary>
         /// The user opens a notification: {"title": …, "body": …, "extras": {…}} reaches the app

@@ -18,7 +18,7 @@
 //   wait <ms>                  let the app run
 //   quit
 // Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one
-// is started in this process), QUADAFEN_OFFLINE.
+// is started in this process), QUADAFEN_OFFLINE, QUADAFEN_NOTIFICATIONS (0: the app may not notify).
 using System;
 
 namespace QuadaFen.Host

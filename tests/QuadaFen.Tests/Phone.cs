@@ -66,7 +66,7 @@ namespace QuadaFen.Tests
         {
             "tap TermsCheckbox", "tap ShareThirdPartyCheckbox", "tap ShareOverseasCheckbox", "tap LoginButton",
             "web cwsUID=" + user + " password=" + password,
-        }.Concat(EnterPin()).Concat(EnterPin()).ToArray();
+        }.Concat(EnterPin()).ToArray();
 
         public static IEnumerable<string> EnterPin(string pin = Pin) => pin.Select(digit => "tap " + digit);
 

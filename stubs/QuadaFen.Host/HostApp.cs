@@ -416,7 +416,7 @@ namespace QuadaFen.Host
         bool TapTab(string title)
         {
             var page = Screen.CurrentPage();
-            if (page?.Parent is MultiPage<Page> multi && multi.Children.FirstOrDefault(c => c.Title == title) is Page child)
+            if (page?.Parent is MultiPage<Page> multi && multi.Children.FirstOrDefault(c => Screen.OneLine(c.Title) == title || c.Title?.Split('\n')[0] == title) is Page child)
             {
                 multi.CurrentPage = child;
                 return true;

@@ -69,8 +69,10 @@ namespace QuadaFen.Host
             {
                 var main = Application.Current.MainPage;
                 var modal = main.Navigation.ModalStack.Count > 0;
-                text.AppendLine($"== {page.GetType().Name}{(modal ? " (modal)" : "")}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)}");
+                text.AppendLine($"== {page.GetType().Name}{(modal ? " (modal)" : "")}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + OneLine(page.Title))}");
                 PrintContainers(text, page);
+                if (Header(page) is View header)
+                    new Printer(text, (Page)page.Parent).Show(header);
                 foreach (var item in ToolbarItems(page))
                     text.AppendLine("ToolbarItem: " + ToolbarText(item));
                 new Printer(text, page).Walk(page);
@@ -87,11 +89,17 @@ namespace QuadaFen.Host
         static void PrintContainers(StringBuilder text, Page page)
         {
             if (page.Parent is MultiPage<Page> multi && multi.Children.Count > 1)
-                text.AppendLine("tabs: " + string.Join(" | ", multi.Children.Select(c => c == multi.CurrentPage ? "[" + c.Title + "]" : c.Title)));
+                text.AppendLine("tabs: " + string.Join(" | ", multi.Children.Select(c => c == multi.CurrentPage ? "[" + OneLine(c.Title) + "]" : OneLine(c.Title))));
             if (Application.Current.MainPage is Shell shell && shell.CurrentItem != null && Application.Current.MainPage.Navigation.ModalStack.Count == 0
                 && shell.CurrentItem.Items.Count > 1 && Shell.GetTabBarIsVisible(page))
                 text.AppendLine("tabs: " + string.Join(" | ", shell.CurrentItem.Items.Select(s => s == shell.CurrentItem.CurrentItem ? "[" + s.Title + "]" : s.Title)));
         }
+
+        /// <summary>A title on one line: a line break shows as a space.</summary>
+        public static string OneLine(string title) => title == null ? null : System.Text.RegularExpressions.Regex.Replace(title, @"\s*\n\s*", " ");
+
+        /// <summary>The view a template-drawn tabbed page (STabbedPage) shows above its tabs, over the page of a tab.</summary>
+        static View Header(Page page) => (page.Parent as QuadaFen.Controls.STabbedPage)?.Header;
 
         /// <summary>The x:Names of a page's elements (the fields the XAML gives the page class).</summary>
         public static Dictionary<Element, string> Names(Page page)
@@ -118,6 +126,12 @@ namespace QuadaFen.Host
             layers.Reverse();
             foreach (var layer in layers)
             {
+                if (Header(layer) is View header && header.IsVisible)
+                {
+                    var headerNames = Names((Page)layer.Parent);
+                    foreach (var element in new Element[] { header }.Concat(Descendants(header)))
+                        yield return (element, headerNames.TryGetValue(element, out var name) ? name : null, layer);
+                }
                 var names = Names(layer);
                 foreach (var element in Descendants(layer))
                     yield return (element, names.TryGetValue(element, out var name) ? name : null, layer);
@@ -275,16 +289,20 @@ namespace QuadaFen.Host
             public void Walk(Element element)
             {
                 foreach (var child in Children(element))
-                {
-                    if (child is VisualElement visual && !visual.IsVisible)
-                        continue;
-                    var line = Line(child);
-                    if (line != null)
-                        text.AppendLine(line);
-                    if (child is ListView || child is ItemsView)
-                        PrintRows(child);
-                    Walk(child);
-                }
+                    Show(child);
+            }
+
+            /// <summary>The element, if visible, and those below it.</summary>
+            public void Show(Element child)
+            {
+                if (child is VisualElement visual && !visual.IsVisible)
+                    return;
+                var line = Line(child);
+                if (line != null)
+                    text.AppendLine(line);
+                if (child is ListView || child is ItemsView)
+                    PrintRows(child);
+                Walk(child);
             }
 
             void PrintRows(Element list)

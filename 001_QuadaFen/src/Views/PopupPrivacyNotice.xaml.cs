@@ -116,10 +116,10 @@ namespace QuadaFen.Views
 
         public static async Task CloseAsync()
         {
-            if (PopupNavigation.Instance.PopupStack.Count() > 0)
+            if (PopupNavigation.Instance.PopupStack.OfType<PopupPrivacyNotice>().Any())
             {
-                // This removes the first popup on the stack, which may not be this notice.
-                await PopupNavigation.Instance.RemovePageAsync(PopupNavigation.Instance.PopupStack.FirstOrDefault(), true);
+                // Only the notice is removed; another popup (an alert the next page raised) stays.
+                await PopupNavigation.Instance.RemovePageAsync(PopupNavigation.Instance.PopupStack.OfType<PopupPrivacyNotice>().First(), true);
             }
         }
     }

@@ -152,6 +152,9 @@ namespace QuadaFen.Host
                     if (!App.IsAwake)
                         App.SendResume();
                     return true;
+                case "network":
+                    Network.Switch(rest == "on");
+                    return true;
                 default:
                     return false;
             }

@@ -53,6 +53,7 @@ namespace QuadaFen.Host
             CultureInfo.DefaultThreadCurrentCulture = culture;
             CultureInfo.DefaultThreadCurrentUICulture = culture;
             HttpWatch.Start();
+            Network.Start();
             Loop = new MainLoop();
             Loop.Faulted += e => Console.WriteLine("[crash] " + e);
             Loop.Invoke(() =>

@@ -15,6 +15,7 @@
 //   sleep [seconds]            the app goes to the background (and stays there that long)
 //   resume                     the app comes back
 //   push <json>                the user opens a notification: {"title":…,"body":…,"extras":{…}}
+//   network off|on             the phone loses its network or gets it back
 //   wait <ms>                  let the app run
 //   quit
 // Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one

@@ -91,12 +91,13 @@ namespace QuadaFen.Tests
                 var notice = AfterEach(screens, "tap global_dismiss");
                 Assert.Contains(NewestNotice, notice[0]);
                 Assert.DoesNotContain(NewestNotice, notice[1]);
+                // Both stay dismissed after a restart, the notice though still unread.
+                Assert.DoesNotContain("global_dismiss", phone.Run(Phone.EnterPin().ToArray()).Last);
+
+                // A newer notice shows, and a tap opens it.
                 lock (phone.Store)
                     phone.Store.Notices.Add(new Notice { Id = 7, NoticeType = "01", Subject = "Fleet report ready", Created = Store.Now(), ValidTo = Store.Now().AddDays(9), Summary = "-", Content = "<p>-</p>" });
-
-                // Both stay dismissed after a restart; a newer notice shows, and a tap opens it.
                 screens = phone.Run(PinThen("tap System Notification: Fleet report ready"));
-                Assert.DoesNotContain("For notification delivery", screens.After("tap 7"));
                 Assert.Contains("== NotificationDetailPage", screens.Last);
                 Assert.Contains("Label: Fleet report ready", screens.Last);
             }

@@ -18,6 +18,7 @@
 //   network off|on             the phone loses its network or gets it back
 //   wait <ms>                  let the app run
 //   quit
+// A name may also be the kind of a view that has no x:Name (Switch, Entry …): the first one shown.
 // Settings: QUADAFEN_DATA (the app's storage), QUADAFEN_SERVER (a running PortalServer, else one
 // is started in this process), QUADAFEN_OFFLINE, QUADAFEN_NOTIFICATIONS (0: the app may not notify).
 using System;

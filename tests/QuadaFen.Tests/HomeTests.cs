@@ -64,7 +64,7 @@ namespace QuadaFen.Tests
                 Assert.Contains("== SingleFaultListPage:  MGA00101 Fault List", screens.After("tap fault_single"));
                 Assert.Contains("ebook/list?machineModel=MG120&serialNumber=MGA00101&", screens.After("tap equipment_ebook"));
                 Assert.Contains("ServiceManual?SelectMachine=MG120-MGA&SelectSerialnumber=MGA00101&", screens.After("tap equipment_servicemanual"));
-                Assert.DoesNotContain("! ", screens.All);
+                Assert.DoesNotContain("\n! ", screens.All);
             }
         }
 

@@ -82,16 +82,16 @@ namespace Rg.Plugins.Popup.Services
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            var done = new TaskCompletionSource<bool>();
+            var removed = new TaskCompletionSource<bool>();
             lock (locker)
             {
                 if (!popupStack.Contains(page))
                     throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
                 // A removal asked for while the page is already being removed (from its own
                 // OnDisappearing, say) joins that removal: it ends when the page is off the stack.
-                if (removing.TryGetValue(page, out var ongoing))
-                    return ongoing.Task;
-                removing.Add(page, done);
+                if (removing.TryGetValue(page, out var running))
+                    return running.Task;
+                removing.Add(page, removed);
             }
 
             Popping?.Invoke(this, new PopupNavigationEventArgs(page));
@@ -103,8 +103,8 @@ namespace Rg.Plugins.Popup.Services
                 removing.Remove(page);
             }
             Popped?.Invoke(this, new PopupNavigationEventArgs(page));
-            done.SetResult(true);
-            return done.Task;
+            removed.SetResult(true);
+            return removed.Task;
         }
     }
 }

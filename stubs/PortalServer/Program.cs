@@ -799,16 +799,15 @@ static class Api
 				.Select(f => FenceItem(u, f)).ToList());
 		});
 
-		// A radius makes a circle; otherwise the points make a triangle or a quadrilateral.
+		// The fence keeps the type the app sends: a circle with its radius, else its points.
 		IResult SaveFence(User u, Req r, Fence f)
 		{
 			var radius = string.IsNullOrWhiteSpace(r.Str("radius")) ? null : r.Str("radius");
 			var latLon = r.Str("latLon");
 			if (string.IsNullOrWhiteSpace(r.Str("fenceName")) || string.IsNullOrWhiteSpace(latLon))
 				return Fail(0, "A fence needs a name and its points.");
-			int points = latLon.Split(';', StringSplitOptions.RemoveEmptyEntries).Length;
 			f.FenceName = r.Str("fenceName");
-			f.FenceType = radius != null ? "Circle" : points == 3 ? "Triangle" : points == 4 ? "Quadrilateral" : r.Str("fenceType");
+			f.FenceType = r.Str("fenceType");
 			f.FenceStatus = r.Str("fenceStatus") ?? "0";
 			f.InRule = r.Str("inRule") ?? "0";
 			f.OutRule = r.Str("outRule") ?? "0";
@@ -830,11 +829,8 @@ static class Api
 
 		On("POST", "/Fence/CreateFence", (u, r, c) => CreateFence(u, r));
 
-		// The create page's "Confirm save" sends an update without an id: that saves a new fence.
 		On("POST", "/Fence/UpdateFence", (u, r, c) =>
 		{
-			if (string.IsNullOrEmpty(r.Str("fenceID")))
-				return CreateFence(u, r);
 			var fence = Fences(u).FirstOrDefault(f => f.FenceID == r.Str("fenceID"));
 			return fence == null ? Fail(0, "Fence " + r.Str("fenceID") + " was not found.") : SaveFence(u, r, fence);
 		});
@@ -857,7 +853,8 @@ static class Api
 			var machines = r.List("serialNumbers").Select(store.BySerial).ToList();
 			if (machines.Any(e => e == null || !store.Visible(u, e)))
 				return Fail(0, "Every serial number must be one of your machines.");
-			fence.SerialNumbers = machines.Select(e => e.SerialNumber).Distinct().ToList();
+			// The sent machines join the fence's own.
+			fence.SerialNumbers = fence.SerialNumbers.Concat(machines.Select(e => e.SerialNumber)).Distinct().ToList();
 			return Ok(true);
 		});
 

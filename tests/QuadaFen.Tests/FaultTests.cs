@@ -48,6 +48,24 @@ namespace QuadaFen.Tests
             }
         }
 
+        /// <summary>The filter's sort by grade reaches the portal (a newer low fault goes last); Reset clears the filter.</summary>
+        [Fact]
+        public void SingleMachineFaultListSortedByGradeAndFilterReset()
+        {
+            using (var phone = new Phone())
+            {
+                lock (phone.Store)
+                    phone.Store.Faults.Add(new PortalServer.Fault { SerialNumber = "MGA00101", At = PortalServer.Store.Now().AddHours(-1), Grade = "低", Code = "SPN 97 FMI 3", Description = "Water in fuel" });
+                var screens = phone.Run(Phone.FirstStart().Concat(new[] { "tap Fault List", "tap toolbar_filter0",
+                    "pick StartDate " + DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd"), "pick SortByPicker 1", "tap Commit", "tap toolbar_filter1", "tap Reset" }).ToArray());
+                var list = screens.After("tap Commit");
+                Assert.Contains("0: MGA00101 | 高", list);
+                Assert.Contains("1: MGA00101 | 中", list);
+                Assert.Contains("2: MGA00101 | 低", list);
+                Assert.Contains("Picker SortByPicker: (Sort By)", screens.After("tap Reset"));
+            }
+        }
+
         [Fact]
         public void StartDateOlderThanThirtyDaysIsRefusedAndReset()
         {

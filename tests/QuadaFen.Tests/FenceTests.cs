@@ -61,6 +61,19 @@ namespace QuadaFen.Tests
         }
 
         [Fact]
+        public void CreateQuadrilateralFenceSavesItsType()
+        {
+            using (var phone = new Phone())
+            {
+                var screens = phone.Run(ToFences("tap toolbar_plus", "type FenceNameEntry Quad yard", "tap EnterAlert", "tap Rectangle", "tap Next",
+                    "web latlon=31.20,121.40;31.20,121.41;31.19,121.41;31.19,121.40", "tap NextBtn", "tap Confirm Save"));
+                Assert.Contains("ecservice/#/fenceCreateSquare", screens.After("tap Next"));
+                Assert.Contains("Label FenceType: Rectangle", screens.After("tap NextBtn"));
+                Assert.Equal("Quadrilateral", FenceNamed(phone, "Quad yard").FenceType);
+            }
+        }
+
+        [Fact]
         public void FenceDetailEditAddEquipmentAndDelete()
         {
             using (var phone = new Phone())
@@ -70,11 +83,12 @@ namespace QuadaFen.Tests
                     "tap Next", "tap Confirm Save", "tap ButtonLeft",
                     "item FenceListView 2 Fence Status:", "tap Add Equipment", "item FenceAddEquipmentListView 0", "item FenceAddEquipmentListView 2", "tap CompleteBtn"));
                 Assert.Contains("WebView CurrentWebView: https://www.portal.example/ecservice/#/fenceMap?query=%7b%22fenceID%22%3a%223%22%7d", screens.After("item FenceListView 2 Fence Status:"));
+                Assert.Contains("Label FenceType: Rectangle", screens.After("tap Next"));
                 Assert.Contains("Label AlertRules: Enter Alert, Warring", screens.After("tap Next"));
                 Assert.Contains("2: 3 - | Pudong depot | Fence Status: | On", screens.After("tap ButtonLeft"));
                 Assert.Contains("2: 3 - | Pudong depot | Fence Status: | On | Number of Equipments: | 2", screens.After("tap CompleteBtn"));
                 var fence = FenceNamed(phone, "Pudong depot");
-                Assert.Equal(("3", "1", "1", "1"), (fence.FenceID, fence.FenceStatus, fence.InRule, fence.OutRule));
+                Assert.Equal(("3", "Quadrilateral", "1", "1", "1"), (fence.FenceID, fence.FenceType, fence.FenceStatus, fence.InRule, fence.OutRule));
                 Assert.Equal("31.2400,121.5200;31.2400,121.5350;31.2300,121.5350;31.2300,121.5200", fence.LatLon);
                 Assert.Equal(new[] { "MGA00101", "MGB00201" }, fence.SerialNumbers);
 

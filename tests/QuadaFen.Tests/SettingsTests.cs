@@ -73,10 +73,12 @@ namespace QuadaFen.Tests
         {
             using (var phone = new Phone())
             {
-                var screens = phone.Run(FirstStartToSettings(new[] { "tap About", "tap BeianHyperlink" }
+                var screens = phone.Run(FirstStartToSettings(new[] { "tap About", "tap BeianHyperlink", "tap Asia Pacific", "tap Learn more" }
                     .Concat(Enumerable.Repeat("tap global_semlogo", 7)).ToArray()));
                 Assert.Contains("Label label_version: 4.0.0", screens.After("tap About"));
                 Assert.Contains("[phone] Launcher.OpenAsync https://beian.miit.gov.cn", screens.After("tap BeianHyperlink"));
+                Assert.Contains("[phone] Launcher.OpenAsync https://www.vendor.example/asia-pacific", screens.After("tap Asia Pacific"));
+                Assert.Contains("[phone] Launcher.OpenAsync https://www.vendor.example/", screens.After("tap Learn more"));
                 Assert.Contains("-- dialog: Debug", screens.Last);
                 Assert.Contains("[1 Second Show PIN]", screens.Last);
             }

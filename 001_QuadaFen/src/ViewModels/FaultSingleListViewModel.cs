@@ -304,10 +304,12 @@ namespace QuadaFen.ViewModels
             // an unmatched label leaves the sort empty.
             switch (faultFilterViewModel.SelectedSortBy)
             {
+                case "Time":
                 case "Sort By Time":
                 case "时间排序":
                     sortingVal = "Sort by Time";
                     break;
+                case "Grade":
                 case "等级排序":
                 case "Sort By Grade":
                     sortingVal = "Sort by Grade";

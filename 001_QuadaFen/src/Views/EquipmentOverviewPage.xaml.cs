@@ -151,7 +151,10 @@ namespace QuadaFen.Views
                 if (Shell.Current.Navigation.NavigationStack.Count > 2 && !this.listTapped)
                 {
 
+                    // The page's own pop is not asked here again; the shell's pop is cancelled.
+                    AppShell.PageClosing = null;
                     await Shell.Current.Navigation.PopAsync();
+                    handle = true;
                 }
             }
 

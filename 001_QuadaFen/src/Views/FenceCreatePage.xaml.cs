@@ -92,6 +92,8 @@ namespace QuadaFen.Views
 				return;
 			}
 
+			// A new fence is drawn on the map, so the save creates it.
+			_viewModel.MapModified = true;
 			await Navigation.PushAsync(new FenceCreateMapPage(_viewModel));
 		}
 
@@ -104,8 +106,8 @@ namespace QuadaFen.Views
 			{
 				var radioButton = (RadioButton)sender;
 				// The fence type is the localized button text, so the stored value depends on the
-				// app language.
-				_viewModel.FenceType = radioButton.Content.ToString();
+				// app language; the quadrilateral's English text ("Rectangle") is no type name.
+				_viewModel.FenceType = radioButton == QuadrilateralRadioButton ? "Quadrilateral" : radioButton.Content.ToString();
 
 				Logger.o.Info("FenceCreatePage.OnRadioButtonCheckedChanged: " + radioButton.Content.ToString());
 			}

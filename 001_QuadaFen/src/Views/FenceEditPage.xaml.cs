@@ -179,8 +179,8 @@ namespace QuadaFen.Views
                 var radioButton = (RadioButton)sender;
 
                 // FenceType takes the button's displayed Content text, so it holds the resource
-                // string for the shape.
-                _viewModel.FenceType = radioButton.Content.ToString();
+                // string for the shape; the quadrilateral's English text ("Rectangle") is no type name.
+                _viewModel.FenceType = radioButton == QuadrilateralRadioButton ? "Quadrilateral" : radioButton.Content.ToString();
                 Logger.o.Info("FenceCreatePage.OnRadioButtonCheckedChanged: " + radioButton.Content.ToString());
             }
         }

@@ -185,6 +185,7 @@ static class Pages
 				if (string.IsNullOrWhiteSpace(form["text"]))
 					return Html("Feedback", "<p class=\"error\">" + H(ticket.Value.User.T("请填写内容。", "Please write your feedback.")) + "</p>");
 				store.FeedbackReceived.Add(new Feedback { User = ticket.Value.User.UserLoginName, FunctionCode = ticket.Value.FunctionCode, Text = form["text"], At = Store.Now() });
+				Console.WriteLine($"[feedback] {ticket.Value.User.UserLoginName} {ticket.Value.FunctionCode}: {form["text"].ToString().ReplaceLineEndings(" ")}");
 				return Html("Feedback", "<p>" + H(ticket.Value.User.T("感谢您的反馈。", "Thank you for your feedback.")) + "</p>");
 			}
 		});

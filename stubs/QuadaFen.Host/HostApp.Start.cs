@@ -85,6 +85,9 @@ namespace QuadaFen.Host
         /// <summary>MainActivity.OnCreate and LoadApplication, on the main thread.</summary>
         void StartApp()
         {
+            // Android's LocalApplicationData is the app's files folder: the logs and the debug
+            // menu's "Share Logs" zip go there, under QUADAFEN_DATA.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Xamarin.Essentials.FileSystem.AppDataDirectory);
             var nlogConfig = Path.Combine(AppContext.BaseDirectory, "assets", "NLog.config");
             if (File.Exists(nlogConfig))
                 new LogService().Initialize(nlogConfig);

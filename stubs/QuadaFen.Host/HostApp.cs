@@ -308,6 +308,9 @@ namespace QuadaFen.Host
                 case "web":
                     WebSubmit(rest);
                     break;
+                case "outside":
+                    TapOutside();
+                    break;
                 default:
                     if (!DoAppCommand(command, rest))
                         throw new ArgumentException("unknown command " + command);
@@ -350,6 +353,9 @@ namespace QuadaFen.Host
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
                     return;
+                case RadioButton radio:
+                    radio.IsChecked = true;
+                    return;
                 case SearchBar searchBar:
                     // The keyboard's search key.
                     ((ISearchBarController)searchBar).OnSearchButtonPressed();
@@ -359,15 +365,10 @@ namespace QuadaFen.Host
                     ((IEntryController)entry).SendCompleted();
                     return;
             }
-            // A span with a gesture takes the tap; else the tapped view or the nearest one above it with one.
-            if (element is Label label && label.FormattedText != null)
-                foreach (var span in label.FormattedText.Spans)
-                    if (span.Text == nameOrText && span.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                    {
-                        foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>())
-                            tap.SendTapped(label);
-                        return;
-                    }
+            // A span with a gesture takes the tap; else the tapped view or the nearest one above it
+            // with one; else a link span on screen that shows the same text.
+            if (TapSpan(element as Label, nameOrText))
+                return;
             for (var e = element; e != null && !(e is Page); e = e.Parent)
                 if (e is View view && (Over(view) ?? view) is View touched && touched.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 {
@@ -375,7 +376,20 @@ namespace QuadaFen.Host
                         tap.SendTapped(touched);
                     return;
                 }
+            if (TapSpan(Screen.LinkLabel(nameOrText), nameOrText))
+                return;
             throw new ArgumentException($"'{nameOrText}' does not react to a tap");
+        }
+
+        /// <summary>Taps the label's span that shows text, if it has a tap gesture.</summary>
+        static bool TapSpan(Label label, string text)
+        {
+            var span = label?.FormattedText?.Spans.FirstOrDefault(s => s.Text == text && s.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            if (span == null)
+                return false;
+            foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(label);
+            return true;
         }
 
         /// <summary>A view with a tap gesture laid over this one in the same grid cell (added after it, so drawn on top): it takes the touch.</summary>
@@ -394,6 +408,14 @@ namespace QuadaFen.Host
                     return over;
             }
             return null;
+        }
+
+        /// <summary>A tap on the dimmed background around the top popup: Rg.Plugins.Popup closes the popup if its CloseWhenBackgroundIsClicked allows it.</summary>
+        void TapOutside()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault() ?? throw new ArgumentException("no popup is open");
+            if (popup.CloseWhenBackgroundIsClicked)
+                Follow(PopupNavigation.Instance.RemovePageAsync(popup), "outside");
         }
 
         /// <summary>A finger pulls the content down: the RefreshView or pull-to-refresh list on screen (the named one, else the first) refreshes, as its renderer does.</summary>

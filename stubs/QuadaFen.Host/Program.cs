@@ -1,9 +1,10 @@
 // The host's command line: starts the phone with the app (HostApp.Start), then runs one command a
 // line from standard input (HostApp.Run) and prints what the screen shows after each:
 //   show                       print the screen again
-//   tap <x:Name or text>       a button, image button, toolbar item, tab, check box, switch, a view or
-//                              span with a tap gesture; on an entry or search bar: the keyboard's
-//                              enter/search key; on an open dialog: its button
+//   tap <x:Name or text>       a button, image button, toolbar item, tab, check box, switch, radio
+//                              button, a view or span with a tap gesture; on an entry or search bar:
+//                              the keyboard's enter/search key; on an open dialog: its button
+//   outside                    a tap on the dimmed background around the top popup
 //   type <x:Name> <text>       text into an entry, editor or search bar
 //   pick <x:Name> <index|date> a picker's item, or a date/time picker's value
 //   item <x:Name> <index> [<text>]  a row of a list (rows up to it appear first), on its part

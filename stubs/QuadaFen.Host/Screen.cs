@@ -158,7 +158,7 @@ namespace QuadaFen.Host
 
         /// <summary>
         /// The element on the topmost layer (a popup covers the page under it) with this x:Name,
-        /// else the one that shows this text, else the page's toolbar item with this text, else the
+        /// else the one that shows this text (or a span of it), else the page's toolbar item with this text, else the
         /// first view of this kind that has no x:Name (e.g. "Switch", "Entry").
         /// </summary>
         public static Element Find(string nameOrText)
@@ -169,9 +169,18 @@ namespace QuadaFen.Host
             var shown = Shown().Where(s => s.Layer == top).ToList();
             return shown.FirstOrDefault(s => s.Name == nameOrText).Element
                 ?? shown.FirstOrDefault(s => ShownText(s.Element) == nameOrText).Element
+                ?? LinkLabel(nameOrText)
                 ?? (Element)ToolbarItems(top).FirstOrDefault(t => ToolbarText(t) == nameOrText)
                 ?? shown.FirstOrDefault(s => s.Name == null && s.Element.GetType().Name == nameOrText).Element
                 ?? Nth(shown.Select(s => s.Element), nameOrText);
+        }
+
+        /// <summary>The label on the topmost layer with a span that shows this text and reacts to a tap.</summary>
+        public static Label LinkLabel(string text)
+        {
+            var top = Layers().LastOrDefault();
+            return Shown().Where(s => s.Layer == top).Select(s => s.Element).OfType<Label>()
+                .FirstOrDefault(label => label.FormattedText?.Spans.Any(span => span.Text == text && span.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) == true);
         }
 
         /// <summary>"Entry#2": the second Entry (of that type or one derived from it) on the layer, in printed order.</summary>
@@ -202,6 +211,7 @@ namespace QuadaFen.Host
             {
                 case Label label: return LabelText(label);
                 case Button button: return button.Text;
+                case RadioButton radio: return radio.Content?.ToString();
                 case ImageButton imageButton: return Source(imageButton.Source);
                 case Image image: return Source(image.Source);
                 case Span span: return span.Text;
@@ -352,6 +362,8 @@ namespace QuadaFen.Host
                         return $"CheckBox{Name(checkBox)}: {(checkBox.IsChecked ? "[x]" : "[ ]")}";
                     case Switch toggle:
                         return $"Switch{Name(toggle)}: {(toggle.IsToggled ? "on" : "off")}";
+                    case RadioButton radio:
+                        return $"RadioButton{Name(radio)}: {(radio.IsChecked ? "(o)" : "( )")} {radio.Content}";
                     case Picker picker:
                         return $"Picker{Name(picker)}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(" + picker.Title + ")")}";
                     case DatePicker datePicker:

@@ -92,6 +92,10 @@ namespace QuadaFen.Host
             readonly WebView view;
             readonly List<string> history = new List<string>();
             int current = -1;
+            // Loads begun so far; a page's refresh is skipped once another load has begun.
+            int loads;
+            // Set while the browser itself sets the view's Source, which is then not loaded again.
+            bool ignoreSourceChanges;
 
             internal Browser(WebViewStandIn owner, WebView view)
             {
@@ -111,7 +115,7 @@ namespace QuadaFen.Host
             {
                 view.PropertyChanged += (s, e) =>
                 {
-                    if (e.PropertyName == WebView.SourceProperty.PropertyName)
+                    if (e.PropertyName == WebView.SourceProperty.PropertyName && !ignoreSourceChanges)
                         view.Source?.Load(this);
                 };
                 // The phone's WebView answers later, on the main thread.
@@ -147,6 +151,7 @@ namespace QuadaFen.Host
 
             public void LoadHtml(string html, string baseUrl)
             {
+                loads++;
                 Html = html;
                 Url = baseUrl;
                 if (baseUrl != null)
@@ -161,6 +166,7 @@ namespace QuadaFen.Host
             {
                 if (SendNavigating(url, navigationEvent))
                     return;
+                loads++;
                 var result = WebNavigationResult.Success;
                 string html = null;
                 try
@@ -219,21 +225,27 @@ namespace QuadaFen.Host
                     Controller.CanGoForward = current < history.Count - 1;
                     owner.PageLoaded?.Invoke(view, url);
                 }
-                Controller.SendNavigated(new WebNavigatedEventArgs(navigationEvent, new UrlWebViewSource { Url = url }, url, result));
+                // As Android's web view client when a page finishes: the view's Source becomes the
+                // address loaded, without loading it again.
+                ignoreSourceChanges = true;
+                ((IElementController)view).SetValueFromRenderer(WebView.SourceProperty, new UrlWebViewSource { Url = url });
+                ignoreSourceChanges = false;
+                Controller.SendNavigated(new WebNavigatedEventArgs(navigationEvent, view.Source, url, result));
                 if (result == WebNavigationResult.Success)
                     FollowRefresh(url, html);
             }
 
-            /// <summary>A page's &lt;meta http-equiv="refresh" content="N; url=…"&gt;: the browser goes there after N seconds.</summary>
+            /// <summary>A page's &lt;meta http-equiv="refresh" content="N; url=…"&gt;: the browser goes there after N seconds, unless another load has begun.</summary>
             void FollowRefresh(string url, string html)
             {
                 var refresh = Regex.Match(html ?? "", @"<meta\s+http-equiv\s*=\s*[""']?refresh[""']?\s+content\s*=\s*[""']?\s*(\d+)\s*;\s*url\s*=\s*([^""'>\s]+)", RegexOptions.IgnoreCase);
                 if (!refresh.Success)
                     return;
                 var target = new Uri(new Uri(url), WebUtility.HtmlDecode(refresh.Groups[2].Value)).ToString();
+                var load = loads;
                 Device.StartTimer(TimeSpan.FromSeconds(int.Parse(refresh.Groups[1].Value)), () =>
                 {
-                    if (Url == url)
+                    if (Url == url && loads == load)
                         _ = Navigate(target, HttpMethod.Get, null, WebNavigationEvent.NewPage);
                     return false;
                 });

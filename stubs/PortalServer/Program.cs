@@ -635,8 +635,7 @@ static class Api
 			});
 		});
 
-		// A new request waits for review ("30"). The model travels in "dealerCode" (the app's DTO
-		// names it so); the type may come as code or as its shown name.
+		// A new request waits for review ("30"). The type may come as code or as its shown name.
 		On("POST", "/BindRequest/CreateBindRequest", (u, r, c) =>
 		{
 			var e = store.BySerial(r.Str("serialNumber"));
@@ -655,7 +654,7 @@ static class Api
 				Id = store.BindRequests.Count == 0 ? 1 : store.BindRequests.Max(b => b.Id) + 1,
 				SerialNumber = e.SerialNumber,
 				DealerCode = dealer,
-				Model = string.IsNullOrEmpty(r.Str("dealerCode")) ? e.Model : r.Str("dealerCode"),
+				Model = r.Str("model"),
 				EquipmentType = store.Categories.FirstOrDefault(x => x.Value == type || x.En == type || x.Cn == type)?.Value ?? store.Model(e.Model)?.Type,
 				NameNote = r.Str("nameNote"),
 				OrderType = r.Str("orderType"),

@@ -39,6 +39,7 @@ namespace QuadaFen.Tests
                 {
                     var request = phone.Store.BindRequests.Single(b => b.SerialNumber == "TTA00503");
                     Assert.Equal("D002", request.DealerCode);
+                    Assert.Equal("TT60", request.Model);
                     Assert.Equal("MINE", request.IndustryCode);
                     Assert.Equal(Phone.Dealer, request.Applicant);
                     Assert.Equal("30", request.Status);

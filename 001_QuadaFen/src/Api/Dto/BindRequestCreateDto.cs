@@ -27,7 +27,7 @@ namespace QuadaFen.Api.Dto
         /// <summary>
         /// 机型
         /// </summary>
-        [DataMember(Name = "dealerCode", EmitDefaultValue = false)]
+        [DataMember(Name = "model", EmitDefaultValue = false)]
         public string Model { get; set; }
 
         /// <summary>

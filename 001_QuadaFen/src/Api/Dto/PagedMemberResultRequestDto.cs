@@ -7,6 +7,7 @@ namespace QuadaFen.Api.Dto
     /// <summary>
     /// Paged member result request dto.
     /// </summary>
+	[DataContract]
 	public class PagedMemberResultRequestDto
     {
         /// <summary>

@@ -118,7 +118,8 @@ namespace QuadaFen
                     if (args.CanCancel)
                     {
                         // Shell cannot wait for the answer, so the pop is cancelled first and, if
-                        // the page allows it, redone below with GoToAsync("..").
+                        // the page allows it, redone below as the same kind of pop; a single step back
+                        // to the root goes through GoToAsync(".."), which keeps the root's query.
                         args.Cancel();
                         var tcs = new TaskCompletionSource<bool>();
                         // The handler must complete tcs; until it does, this method stays
@@ -134,7 +135,10 @@ namespace QuadaFen
                             PageClosing = null;
                             try
                             {
-                                await GoToAsync("..");
+                                if (args.Source == ShellNavigationSource.PopToRoot && Navigation.NavigationStack.Count > 2)
+                                    await Navigation.PopToRootAsync();
+                                else
+                                    await GoToAsync("..");
                             }
                             catch (Exception e)
                             {

@@ -57,6 +57,10 @@ namespace QuadaFen.Tests
                 Assert.Equal(Phone.Dealer, fence.Owner);
                 Assert.Equal(("Circle", "31.30,120.60", "500"), (fence.FenceType, fence.LatLon, fence.Radius));
                 Assert.Equal(("1", "0", "0"), (fence.InRule, fence.OutRule, fence.FenceStatus));
+
+                // The tab tapped on the create page goes back to the tab's first page.
+                screens = phone.Run(Phone.EnterPin().Concat(new[] { "tap Equipment", "tap Fence", "tap toolbar_plus", "tap Equipment" }).ToArray());
+                Assert.Contains("== EquipmentManagementPage", screens.Last);
             }
         }
 

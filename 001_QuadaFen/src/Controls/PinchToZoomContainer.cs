@@ -13,7 +13,7 @@ namespace QuadaFen.Controls
     /// </summary>
     public class PinchToZoomContainer : ContentView
     {
-        double _startScale, _currentScale;
+        double _startScale, _currentScale = 1;
         // Track last point to use it for proper panning
         double _startX, _startY;
         // Track how much we moved last time The delta, used for clampingPan so we don't scroll beyond our viewport
@@ -293,8 +293,8 @@ namespace QuadaFen.Controls
             _currentScale = Math.Max(MinScale, _currentScale);
             _currentScale = Math.Min(MaxScale, _currentScale);
 
-            var currentX = Content.X.Clamp(-Content.Width * (_currentScale - 1) / 2, 0);
-            var currentY = Content.Y.Clamp(-Content.Height * (_currentScale - 1) / 2, 0);
+            var currentX = Content.TranslationX.Clamp(-Content.Width * (_currentScale - 1), 0);
+            var currentY = Content.TranslationY.Clamp(-Content.Height * (_currentScale - 1), 0);
 
             if (scale != _currentScale)
             {
@@ -304,6 +304,8 @@ namespace QuadaFen.Controls
                     {
                         Content.TranslationX = currentX;
                         Content.TranslationY = currentY;
+                        _xOffset = currentX;
+                        _yOffset = currentY;
 
                         // Apply scale factor
                         Content.Scale = _currentScale;

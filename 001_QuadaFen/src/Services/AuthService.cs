@@ -501,11 +501,14 @@ namespace QuadaFen.Services
                 return false;
             }
 
-            // A deactivated account forces a new sign-in and waits for it, then continues
-            // comparing fields against the profile, which may by then have been reset.
+            // A deactivated account forces a new sign-in and waits for it; the fields are only
+            // compared further when the same user signed in again.
             if ("DeActive".Equals(userDealer.Status))
             {
-                await I.LogoutKeepUser("//IndexPage", false);
+                if (!await I.LogoutKeepUser("//IndexPage", false))
+                {
+                    return false;
+                }
             }
 
             // This is the live profile object, so changes show up in memory immediately and are

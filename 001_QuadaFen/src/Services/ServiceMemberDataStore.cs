@@ -53,9 +53,9 @@ namespace QuadaFen.Services
 
         public async Task<ServiceMember> GetItemAsync(string id)
         {
-            // Reads the cache without the semaphore and throws if GetItemsAsync has not filled it
+            // Reads the cache without the semaphore and returns null if GetItemsAsync has not filled it
             // yet.
-            return await Task.FromResult(serviceMemberItems.FirstOrDefault(s => s.CWSID == id));
+            return await Task.FromResult(serviceMemberItems?.FirstOrDefault(s => s.CWSID == id));
 
         }
 

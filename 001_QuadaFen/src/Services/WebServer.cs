@@ -98,10 +98,17 @@ namespace QuadaFen.Services
                     httpResponse.StatusCode = (Int32)HttpStatusCode.NotFound;
                 }
 
-                using (Stream output = httpResponse.OutputStream)
+                try
                 {
-                    output.Write(SendMsg, 0, SendMsg.Length);
-                    output.Close();
+                    using (Stream output = httpResponse.OutputStream)
+                    {
+                        output.Write(SendMsg, 0, SendMsg.Length);
+                        output.Close();
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    Util.Logger.o.Error(e);
                 }
 
                 SendMsg = null;

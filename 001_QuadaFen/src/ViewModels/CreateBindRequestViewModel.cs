@@ -239,6 +239,7 @@ namespace QuadaFen.ViewModels
             catch (Exception ex)
             {
                 Logger.o.Error(ex);
+                return false;
             }
             finally
             {
@@ -246,7 +247,7 @@ namespace QuadaFen.ViewModels
                 runningSemaphore.Release();
             }
 
-            // Also reached after a caught exception, so true does not mean the lookup succeeded.
+            // Reached only when the lookup and the dealer list fetch completed.
             return true;
         }
 

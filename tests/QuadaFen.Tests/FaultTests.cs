@@ -37,7 +37,8 @@ namespace QuadaFen.Tests
             using (var phone = new Phone())
             {
                 var screens = phone.Run(Phone.FirstStart().Concat(new[] { "tap Fault List", "tap toolbar_filter0",
-                    "pick StartDate " + DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd"), "tap Commit" }).ToArray());
+                    "pick StartDate " + DateTime.Today.AddDays(-10).ToString("yyyy-MM-dd"), "tap Commit",
+                    "tap toolbar_filter1", "type faultCode XYZ", "tap Confirm" }).ToArray());
                 Assert.Contains("== SingleFaultListPage:  MGA00101 Fault List", screens.After("tap Fault List"));
                 Assert.DoesNotContain("List SingleFaultListView", screens.After("tap Fault List"));
                 var list = screens.After("tap Commit");
@@ -45,6 +46,8 @@ namespace QuadaFen.Tests
                 Assert.Contains("SPN 110 FMI 0 | Fault Description:: | Engine coolant temperature high", list);
                 Assert.Contains("1: MGA00101 | 中", list);
                 Assert.DoesNotContain("2: MGA00101", list);
+                // A filter that finds nothing after one that found some shows the empty tip.
+                Assert.Contains("Label: No machine information obtained.", screens.Last);
             }
         }
 

@@ -357,8 +357,8 @@ namespace QuadaFen.ViewModels
                     sortingVal, faultGradeVal, faultFilterViewModel.FaultCode, faultFilterViewModel.StartDate,
                     faultFilterViewModel.EndDate);
 
-            // Count is only updated when the page has data, so an empty result keeps the previous
-            // total.
+            // Count is updated when the page has data; an empty first page resets it to zero, while
+            // an empty next page keeps the previous total.
             if (faultListDto.Data != null && faultListDto.Amount > 0)
             {
                 int index = 0;
@@ -381,6 +381,10 @@ namespace QuadaFen.ViewModels
                 }
 
                 Count = faultListDto.Amount;
+            }
+            else if (!isNextPage)
+            {
+                Count = 0;
             }
 
             // An empty list is never reported as fully loaded.

@@ -452,7 +452,7 @@ namespace QuadaFen.ViewModels
                     // Each pass removes the page second from the top, and ".." then pops the top
                     // page. With a stack of 5 and pagesToRemove 2, two pages go below the top and
                     // the pop leaves 2.
-                    if (navigationStack.Count > pagesToRemove)
+                    if (navigationStack.Count > pagesToRemove + 1)
                     {
                         for (int i = 0; i < pagesToRemove; i++)
                         {

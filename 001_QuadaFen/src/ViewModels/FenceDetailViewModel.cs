@@ -607,12 +607,13 @@ namespace QuadaFen.ViewModels
                 }
 
                 //EquipmentConfiguration
+                EquipmentConfigurationList.Clear();
                 if (item.EquipmentConfigurations != null)
                 {
                     if (item.EquipmentConfigurations.Count != 0)
                     {
-                        // The list is never cleared before this loop, so a reload (for example
-                        // after a "RefreshList" message) adds duplicate entries. The same applies
+                        // The list is cleared before this block, so a reload (for example after a
+                        // "RefreshList" message) does not add duplicate entries. The same applies
                         // to NationList and IndustryList below.
                         foreach (EquipmentConfiguration item2 in item.EquipmentConfigurations)
                         {
@@ -636,6 +637,7 @@ namespace QuadaFen.ViewModels
                 }
                 //Nation
                 IEnumerable<Nation> nationList = await equipmentDataStore.GetNationList(0);
+                NationList.Clear();
                 // Nations are copied into new objects. SelectedNation must point at the copy
                 // placed in NationList so a picker bound to that list can show it as selected.
                 foreach (Nation item3 in nationList)
@@ -654,6 +656,7 @@ namespace QuadaFen.ViewModels
 
                 //Industry
                 IEnumerable<Industry> industryList = await equipmentDataStore.GetIndustryList();
+                IndustryList.Clear();
                 foreach (Industry item4 in industryList)
                 {
                     Industry newItem = new Industry();

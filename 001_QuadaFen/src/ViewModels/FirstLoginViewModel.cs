@@ -8,6 +8,7 @@ using QuadaFen.Util;
 using QuadaFen.Views;
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -359,9 +360,8 @@ namespace QuadaFen.ViewModels
                 itemresult.Id = item.Id;
                 itemresult.ProvinceName = item.ProvinceName;
 
-                // A row whose ID equals the currently stored province ID is skipped, so an entry
-                // already shown from the profile is not added twice.
-                if (Province != item.Id)
+                // A row whose ID is already in the list is skipped, so no entry is added twice.
+                if (!ProvinceList.Any(p => p.Id == item.Id))
                 {
                     ProvinceList.Add(itemresult);
                 }
@@ -377,6 +377,12 @@ namespace QuadaFen.ViewModels
         public async Task ExecuteLoadCity(string provinceId)
         {
             CityList.Clear();
+            if (Province != provinceId)
+            {
+                City = null;
+                District = null;
+                isHaveCounties = false;
+            }
             Province = provinceId;
             // isHaveCity is reset before loading and set again only when the server returns
             // cities; the commit step uses it to decide whether City is required.
@@ -390,7 +396,7 @@ namespace QuadaFen.ViewModels
                 itemresult.Id = item.Id;
                 itemresult.CityName = item.CityName;
 
-                if (City != item.Id)
+                if (!CityList.Any(c => c.Id == item.Id))
                 {
                     CityList.Add(itemresult);
                 }
@@ -423,7 +429,7 @@ namespace QuadaFen.ViewModels
                 itemresult.Id = item.Id;
                 itemresult.CountiesName = item.CountiesName;
 
-                if (District != item.Id)
+                if (!CountiesList.Any(c => c.Id == item.Id))
                 {
                     CountiesList.Add(itemresult);
                 }

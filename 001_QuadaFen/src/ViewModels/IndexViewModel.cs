@@ -520,6 +520,10 @@ namespace QuadaFen.ViewModels
                         {
                             TopBarTitle = topBarNoticeText;
                         }
+                        else
+                        {
+                            IsTopBarVisible = false;
+                        }
                     }
                     else
                     {

@@ -23,6 +23,7 @@ namespace QuadaFen.Tests
                 screens = phone.Run(Phone.EnterPin().Concat(new[] { "tap Setting", "show", "tap Phone Number",
                     "type PhoneEntry 13912345678", "type CodeEntry " + code, "tap CommitButton", "tap Close", "back" }).ToArray());
                 Assert.Contains("Label MessageLabel: Changed Successfully!", screens.After("tap CommitButton"));
+                Assert.DoesNotContain("[crash]", screens.After("tap Close"));
                 Assert.Contains("Label: 139****5678", screens.After("back"));
                 lock (phone.Store)
                     Assert.Equal("13912345678", phone.Store.UserByLogin(Phone.Dealer).Mobile);

@@ -86,6 +86,7 @@ namespace QuadaFen.ViewModels
             }
             else
             {
+                IsCodeBtnEnable = true;
                 await PopupAlert.Display(AppResources.Warning, AppResources.CodeSendFailed, AppResources.Return);
             }
         }
@@ -131,8 +132,11 @@ namespace QuadaFen.ViewModels
         }
         public override Task UnloadAsync()
         {
-            this.countDown.Ticked -= OnCountdownTicked;
-            this.countDown.Completed -= OnCountdownCompleted;
+            if (this.countDown != null)
+            {
+                this.countDown.Ticked -= OnCountdownTicked;
+                this.countDown.Completed -= OnCountdownCompleted;
+            }
 
             return base.UnloadAsync();
         }

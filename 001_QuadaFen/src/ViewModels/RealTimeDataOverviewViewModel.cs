@@ -159,9 +159,11 @@ namespace QuadaFen.ViewModels
         {
             Logger.o.Info("RealTimeDataOverviewViewModel.ReloadData");
 
-            // The refresh popup is closed only after the request finishes; an exception before the
-            // final line leaves it open.
+            // The refresh popup is closed once the request finishes, whether or not it
+            // succeeds.
             await PopupRefreshing.DisplayAsync();
+            try
+            {
 
             List<string> ModalList = new List<string>();
             if (equipmentFilterViewModel.MachineModelName != null && equipmentFilterViewModel.MachineModelName.Length > 0)
@@ -242,7 +244,11 @@ namespace QuadaFen.ViewModels
             DataTime = rs.DataTime;
 
 
-            await PopupRefreshing.Close();
+            }
+            finally
+            {
+                await PopupRefreshing.Close();
+            }
 
             
         }

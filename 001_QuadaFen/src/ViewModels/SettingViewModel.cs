@@ -211,13 +211,17 @@ namespace QuadaFen.ViewModels
                 {
                     await AuthService.I.Logout();
                 }
+                else
+                {
+                    return;
+                }
             }
             else
             {
                 await AuthService.I.Logout();
             }
 
-            // Cookies are cleared even when the user cancels the logout dialog.
+            // Cookies are cleared only after the user has logged out.
             DependencyService.Get<IHybridCookieSaver>().ClearHttpCookies();
 
         }

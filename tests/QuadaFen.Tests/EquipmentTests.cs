@@ -69,11 +69,13 @@ namespace QuadaFen.Tests
         {
             using (var phone = new Phone())
             {
-                var screens = phone.Run(Commands(ToList, new[] { "tap Map", "tap toolbar_filter0", "tap MotorGraderLabel", "type totalhourmin 100", "tap Confirm" }));
+                var screens = phone.Run(Commands(ToList, new[] { "tap Map", "tap toolbar_filter0", "tap Grid#2", "item ListView#1 0", "tap Confirm",
+                    "tap MotorGraderLabel", "type totalhourmin 100", "tap Confirm" }));
 
                 Assert.Contains("WebView EquipmentOverviewPageWebView: https://www.portal.example/ecservice/#EquipmentOverview?query=", screens.After("tap Map"));
                 var query = System.Uri.UnescapeDataString(screens.Last);
                 Assert.Contains("\"machineTypeIdList\":[\"MG\"]", query);
+                Assert.Contains("\"machineModelIdList\":[\"MG120\"]", query);
                 Assert.Contains("\"totalHourMin\":\"100\"", query);
                 Assert.Contains("ToolbarItem: toolbar_filter1", screens.Last);
             }

@@ -129,6 +129,7 @@ namespace QuadaFen.Views
         protected override void OnDisappearing()
         {
             AppShell.PageClosing = null;
+            this.pageIsActive = false;
             IsBackGestureAllowed = false;
             base.OnDisappearing();
         }
@@ -401,10 +402,10 @@ namespace QuadaFen.Views
                         DependencyService.Get<IHybridCookieSaver>().SaveHttpCookies();
                         this.EquipmentOverviewPageWebView.SaveCookie();
                         //wait a while for webview to load the css.
-                        Thread.Sleep(2000);
+                        await Task.Delay(2000);
 
-                        // Loads the overview after the 2 s wait. Thread.Sleep blocks the calling
-                        // thread for the whole wait.
+                        // Loads the overview after the 2 s wait. The wait does not block the
+                        // calling thread.
                         this.EquipmentOverviewPageWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + "EquipmentOverview?query=" + searchString) };
 
                         Logger.o.Info("LoadingWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + this.EquipmentOverviewPageWebView + "?query=" + searchString));
@@ -523,9 +524,9 @@ namespace QuadaFen.Views
                 List<string> machineModelIdList;
                 // A comma-separated string such as "a,b" becomes ["a","b"]. Null or empty gives an
                 // empty list, which keeps the JSON field an array and never null.
-                if (this.filterViewModel.DealerId != null  && this.filterViewModel.DealerId.Length > 0)
+                if (this.filterViewModel.MachineModelId != null  && this.filterViewModel.MachineModelId.Length > 0)
                 {
-                    machineModelIdList = this.filterViewModel.DealerId.Split(',').ToList();
+                    machineModelIdList = this.filterViewModel.MachineModelId.Split(',').ToList();
                 }
                 else
                 {

@@ -134,7 +134,7 @@ namespace QuadaFen.Views
                 // ends this async void handler.
                 string format = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
 
-                if (filterViewModel.WarrantyStartDate != null)
+                if (!string.IsNullOrEmpty(filterViewModel.WarrantyStartDate))
                 {
                     // A parsed value is sent as date only, e.g. 2021-03-05 with its time part
                     // dropped.
@@ -142,7 +142,7 @@ namespace QuadaFen.Views
 
                 }
 
-                if (filterViewModel.WarrantyEndDate != null)
+                if (!string.IsNullOrEmpty(filterViewModel.WarrantyEndDate))
                 {
                     warrantyEndDate = DateTime.ParseExact(filterViewModel.WarrantyEndDate, format,null).ToString("yyyy-MM-dd");
 
@@ -186,7 +186,7 @@ namespace QuadaFen.Views
                     WarrantyStartDate = warrantyStartDate,
                     WarrantyEndDate = warrantyEndDate,
                     SelectLocationCodes = filterViewModel.LocationCode, 
-                    SelectLocationNames = filterViewModel.LocationCode,
+                    SelectLocationNames = filterViewModel.LocationName,
                 });
                 // searchString is assigned before the reload, so it already holds the new filters
                 // when ReloadData runs.

@@ -27,6 +27,8 @@ namespace QuadaFen.Views
         public bool requireNavi = false;
         public bool Init { get; set; }
         public bool InProgress { get; set; }
+        bool pageVisible;
+        bool timerActive;
 
 
 
@@ -96,12 +98,22 @@ namespace QuadaFen.Views
                 Logger.o.Info("LoadingWebView_Navigated: " + Utility.GetNewUrlv2(Config.BaseH5Url + "faultChart?query=" + searchString));
                 if (Device.RuntimePlatform == Device.Android)
                     FaultStatisticWebView.IsVisible = true;
+            }
 
-                // This 33 ms timer is started on each first appearance while Init is true and
-                // always returns true, so it keeps polling isSearching and requireNavi for the
-                // page's lifetime.
+            pageVisible = true;
+            if (!timerActive)
+            {
+                timerActive = true;
+                // This 33 ms timer polls isSearching and requireNavi while the page is shown and
+                // stops once the page has disappeared; it is started again on the next appearance.
                 Device.StartTimer(TimeSpan.FromMilliseconds(33), () =>
                 {
+                    if (!pageVisible)
+                    {
+                        timerActive = false;
+                        return false;
+                    }
+
                     // A search from FaultAlertPage first routes the web view to the search page,
                     // then sets requireNavi so the filtered chart URL is applied on a later step.
                     if (isSearching)
@@ -139,6 +151,7 @@ namespace QuadaFen.Views
             /* Detach page closing delegate */
             AppShell.PageClosing = null;
             IsBackGestureAllowed = false;
+            pageVisible = false;
             base.OnDisappearing();
         }
 
@@ -183,7 +196,7 @@ namespace QuadaFen.Views
 
             // Any URL containing "search" is redirected to the chart with the current filters, so
             // the search page is only a passing step.
-            if (e.Url.Contains("search"))
+            if (e.Url != null && e.Url.Contains("search"))
             {
                 SetSearchString();
                 Logger.o.Info("SearchString: " + searchString);

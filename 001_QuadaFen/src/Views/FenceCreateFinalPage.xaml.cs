@@ -75,9 +75,9 @@ namespace QuadaFen.Views
                     FenceType.Text = AppResources.Circle;
                     break;
             }
-            // This is the page's own PropertyChanged event, so the back gesture is re-evaluated
-            // from IsModified whenever a page property changes.
-            PropertyChanged += ViewModel_PropertyChanged;
+            // This is the view model's PropertyChanged event, so the back gesture is re-evaluated
+            // from IsModified whenever a view model property changes.
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 
         void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -200,7 +200,7 @@ namespace QuadaFen.Views
                         DependencyService.Get<IHybridCookieSaver>()
                                      .SaveHttpCookies();
                         FenceCreateMapWebView.SaveCookie();
-                        System.Threading.Thread.Sleep(2000);
+                        await Task.Delay(2000);
                         FenceCreateMapWebView.Source = new UrlWebViewSource() { Url = Utility.GetNewUrlv2(Config.BaseH5Url + "/" + PageURl) };
                         Logger.o.Info("FenceCreateMapWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + "/" + PageURl));
                     }

@@ -19,9 +19,9 @@ namespace QuadaFen.Views
 			InitializeComponent ();
 
 			this.BindingContext = _viewModel = new QuadaFen.ViewModels.FenceCreateViewModel();
-			// This is the page's own PropertyChanged, not the view model's, so IsModified is
-			// re-read only when a page property changes.
-			this.PropertyChanged += ViewModel_PropertyChanged;
+			// This is the view model's PropertyChanged, so IsModified is re-read whenever a
+			// view model property changes.
+			_viewModel.PropertyChanged += ViewModel_PropertyChanged;
 		}
 
 		void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

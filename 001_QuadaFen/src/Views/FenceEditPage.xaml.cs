@@ -19,7 +19,7 @@ namespace QuadaFen.Views
             InitializeComponent();
 
             BindingContext = _viewModel = viewModel;
-            PropertyChanged += ViewModel_PropertyChanged;
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
 
             // Status and alert rules are stored as "1" for on; any other value, including null,
             // shows the switch off.

@@ -303,9 +303,11 @@ namespace QuadaFen.Views
             if (Shell.Current.Navigation.NavigationStack.Count > indexViewMode.CurrentPageLevel)
                 return;
 
-            // Goes to the e-book page, as eBookGrid_Tapped does, and checks no role, unlike
-            // ServiceManualButton_Clicked.
-            await Shell.Current.GoToAsync(nameof(EBookPage));
+            // Opens the service manual page with the same role check as ServiceManualButton_Clicked.
+            if (Utility.HasServiceManualViewRole())
+                await Shell.Current.Navigation.PushAsync(new ServiceManualQueryPage("", ""));
+            else
+                await PopupAlert.Display("", AppResources.NoAccessServiceManual, AppResources.Return, true);
         }
 
         private void VersionUpdate_Tapped(object sender, EventArgs e)

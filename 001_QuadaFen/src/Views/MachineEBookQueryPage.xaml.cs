@@ -305,16 +305,15 @@ namespace QuadaFen.Views
 
                                 var action = await DisplayActionSheet(AppResources.DownloadOptions, AppResources.Cancel, null, options);
 
-                                // The selected item is compared with literal English and Chinese
-                                // text, so any other localized label for internal storage falls
-                                // through to the Type 0 download.
-                                if (action == "Internal Storage" || action == "内部存储")
+                                // The selected item is compared with the localized option labels;
+                                // Cancel or dismissing the sheet starts no download.
+                                if (action == AppResources.InternalStorage)
                                 {
                                     this._viewModel.Download.Type = 1;
 
                                     await this._viewModel.OnInternalStorageCommand();
                                 }
-                                else
+                                else if (action == AppResources.ExternalStorage)
                                 {
                                     this._viewModel.Download.Type = 0;
 

@@ -64,7 +64,7 @@ namespace QuadaFen.Views
                 Util.Utility.SetIsOfflineFlag(false);
                 NetworkNotice.IsVisible = false;
             }
-            MessagingCenter.Send<NetworkConnectivity>(this, "NetworkStateChanged");
+            MessagingCenter.Send<string>(nameof(NetworkConnectivity), "NetworkStateChanged");
 
 
         }

@@ -225,7 +225,7 @@ namespace QuadaFen.Views
                         PartsEBookQueryWebView.SaveCookie();
                         // Gives the saved cookies two seconds before the filter page is requested
                         // with them.
-                        Thread.Sleep(2000);
+                        await Task.Delay(2000);
                         PartsEBookQueryWebView.Source = new UrlWebViewSource
                         {
                             Url = Utility.GetNewUrl($"{Config.BaseH5Url}/parts/ebook/filter"),

@@ -146,7 +146,7 @@ namespace QuadaFen.Views
             // whose zoom needs resetting.
             if (PhotoCarousel.VisibleViews.Count > 0 && e.PreviousItem != null)
             {
-                (PhotoCarousel.VisibleViews.First(v => ((BindableObject)v).BindingContext.Equals(e.PreviousItem)) as PinchToZoomContainer)?.RestoreScaleValues();
+                (PhotoCarousel.VisibleViews.FirstOrDefault(v => ((BindableObject)v).BindingContext.Equals(e.PreviousItem)) as PinchToZoomContainer)?.RestoreScaleValues();
             }
         }
     }

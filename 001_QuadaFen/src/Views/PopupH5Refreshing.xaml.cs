@@ -45,12 +45,13 @@ namespace QuadaFen.Views
             var popup = new PopupH5Refreshing();
 
             // Pushes only onto an empty popup stack; if another popup is showing, this one is
-            // never shown and DisplayAsync waits until the popup is removed through Close or the
-            // back button.
+            // never shown and DisplayAsync returns true at once.
             if (!PopupNavigation.Instance.PopupStack.Any())
             {
                 await PopupNavigation.Instance.PushAsync(popup);
             }
+            else
+                return true;
             // Same condition as the constructor, negated: when no portal URL was loaded, no
             // navigation will close the popup, so the caller gets true at once.
             if (string.IsNullOrEmpty(QuadaFen.Services.AuthService.I.UserProfile.UserLoginName) || Device.RuntimePlatform != Device.Android ||

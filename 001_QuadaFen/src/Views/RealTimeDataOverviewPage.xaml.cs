@@ -171,6 +171,7 @@ namespace QuadaFen.Views
            // hidden.
            AppShell.PageClosing = null;
            IsBackGestureAllowed = false;
+           pageIsActive = false;
             base.OnDisappearing();
         }
 

@@ -18,6 +18,7 @@ namespace QuadaFen.Views
 
         public SearchNotificationDetailPage(string siteId, string searchKey)
         {
+            InitializeComponent();
             this._vm = new SearchNotificationDetailViewModel(siteId, searchKey);
             this.BindingContext = _vm;
 

@@ -15,6 +15,8 @@ namespace QuadaFen.Views
         /// </summary>
         public int CurrentPageLevel { get; set; }
 
+        private bool _navigated;
+
         public ServiceManualMediaIOSPlayerPage(string url)
         {
             Logger.o.Info("ServiceManualMediaIOSPlayerPage()");
@@ -27,13 +29,15 @@ namespace QuadaFen.Views
             base.OnAppearing();
             CurrentPageLevel = Shell.Current.Navigation.NavigationStack.Count;
             // The loading popup stays up until the web view raises Navigated, which closes it.
-            await PopupRefreshing.DisplayAsync();
+            if (!_navigated)
+                await PopupRefreshing.DisplayAsync();
         }
 
         private async void MediaPlayerWebView_Navigated(object sender, WebNavigatedEventArgs e)
         {
             // Navigated fires once per navigation, including failed loads, so the popup also
             // closes when loading fails.
+            _navigated = true;
             await PopupRefreshing.Close();
         }
     }

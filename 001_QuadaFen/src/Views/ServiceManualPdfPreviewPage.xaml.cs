@@ -74,14 +74,14 @@ namespace QuadaFen.Views
                     {
                         string[] buttons = new string[] { AppResources.InternalStorage, AppResources.ExternalStorage };
                         var action = await DisplayActionSheet(AppResources.DownloadOptions, AppResources.Cancel, null, buttons);
-                        // The choice is matched against literal English and Chinese labels, so any
-                        // other localization, or Cancel, falls through to the type 0 download.
-                        if (action == "Internal Storage" || action == "内部存储")
+                        // The choice is matched against the localized option labels; Cancel or
+                        // dismissing the sheet starts no download.
+                        if (action == AppResources.InternalStorage)
                         {
                             _viewModel.Download.Type = 1;
                             await _viewModel.OnInternalStorageCommand();
                         }
-                        else
+                        else if (action == AppResources.ExternalStorage)
                         {
                             _viewModel.Download.Type = 0;
                             await _viewModel.OnDownloadCommand();

@@ -419,14 +419,14 @@ namespace QuadaFen.Views
                             {
                                 var actionSheetStr = new String[] { AppResources.InternalStorage, AppResources.ExternalStorage };
                                 var action = await DisplayActionSheet(AppResources.DownloadOptions, AppResources.Cancel, null, actionSheetStr);
-                                // Only these two literal texts select internal storage (Type 1,
-                                // file kept). Every other result takes the Type 0 download.
-                                if (action == "Internal Storage" || action == "内部存储")
+                                // The internal storage option keeps the file (Type 1); the external
+                                // option takes the Type 0 download. Cancel downloads nothing.
+                                if (action == AppResources.InternalStorage)
                                 {
                                     _viewModel.Download.Type = 1;
                                     await _viewModel.OnInternalStorageCommand();
                                 }
-                                else
+                                else if (action == AppResources.ExternalStorage)
                                 {
                                     _viewModel.Download.Type = 0;
                                     await _viewModel.OnDownloadCommand();

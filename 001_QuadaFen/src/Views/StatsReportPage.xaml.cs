@@ -79,8 +79,8 @@ namespace QuadaFen.Views
                 }
 
                 Logger.o.Info(searchString);
-                StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"reportCharts?query=" + searchString) };
-                Logger.o.Info("LoadingWebView_Navigated: " + Utility.GetNewUrlv2(Config.BaseH5Url + $"reportCharts?query=" + searchString));
+                StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString) };
+                Logger.o.Info("LoadingWebView_Navigated: " + Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString));
                 if (Device.RuntimePlatform == Device.Android)
                 {
                     StatsReportWebView.IsVisible = true;
@@ -158,7 +158,7 @@ namespace QuadaFen.Views
                 await PopupH5Refreshing.Close();
                 Init = false;
             }
-            if (e.Url.Contains("search"))
+            if (!string.IsNullOrEmpty(e.Url) && e.Url.Contains("search"))
             {
                 SetSearchString();
                 Logger.o.Info("SearchString: " + searchString);

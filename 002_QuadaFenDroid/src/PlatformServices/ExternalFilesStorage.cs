@@ -53,7 +53,7 @@ namespace QuadaFen.Droid.PlatformServices
                     {
                         // The whole file is held in memory before being copied into the MediaStore
                         // entry.
-                        byte[] bytes = webClient.DownloadData(uri);
+                        byte[] bytes = await webClient.DownloadDataTaskAsync(uri);
                         ContentValues contentValues = new ContentValues();
                         contentValues.Put(MediaStore.IDownloadColumns.DisplayName, fileName);
                         contentValues.Put(MediaStore.IDownloadColumns.MimeType, "application/pdf");

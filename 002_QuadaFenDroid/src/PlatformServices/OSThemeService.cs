@@ -72,6 +72,9 @@ namespace QuadaFen.Droid.PlatformServices
                 }
                 else
                 {
+                    window.InsetsController.SetSystemBarsAppearance(
+                        0,
+                        (int)WindowInsetsControllerAppearance.LightStatusBars);
                     window.DecorView.SystemUiVisibility = StatusBarVisibility.Visible;
                 }
             }

@@ -154,10 +154,10 @@ namespace QuadaFen.Views
                         Xamarin.Forms.DependencyService.Get<IHybridCookieSaver>(Xamarin.Forms.DependencyFetchTarget.GlobalInstance).SaveHttpCookies();
 
                         DrivingTrajectoryPageWebView.SaveCookie();
-                        // Blocks the UI thread for two seconds so the cookies saved just above can
-                        // be persisted before the trajectory page is reloaded with them; an await
-                        // would let other handlers run in between.
-                        System.Threading.Thread.Sleep(2000);
+                        // Waits two seconds, without blocking the UI thread, so the cookies saved
+                        // just above can be persisted before the trajectory page is reloaded with
+                        // them.
+                        await Task.Delay(2000);
 
                         string strQueryPara = "?SN={serialNumber}".Replace("{serialNumber}", _serialNumber);
                         DrivingTrajectoryPageWebView.Source = new Xamarin.Forms.UrlWebViewSource { Url = Utility.GetNewUrl(Config.BaseH5Url + "Trajectory" + strQueryPara) };

@@ -224,9 +224,9 @@ namespace QuadaFen.Views
 
                         /* Save cookies to phone for future use */
                         FaultStatisticWebView.SaveCookie();
-                        // Blocks the calling thread for two seconds after saving cookies, before
-                        // the chart URL is requested with the stored session.
-                        Thread.Sleep(2000);
+                        // Waits two seconds, without blocking the calling thread, after saving
+                        // cookies, before the chart URL is requested with the stored session.
+                        await Task.Delay(2000);
                         SetSearchString();
                         FaultStatisticWebView.Source = (new UrlWebViewSource()
                         {

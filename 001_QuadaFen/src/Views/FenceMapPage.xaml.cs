@@ -288,7 +288,7 @@ namespace QuadaFen.Views
                         DependencyService.Get<IHybridCookieSaver>().SaveHttpCookies();
                         CurrentWebView.SaveCookie();
 
-                        Thread.Sleep(2000);
+                        await Task.Delay(2000);
 
                         CurrentWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + "/" + pageUrl + pageQuery + searchString) };
                         Logger.o.Info("LoadingWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + "/" + pageUrl + pageQuery + searchString));

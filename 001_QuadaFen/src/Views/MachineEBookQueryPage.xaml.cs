@@ -201,9 +201,9 @@ namespace QuadaFen.Views
                     {
                         DependencyService.Get<IHybridCookieSaver>().SaveHttpCookies();
                         MachineEBookQueryWebView.SaveCookie();
-                        // Blocks the calling thread for two seconds between saving cookies and
-                        // loading the filter page.
-                        System.Threading.Thread.Sleep(2000);
+                        // Waits two seconds, without blocking the calling thread, between saving
+                        // cookies and loading the filter page.
+                        await Task.Delay(2000);
                         MachineEBookQueryWebView.Source = new UrlWebViewSource()
                         {
                             Url = Utility.GetNewUrl(Config.BaseH5Url + "/machine/ebook/filter")

@@ -159,9 +159,9 @@ namespace QuadaFen.Views
                     {
                         DependencyService.Get<IHybridCookieSaver>().SaveHttpCookies();
                         MachineEBookQueryResultWebView.SaveCookie();
-                        // Blocks the UI thread for two seconds after the cookies are saved, before
-                        // the list page is requested again.
-                        System.Threading.Thread.Sleep(2000);
+                        // Waits two seconds, without blocking the UI thread, after the cookies are
+                        // saved, before the list page is requested again.
+                        await Task.Delay(2000);
                         string link = $"/machine/ebook/list" + "?machineModel={machineModel}&serialNumber={serialNumber}".Replace("{machineModel}", _viewModel.MachineModel).Replace("{serialNumber}", _viewModel.SerialNumber) + "&t=" + Utility.GetTimeStamp();
                         MachineEBookQueryResultWebView.Source = new UrlWebViewSource()
                         {

@@ -157,7 +157,7 @@ namespace QuadaFen.Views
 
                         PeriodMaintenancePartsQueryWebView.SaveCookie();
 
-                        System.Threading.Thread.Sleep(2000);
+                        await Task.Delay(2000);
 
                         PeriodMaintenancePartsQueryWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrl(Config.BaseH5Url + $"/period/parts/list") };
                     }

@@ -395,7 +395,7 @@ namespace QuadaFen.Views
                         DependencyService.Get<IHybridCookieSaver>(DependencyFetchTarget.GlobalInstance).SaveHttpCookies();
                         RealTimeDataOverviewWebView.SaveCookie();
 
-                        Thread.Sleep(2000); //when back to map earlier will have screen shift
+                        await Task.Delay(2000); //when back to map earlier will have screen shift
                         RealTimeDataOverviewWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrl(Config.BaseH5Url + "reportMap") };
 
                         Logger.o.Info("LoadingWebView_Navigated" + Utility.GetNewUrl(Config.BaseH5Url + "reportMap"));

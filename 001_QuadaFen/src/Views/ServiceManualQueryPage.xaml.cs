@@ -207,7 +207,7 @@ namespace QuadaFen.Views
                         ServiceManualQueryWebView.SaveCookie();
 
                         // 創建一個比較長的時間給h5跑跳轉動作
-                        System.Threading.Thread.Sleep(2000);
+                        await Task.Delay(2000);
 
                         var H5SourceUrl = "?SelectMachine={machineModel}&SelectSerialnumber={serialNumber}".Replace("{machineModel}", _viewModel.MachineModel).Replace("{serialNumber}", _viewModel.SerialNumber);
                         ServiceManualQueryWebView.Source = new UrlWebViewSource() { Url = Utility.GetNewUrl(Config.BaseH5Url + "/main/ServiceManual" + H5SourceUrl) };

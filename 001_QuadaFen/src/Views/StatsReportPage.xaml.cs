@@ -181,9 +181,9 @@ namespace QuadaFen.Views
                         Logger.o.Info("UsageDataWebView_Navigated.ISLOGIN?" + e.Url);
                         DependencyService.Get<IHybridCookieSaver>(DependencyFetchTarget.GlobalInstance).SaveHttpCookies();
                         StatsReportWebView.SaveCookie();
-                        // Blocks the UI thread for two seconds after saving cookies, before
-                        // reloading the charts with the refreshed session.
-                        System.Threading.Thread.Sleep(2000);
+                        // Waits two seconds, without blocking the UI thread, after saving cookies,
+                        // before reloading the charts with the refreshed session.
+                        await Task.Delay(2000);
                         SetSearchString();
                         StatsReportWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString) };
                         Logger.o.Info("LoadingWebView_Navigated" + Utility.GetNewUrlv2(Config.BaseH5Url + $"/reportCharts?query=" + searchString));

@@ -143,9 +143,9 @@ namespace QuadaFen.Views
                         DependencyService.Get<IHybridCookieSaver>().SaveHttpCookies();
                         UsageDataWebView.SaveCookie();
 
-                        // This blocks the calling thread for two seconds before the charts URL is
-                        // set.
-                        Thread.Sleep(2000);
+                        // This waits two seconds, without blocking the calling thread, before the
+                        // charts URL is set.
+                        await Task.Delay(2000);
 
                         var queryUrl = "?serialNumber={serialNumber}";
                         queryUrl = queryUrl.Replace("{serialNumber}", _viewModel.SerialNumber);

@@ -315,13 +315,13 @@ namespace QuadaFen.Views
             // Only logged here. Routing below is decided from e.Url.
             var pages = await this.EquipmentOverviewPageWebView.EvaluateJavaScriptAsync("currentPage()");
             Logger.o.Info(pages + " Navigated");
-            if (e.Url.Contains("Trajectory"))
+            if (e.Url != null && e.Url.Contains("Trajectory"))
             {
                 this.FilterIcon.Clicked -= this.FilterIcon_Clicked;
                 this.ToolbarItems.Clear();
                 this.PageTitle = AppResources.DrivingTrajectory;
             }
-            else if (e.Url.Contains("EquipmentOverview"))
+            else if (e.Url != null && e.Url.Contains("EquipmentOverview"))
             {
                 if (!this.ToolbarItems.Contains(this.FilterIcon))
                 {
@@ -330,13 +330,13 @@ namespace QuadaFen.Views
                 }
                 this.PageTitle = AppResources.EquipmentMapView;
             }
-            else if (e.Url.Contains("/machine/ebook/"))
+            else if (e.Url != null && e.Url.Contains("/machine/ebook/"))
             {
                 this.FilterIcon.Clicked -= this.FilterIcon_Clicked;
                 this.ToolbarItems.Clear();
                 this.PageTitle = AppResources.MachineEBook;
             }
-            else if (e.Url.Contains("ServiceManual"))
+            else if (e.Url != null && e.Url.Contains("ServiceManual"))
             {
                 this.FilterIcon.Clicked -= this.FilterIcon_Clicked;
                 this.ToolbarItems.Clear();
@@ -352,7 +352,7 @@ namespace QuadaFen.Views
                 this.PageTitle = AppResources.EquipmentMapView;
             }
 
-            if (e.Url.Contains("SerialNumber") )
+            if (e.Url != null && e.Url.Contains("SerialNumber") )
             {
                 Logger.o.Info("Current Page is EquipmentDetail");
                 int index = e.Url.IndexOf("SerialNumber=");
@@ -378,7 +378,7 @@ namespace QuadaFen.Views
 
             // Second half of the filter flow: the search route loads, then the overview is loaded
             // with the new query.
-            if (e.Url.Contains("search"))
+            if (e.Url != null && e.Url.Contains("search"))
             {
                 Logger.o.Info("SearchString: " + searchString);
                 this.EquipmentOverviewPageWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + "/EquipmentOverview?query=" + searchString) };

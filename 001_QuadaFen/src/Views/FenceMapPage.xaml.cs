@@ -258,7 +258,7 @@ namespace QuadaFen.Views
                 FilterIcon.Clicked += FilterIcon_Clicked;
                 ToolbarItems.Add(FilterIcon);
             }
-            if (e.Url.Contains("search"))
+            if (e.Url != null && e.Url.Contains("search"))
             {
                 Logger.o.Info("SearchString: " + searchString);
                 CurrentWebView.Source = new UrlWebViewSource { Url = Utility.GetNewUrlv2(Config.BaseH5Url + "/" + pageUrl + pageQuery + searchString) };

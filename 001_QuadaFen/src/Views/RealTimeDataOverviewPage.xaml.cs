@@ -359,7 +359,7 @@ namespace QuadaFen.Views
             }
             // For a URL such as "...?SerialNumber=ABC123" the number is "ABC123". Everything after
             // the marker is taken, including any later parameters.
-            if (e.Url.Contains("?SerialNumber"))
+            if (e.Url != null && e.Url.Contains("?SerialNumber"))
             {
 
                 Logger.o.Info("Current Page is EquipmentDetail");
@@ -375,7 +375,7 @@ namespace QuadaFen.Views
                 }
             }
             // This matches any URL that contains "search", not only the search page.
-            if (e.Url.Contains("search"))
+            if (e.Url != null && e.Url.Contains("search"))
             {
                 SetSearchString();
                 Logger.o.Info("SearchString: " + searchString);

@@ -188,12 +188,12 @@ namespace QuadaFen.ViewModels
             // Filter dates are parsed with the current culture's short date plus long time
             // pattern; a string in any other format makes ParseExact throw.
             string dateSeg = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
-            if (equipmentFilterViewModel.WarrantyStartDate != null)
+            if (!string.IsNullOrEmpty(equipmentFilterViewModel.WarrantyStartDate))
             {
                 // The request carries only the date, as yyyy-MM-dd.
                 warrantyStartDate = DateTime.ParseExact(equipmentFilterViewModel.WarrantyStartDate, dateSeg, null).ToString("yyyy-MM-dd");
             }
-            if (equipmentFilterViewModel.WarrantyEndDate != null)
+            if (!string.IsNullOrEmpty(equipmentFilterViewModel.WarrantyEndDate))
             {
                 warrantyEndDate = DateTime.ParseExact(equipmentFilterViewModel.WarrantyEndDate, dateSeg, null).ToString("yyyy-MM-dd");
             }

@@ -545,9 +545,9 @@ namespace QuadaFen.Views
                 string warrantyEndDate = null;
                 // The text must match the current culture's short date plus long time pattern
                 // exactly. Otherwise ParseExact throws. The result is reduced to yyyy-MM-dd for
-                // the query. A null field leaves the value null.
-                if (this.filterViewModel.WarrantyStartDate != null) warrantyStartDate = DateTime.ParseExact(this.filterViewModel.WarrantyStartDate, format, null).ToString("yyyy-MM-dd");
-                if (this.filterViewModel.WarrantyEndDate != null) warrantyEndDate = DateTime.ParseExact(this.filterViewModel.WarrantyEndDate, format, null).ToString("yyyy-MM-dd");
+                // the query. A null or empty field leaves the value null.
+                if (!string.IsNullOrEmpty(this.filterViewModel.WarrantyStartDate)) warrantyStartDate = DateTime.ParseExact(this.filterViewModel.WarrantyStartDate, format, null).ToString("yyyy-MM-dd");
+                if (!string.IsNullOrEmpty(this.filterViewModel.WarrantyEndDate)) warrantyEndDate = DateTime.ParseExact(this.filterViewModel.WarrantyEndDate, format, null).ToString("yyyy-MM-dd");
                 //total hour
                 string totalHourMin = null;
                 string totalHourMax = null;

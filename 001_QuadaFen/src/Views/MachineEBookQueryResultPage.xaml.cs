@@ -219,15 +219,14 @@ namespace QuadaFen.Views
                     {
                         var DownloadOptions = new[] { AppResources.InternalStorage, AppResources.ExternalStorage };
                         string ret = await DisplayActionSheet(AppResources.DownloadOptions, AppResources.Cancel, null, DownloadOptions);
-                        // Matches the returned label text rather than its index, so only these two
-                        // literal captions choose internal storage. Any other return, including
-                        // Cancel or dismissing the sheet, falls through to the default download.
-                        if (ret == "Internal Storage" || ret == "内部存储")
+                        // Matches the returned label text against the localized option labels;
+                        // Cancel or dismissing the sheet starts no download.
+                        if (ret == AppResources.InternalStorage)
                         {
                             _viewModel.Download.Type = 1;
                             await _viewModel.OnInternalStorageCommand();
                         }
-                        else
+                        else if (ret == AppResources.ExternalStorage)
                         {
                             _viewModel.Download.Type = 0;
                             await _viewModel.OnDownloadCommand();

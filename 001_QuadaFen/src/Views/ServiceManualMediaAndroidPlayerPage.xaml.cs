@@ -15,6 +15,8 @@ namespace QuadaFen.Views
         /// </summary>
         public int CurrentPageLevel { get; set; }
 
+        private bool _navigated;
+
         public ServiceManualMediaAndroidPlayerPage(string url)
         {
             Logger.o.Info("ServiceManualMediaAndroidPlayerPage()");
@@ -29,7 +31,8 @@ namespace QuadaFen.Views
             // MainActivity turns the screen to landscape while the video page is shown.
             MessagingCenter.Send(this, "setLandscape");
             // The loading popup stays up until the web view raises Navigated, which closes it.
-            await PopupRefreshing.DisplayAsync();
+            if (!_navigated)
+                await PopupRefreshing.DisplayAsync();
         }
 
         protected override void OnDisappearing()
@@ -43,6 +46,7 @@ namespace QuadaFen.Views
         {
             // Navigated fires once per navigation, including failed loads, so the popup also
             // closes when loading fails.
+            _navigated = true;
             await PopupRefreshing.Close();
         }
     }

@@ -30,6 +30,8 @@ namespace QuadaFen.Views
         public int CurrentPageLevel { get; set; }
         public bool Init { get; set; }
         public bool InProgress { get; set; }
+        bool pageVisible;
+        bool timerActive;
 
         public StatsReportPage(EquipmentV2FilterViewModel equipmentV2FilterViewModel)
         {
@@ -85,10 +87,22 @@ namespace QuadaFen.Views
                 {
                     StatsReportWebView.IsVisible = true;
                 };
-                // Polls about 30 times a second for the whole life of the app, because the
-                // callback always returns true; the timer is not stopped when the page disappears.
+            }
+
+            pageVisible = true;
+            if (!timerActive)
+            {
+                timerActive = true;
+                // Polls about 30 times a second while the page is shown and stops once the page
+                // has disappeared; it is started again on the next appearance.
                 Device.StartTimer(TimeSpan.FromMilliseconds(33), () =>
                 {
+                    if (!pageVisible)
+                    {
+                        timerActive = false;
+                        return false;
+                    }
+
                     // A search request first navigates to the search route, then the next tick
                     // rebuilds the query from the filter and loads the charts, so the two
                     // navigations are always at least one tick apart.
@@ -119,6 +133,7 @@ namespace QuadaFen.Views
 
             // Reset here so a stale value from this page does not carry over.
             IsBackGestureAllowed = false;
+            pageVisible = false;
 
             base.OnDisappearing();
         }

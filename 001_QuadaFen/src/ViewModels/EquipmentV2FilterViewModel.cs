@@ -171,11 +171,11 @@ namespace QuadaFen.ViewModels
                 }
             }
 
-            var list2 = await equipmentDataStore.GetEquipmentModelList();
+            var modelList = await equipmentDataStore.GetEquipmentModelList();
 
-            if (list2 != null)
+            if (modelList != null)
             {
-                foreach (var model in list2)
+                foreach (var model in modelList)
                 {
                     var item = new MultPickerItem
                     {

@@ -615,13 +615,13 @@ namespace QuadaFen.ViewModels
                         // The list is cleared before this block, so a reload (for example after a
                         // "RefreshList" message) does not add duplicate entries. The same applies
                         // to NationList and IndustryList below.
-                        foreach (EquipmentConfiguration item2 in item.EquipmentConfigurations)
+                        foreach (EquipmentConfiguration configurationItem in item.EquipmentConfigurations)
                         {
                             EquipmentConfiguration newItem = new EquipmentConfiguration();
-                            newItem.Configuration = item2.Configuration;
-                            newItem.ConfigDesc = item2.ConfigDesc;
-                            newItem.ConfigurationValue = item2.ConfigurationValue;
-                            newItem.ConfigValueDesc = item2.ConfigValueDesc;
+                            newItem.Configuration = configurationItem.Configuration;
+                            newItem.ConfigDesc = configurationItem.ConfigDesc;
+                            newItem.ConfigurationValue = configurationItem.ConfigurationValue;
+                            newItem.ConfigValueDesc = configurationItem.ConfigValueDesc;
                             EquipmentConfigurationList.Add(newItem);
                         }
                         ConfigHasValue = true;
@@ -640,15 +640,15 @@ namespace QuadaFen.ViewModels
                 NationList.Clear();
                 // Nations are copied into new objects. SelectedNation must point at the copy
                 // placed in NationList so a picker bound to that list can show it as selected.
-                foreach (Nation item3 in nationList)
+                foreach (Nation nationItem in nationList)
                 {
                     Nation newItem = new Nation();
-                    newItem.Id = item3.Id;
-                    newItem.NationName = item3.NationName;
+                    newItem.Id = nationItem.Id;
+                    newItem.NationName = nationItem.NationName;
                     NationList.Add(newItem);
                     // If no Id matches the stored code, SelectedNation keeps its earlier value,
                     // which is null on the first load.
-                    if (NationCode != null && NationCode == item3.Id)
+                    if (NationCode != null && NationCode == nationItem.Id)
                     {
                         SelectedNation = newItem;
                     }
@@ -657,13 +657,13 @@ namespace QuadaFen.ViewModels
                 //Industry
                 IEnumerable<Industry> industryList = await equipmentDataStore.GetIndustryList();
                 IndustryList.Clear();
-                foreach (Industry item4 in industryList)
+                foreach (Industry industryItem in industryList)
                 {
                     Industry newItem = new Industry();
-                    newItem.Id = item4.Id;
-                    newItem.IndustryName = item4.IndustryName;
+                    newItem.Id = industryItem.Id;
+                    newItem.IndustryName = industryItem.IndustryName;
                     IndustryList.Add(newItem);
-                    if (IndustryCode != null && IndustryCode == item4.Id)
+                    if (IndustryCode != null && IndustryCode == industryItem.Id)
                     {
                         SelectedIndustry = newItem;
                     }

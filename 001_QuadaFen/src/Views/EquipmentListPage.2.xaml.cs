@@ -338,7 +338,7 @@ namespace QuadaFen.Views
                 IsPullToRefreshEnabled = true,
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(new ei { parentValues = new object[] { this } }.LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new EquipmentItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate),
                 FooterTemplate = new DataTemplate(LoadDataTemplate)
             };
             EquipmentListView.SetBinding(ListView.RefreshCommandProperty, "ReloadItemsCommand");

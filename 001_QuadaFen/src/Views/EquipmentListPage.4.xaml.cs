@@ -8,7 +8,7 @@ namespace QuadaFen.Views
 {
     public partial class EquipmentListPage : ContentPage
     {
-        private sealed partial class ei
+        private sealed partial class EquipmentItemTemplate
         {
             internal object[] parentValues;
 

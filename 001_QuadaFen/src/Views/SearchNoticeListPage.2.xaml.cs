@@ -6,7 +6,7 @@ namespace QuadaFen.Views
 {
     public partial class SearchNotificationDetailPage : ContentPage
     {
-        private sealed partial class kc
+        private sealed partial class NoticeItemTemplate
         {
             /// <summary>
             /// The page whose Resources and Content_Clicked each row uses.

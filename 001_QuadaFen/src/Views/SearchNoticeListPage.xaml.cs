@@ -19,7 +19,7 @@ namespace QuadaFen.Views
         public SearchNotificationDetailPage()
         {
             InitializeComponent();
-            SearchListView.ItemTemplate = new DataTemplate(new kc { root = this }.LoadDataTemplate);
+            SearchListView.ItemTemplate = new DataTemplate(new NoticeItemTemplate { root = this }.LoadDataTemplate);
             this.BindingContext =  _viewModel = new SearchNotificationDetailViewModel();
             _viewModel.IsNotificationTypeVisible = false;
             _viewModel.IsPublishDateVisible = false;

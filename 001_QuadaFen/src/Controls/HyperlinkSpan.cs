@@ -41,7 +41,7 @@ namespace QuadaFen.Controls
             // the same page twice.
             if (lastTapTime.HasValue)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return;
                 }

@@ -700,7 +700,7 @@ namespace QuadaFen.ViewModels
             // Taps within 500 ms of the last accepted tap are ignored. For example, an accepted
             // tap at t=0 blocks a tap at t=300 ms but not one at t=600 ms. Ignored taps don't
             // reset the timer.
-            if (lastTapTime != null && ((DateTime)lastTapTime).AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && ((DateTime)lastTapTime).AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }

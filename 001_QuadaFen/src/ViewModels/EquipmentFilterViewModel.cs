@@ -238,7 +238,7 @@ namespace QuadaFen.ViewModels
         {
             Logger.o.Info("EquipmentFilterViewModel.OnSelectDealerCommand");
             // Debounce: a tap within 500 ms of the previous picker tap is ignored.
-            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 return;
             lastTapTime = DateTime.Now;
 
@@ -254,7 +254,7 @@ namespace QuadaFen.ViewModels
         async void OnSelectEquipmentModelCommand(object obj)
         {
             Logger.o.Info("EquipmentFilterViewModel.OnSelectEquipmentModelCommand");
-            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 return;
             lastTapTime = DateTime.Now;
 
@@ -277,7 +277,7 @@ namespace QuadaFen.ViewModels
         async void OnSelectCountryCommand(object obj)
         {
             Logger.o.Info("EquipmentFilterViewModel.OnSelectCountryCommand");
-            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime.HasValue && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 return;
             lastTapTime = DateTime.Now;
 

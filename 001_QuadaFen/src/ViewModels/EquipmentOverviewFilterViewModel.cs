@@ -206,7 +206,7 @@ namespace QuadaFen.ViewModels
             // other.
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 
@@ -227,7 +227,7 @@ namespace QuadaFen.ViewModels
 
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 
@@ -245,7 +245,7 @@ namespace QuadaFen.ViewModels
 
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 

@@ -221,7 +221,7 @@ namespace QuadaFen.ViewModels
             // The same 500 ms guard keeps a quick double tap from stacking pop-ups.
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 
@@ -241,7 +241,7 @@ namespace QuadaFen.ViewModels
 
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 
@@ -259,7 +259,7 @@ namespace QuadaFen.ViewModels
 
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 

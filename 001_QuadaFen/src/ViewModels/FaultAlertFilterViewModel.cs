@@ -193,7 +193,7 @@ namespace QuadaFen.ViewModels
 
             if (this.lastTapTime != null)
             {
-                if (this.lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (this.lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             this.lastTapTime = DateTime.Now;
@@ -214,7 +214,7 @@ namespace QuadaFen.ViewModels
 
             if (this.lastTapTime != null)
             {
-                if (this.lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (this.lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             this.lastTapTime = DateTime.Now;

@@ -149,7 +149,7 @@ namespace QuadaFen.ViewModels
             // Taps within 500 ms of the previous one are ignored so the popup cannot open twice.
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 

@@ -690,7 +690,7 @@ namespace QuadaFen.ViewModels
         private async void UpdateCommandFunction()
         {
             Logger.o.Info("EquipmentDetailViewModel.UpdateCommandFunction");
-            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }

@@ -289,7 +289,7 @@ namespace QuadaFen.ViewModels
             Logger.o.Info("EquipmentFilterViewModel.OnSelectDealerCommand");
             // One tap timestamp is shared by all three picker commands, so a tap on any picker
             // within 500 ms of a tap on another picker is also ignored.
-            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }
@@ -304,7 +304,7 @@ namespace QuadaFen.ViewModels
         private async void OnSelectEquipmentModelCommand(object obj)
         {
             Logger.o.Info("EquipmentFilterViewModel.OnSelectEquipmentModelCommand");
-            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }
@@ -317,7 +317,7 @@ namespace QuadaFen.ViewModels
         private async void OnSelectCountryCommand(object obj)
         {
             Logger.o.Info("EquipmentFilterViewModel.OnSelectCountryCommand");
-            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }

@@ -545,7 +545,7 @@ namespace QuadaFen.ViewModels
                     // before the stack check, so blocked taps still restart the window.
                     if (lastTapTime.HasValue)
                     {
-                        if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                        if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                             return;
                     }
 

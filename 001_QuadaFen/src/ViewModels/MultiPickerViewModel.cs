@@ -219,7 +219,7 @@ namespace QuadaFen.ViewModels
             {
                 // A second tap within 500 ms returns early, so it neither opens a popup nor sends
                 // the messages below.
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now) { return; }
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
             }
             lastTapTime = DateTime.Now;
             // With no items, no popup opens and the code below sends empty strings for both the
@@ -268,7 +268,7 @@ namespace QuadaFen.ViewModels
             }
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now) { return; }
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
             }
             lastTapTime = DateTime.Now;
             if (CityList.Count() > 0)
@@ -307,7 +307,7 @@ namespace QuadaFen.ViewModels
             }
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now) { return; }
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
             }
             lastTapTime = DateTime.Now;
             if (CountyList.Count() > 0)

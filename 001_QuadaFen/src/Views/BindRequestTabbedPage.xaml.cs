@@ -78,7 +78,7 @@ namespace QuadaFen.Views
             {
                 // Taps within 500 ms of the last accepted tap are dropped, so a double tap opens
                 // the filter page once.
-                if (lastTapTime.Value.AddMilliseconds(500) > System.DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > System.DateTime.Now)
                 {
                     return;
                 }

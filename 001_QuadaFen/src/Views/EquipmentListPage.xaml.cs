@@ -71,7 +71,7 @@ namespace QuadaFen.Views
             // not push the page twice. lastTapTime is shared with the filter icon, so a tap on
             // either one also blocks the other for that window.
             if (lastTapTime != null
-                && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }
@@ -103,7 +103,7 @@ namespace QuadaFen.Views
         private async void FilterIcon_Clicked(System.Object sender, System.EventArgs e)
         {
             if (lastTapTime != null
-                && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
             {
                 return;
             }

@@ -291,7 +291,7 @@ namespace QuadaFen.Views
                     if (lastTapTime != null)
                     {
                         // A second request within 500 ms of the last accepted one is ignored.
-                        if (((DateTime)this.lastTapTime).AddMilliseconds(500) > DateTime.Now)
+                        if (((DateTime)this.lastTapTime).AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now)
                         {
                             return;
                         }
@@ -363,7 +363,7 @@ namespace QuadaFen.Views
                     //ignore double tap
                     if (lastTapTime != null)
                     {
-                        if (((DateTime)this.lastTapTime).AddMilliseconds(500) > DateTime.Now)
+                        if (((DateTime)this.lastTapTime).AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now)
                         {
                             return;
                         }
@@ -486,7 +486,7 @@ namespace QuadaFen.Views
             // ignored.
             if (lastTapTime != null)
             {
-                if (((DateTime)this.lastTapTime).AddMilliseconds(500) > DateTime.Now)
+                if (((DateTime)this.lastTapTime).AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return;
                 }

@@ -65,7 +65,7 @@ namespace QuadaFen.Views
             // open the filter dialog twice. Only accepted taps move lastTapTime forward.
             if (lastTapTime != null)
             {
-                if (((DateTime)lastTapTime).AddMilliseconds(500) > DateTime.Now)
+                if (((DateTime)lastTapTime).AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
 

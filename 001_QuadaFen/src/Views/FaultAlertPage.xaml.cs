@@ -66,7 +66,7 @@ namespace QuadaFen.Views
             // the filter dialog twice.
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return;
                 }

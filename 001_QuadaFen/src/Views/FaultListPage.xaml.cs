@@ -67,7 +67,7 @@ namespace QuadaFen.Views
             // open the filter dialog twice.
             if (lastTapTime != null)
             {
-                if (((DateTime)lastTapTime).AddMilliseconds(500) > DateTime.Now)
+                if (((DateTime)lastTapTime).AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;

@@ -48,7 +48,7 @@ namespace QuadaFen.Views
                 // Taps within 500 ms of the previous accepted tap are dropped. The timestamp is
                 // shared by all four tiles, so a tap on one tile also blocks a quick tap on
                 // another.
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return; // debounce functionality
                 }
@@ -77,7 +77,7 @@ namespace QuadaFen.Views
             Util.Logger.o.Info("FeedbackPage.OperationManualFrame_Tapped");
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return; // debounce functionality
                 }
@@ -100,7 +100,7 @@ namespace QuadaFen.Views
             Util.Logger.o.Info("FeedbackPage.ServiceManualFrame_Tapped");
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return; // debounce functionality
                 }
@@ -123,7 +123,7 @@ namespace QuadaFen.Views
             Util.Logger.o.Info("FeedbackPage.EquipmentFrame_Tapped");
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return; // debounce functionality
                 }

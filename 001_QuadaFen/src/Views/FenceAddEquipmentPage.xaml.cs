@@ -52,7 +52,7 @@ namespace QuadaFen.Views
             {
                 // Ignores taps that come within 500 ms of the previous one, so the filter popup
                 // cannot be opened twice.
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 {
                     return;
                 }

@@ -238,7 +238,7 @@ namespace QuadaFen.Views
             // confirmation.
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;

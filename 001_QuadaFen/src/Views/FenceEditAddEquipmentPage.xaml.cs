@@ -49,7 +49,7 @@ namespace QuadaFen.Views
         {
             // Ignores taps within 500 ms of the previous one so the filter page is not opened
             // twice.
-            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+            if (lastTapTime != null && lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                 return;
 
             lastTapTime = DateTime.Now;

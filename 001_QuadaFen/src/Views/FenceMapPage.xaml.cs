@@ -364,7 +364,7 @@ namespace QuadaFen.Views
             {
                 // Taps within 500 ms of the last accepted tap are ignored. For example, a tap at
                 // 10.2 s after one at 10.0 s is dropped, and one at 10.6 s is accepted.
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now) { return; }
+                if (lastTapTime.Value.AddMilliseconds(Config.ClickIntervalMs) > DateTime.Now) { return; }
             }
             lastTapTime = DateTime.Now;
 

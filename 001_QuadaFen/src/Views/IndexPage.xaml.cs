@@ -132,7 +132,7 @@ namespace QuadaFen.Views
                 // One lastTapTime is shared by every handler, so a tap on any shortcut blocks all
                 // shortcuts for 500 ms. For example, a tap at 10.000 s ignores any tap until
                 // 10.500 s.
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             // Stamped before the page-level check, so a tap rejected there still starts a new 500
@@ -151,7 +151,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -165,7 +165,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -182,7 +182,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -197,7 +197,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -220,7 +220,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -237,7 +237,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -254,7 +254,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -268,7 +268,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -282,7 +282,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;
@@ -296,7 +296,7 @@ namespace QuadaFen.Views
         {
             if (lastTapTime != null)
             {
-                if (lastTapTime.Value.AddMilliseconds(500) > DateTime.Now)
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now)
                     return;
             }
             lastTapTime = DateTime.Now;

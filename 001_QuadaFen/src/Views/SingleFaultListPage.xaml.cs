@@ -75,7 +75,7 @@ namespace QuadaFen.Views
             {
                 // Taps within 0.5 seconds of the previous tap are ignored, so a double tap cannot
                 // open two filter dialogs.
-                if (lastTapTime.Value.AddMilliseconds(500) > System.DateTime.Now)  // 距離上次點擊未超過0.5秒
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > System.DateTime.Now)  // 距離上次點擊未超過0.5秒
                     return;
             }
             lastTapTime = System.DateTime.Now; // save last tap time

@@ -47,7 +47,7 @@ namespace QuadaFen.Views
            
             this.BindingContext = this._viewModel = new EBookViewModel();
 
-            this._viewModel.Download.Type = 0;
+            this._viewModel.Download.Type = DownloadOptions.OtherApps;
 
             MessagingCenter.Subscribe<ThemeService>(this, "ThemeChanged", (sender) =>
             {
@@ -132,7 +132,7 @@ namespace QuadaFen.Views
 
                 // A PDF saved with Type 0 is removed on every back check or page load, so it lasts
                 // only while the user stays on the current web page. Type 1 files are kept.
-                if (!string.IsNullOrEmpty(_viewModel.Download.Path) && _viewModel.Download.Type == 0)
+                if (!string.IsNullOrEmpty(_viewModel.Download.Path) && _viewModel.Download.Type == DownloadOptions.OtherApps)
                 {
                     Utility.RemovePDF(_viewModel.Download.Path);
 
@@ -295,7 +295,7 @@ namespace QuadaFen.Views
 
                             if (Device.RuntimePlatform == Device.iOS)
                             {
-                                this._viewModel.Download.Type = 0;
+                                this._viewModel.Download.Type = DownloadOptions.OtherApps;
 
                                 await this._viewModel.OnDownloadCommand();
                             }
@@ -309,13 +309,13 @@ namespace QuadaFen.Views
                                 // Cancel or dismissing the sheet starts no download.
                                 if (action == AppResources.InternalStorage)
                                 {
-                                    this._viewModel.Download.Type = 1;
+                                    this._viewModel.Download.Type = DownloadOptions.InternalStorage;
 
                                     await this._viewModel.OnInternalStorageCommand();
                                 }
                                 else if (action == AppResources.ExternalStorage)
                                 {
-                                    this._viewModel.Download.Type = 0;
+                                    this._viewModel.Download.Type = DownloadOptions.OtherApps;
 
                                     await this._viewModel.OnDownloadCommand();
                                 }
@@ -345,7 +345,7 @@ namespace QuadaFen.Views
             catch (Exception error)
             {
 
-                this._viewModel.Download.Type = 0;
+                this._viewModel.Download.Type = DownloadOptions.OtherApps;
 
                 this.InProgress = false;
 

@@ -30,7 +30,7 @@ namespace QuadaFen.Views
                 CurrentPage(data);
             });
             BindingContext = _viewModel = new EBookViewModel();
-            _viewModel.Download.Type = 0;
+            _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
             _viewModel.MachineModel = machineModel;
             _viewModel.SerialNumber = serialNumber;
 
@@ -212,7 +212,7 @@ namespace QuadaFen.Views
                     // iOS offers no storage choice and always uses download type 0.
                     if (Device.RuntimePlatform == Device.iOS)
                     {
-                        _viewModel.Download.Type = 0;
+                        _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                         await _viewModel.OnDownloadCommand();
                     }
                     else
@@ -223,12 +223,12 @@ namespace QuadaFen.Views
                         // Cancel or dismissing the sheet starts no download.
                         if (ret == AppResources.InternalStorage)
                         {
-                            _viewModel.Download.Type = 1;
+                            _viewModel.Download.Type = Consts.DownloadOptions.InternalStorage;
                             await _viewModel.OnInternalStorageCommand();
                         }
                         else if (ret == AppResources.ExternalStorage)
                         {
-                            _viewModel.Download.Type = 0;
+                            _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                             await _viewModel.OnDownloadCommand();
                         }
 
@@ -243,7 +243,7 @@ namespace QuadaFen.Views
             }
             catch (Exception ex)
             {
-                _viewModel.Download.Type = 0;
+                _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                 InProgress = false;
                 Logger.o.Info("DownloadPdfToobar_Clicked:" + ex.Message);
             }

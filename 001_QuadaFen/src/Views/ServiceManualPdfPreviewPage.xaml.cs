@@ -45,7 +45,7 @@ namespace QuadaFen.Views
             // saved to app storage are kept.
             if (!string.IsNullOrEmpty(_viewModel.Download.Path))
             {
-                if (_viewModel.Download.Type == 0)
+                if (_viewModel.Download.Type == Consts.DownloadOptions.OtherApps)
                 {
                     Utility.RemovePDF(_viewModel.Download.Path);
                     // Cleared so a later disappearance does not try to remove the same file again.
@@ -67,7 +67,7 @@ namespace QuadaFen.Views
                     // iOS offers no storage choice and always takes the type 0 download path.
                     if (Device.RuntimePlatform == Device.iOS)
                     {
-                        _viewModel.Download.Type = 0;
+                        _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                         await _viewModel.OnDownloadCommand();
                     }
                     else
@@ -78,12 +78,12 @@ namespace QuadaFen.Views
                         // dismissing the sheet starts no download.
                         if (action == AppResources.InternalStorage)
                         {
-                            _viewModel.Download.Type = 1;
+                            _viewModel.Download.Type = Consts.DownloadOptions.InternalStorage;
                             await _viewModel.OnInternalStorageCommand();
                         }
                         else if (action == AppResources.ExternalStorage)
                         {
-                            _viewModel.Download.Type = 0;
+                            _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                             await _viewModel.OnDownloadCommand();
                         }
                     }
@@ -97,7 +97,7 @@ namespace QuadaFen.Views
             catch (Exception ex)
             {
                 // Type is reset to 0 and the guard released so the next tap can start again.
-                _viewModel.Download.Type = 0;
+                _viewModel.Download.Type = Consts.DownloadOptions.OtherApps;
                 InProgress = false;
                 Logger.o.Info("DownloadPdfToobar_Clicked:" + ex.Message);
             }

@@ -51,7 +51,7 @@ namespace QuadaFen.Views
             _viewModel.SerialNumber = serialNumber;
             // Type 0 marks the downloaded PDF as temporary: CanGoBack deletes it on the next back
             // check. Type 1 (internal storage) keeps the file.
-            _viewModel.Download.Type = 0;
+            _viewModel.Download.Type = DownloadOptions.OtherApps;
 
             MessagingCenter.Subscribe<ThemeService>(this, "ThemeChanged", sender =>
             {
@@ -136,7 +136,7 @@ namespace QuadaFen.Views
         {
             try
             {
-                if (!string.IsNullOrEmpty(_viewModel.Download.Path) && _viewModel.Download.Type == 0)
+                if (!string.IsNullOrEmpty(_viewModel.Download.Path) && _viewModel.Download.Type == DownloadOptions.OtherApps)
                 {
                     Utility.RemovePDF(_viewModel.Download.Path);
                     _viewModel.Download.Path = string.Empty;
@@ -412,7 +412,7 @@ namespace QuadaFen.Views
 
                             if (Device.RuntimePlatform == "iOS")
                             {
-                                _viewModel.Download.Type = 0;
+                                _viewModel.Download.Type = DownloadOptions.OtherApps;
                                 await _viewModel.OnDownloadCommand();
                             }
                             else
@@ -423,12 +423,12 @@ namespace QuadaFen.Views
                                 // option takes the Type 0 download. Cancel downloads nothing.
                                 if (action == AppResources.InternalStorage)
                                 {
-                                    _viewModel.Download.Type = 1;
+                                    _viewModel.Download.Type = DownloadOptions.InternalStorage;
                                     await _viewModel.OnInternalStorageCommand();
                                 }
                                 else if (action == AppResources.ExternalStorage)
                                 {
-                                    _viewModel.Download.Type = 0;
+                                    _viewModel.Download.Type = DownloadOptions.OtherApps;
                                     await _viewModel.OnDownloadCommand();
                                 }
                             }
@@ -450,7 +450,7 @@ namespace QuadaFen.Views
             {
                 // Back to the temporary type and no download running, so the next click can start
                 // again.
-                _viewModel.Download.Type = 0;
+                _viewModel.Download.Type = DownloadOptions.OtherApps;
                 InProgress = false;
                 Logger.o.Info("DownloadPdfToobar_Clicked:" + ex.Message);
             }

@@ -227,7 +227,7 @@ namespace QuadaFen.ViewModels
 
             // Page size is 10. The offset is the number of rows already loaded, so appending rows
             // moves the offset forward.
-            var bindRequestList = await DataStore.GetBindRequestsByParameters (10, BindRequestListItems.Count, bindRequestFilterViewModel.SearchCriteria, PageType, bindRequestFilterViewModel.Dealer);
+            var bindRequestList = await DataStore.GetBindRequestsByParameters (Consts.UIConfig.ListPageSize, BindRequestListItems.Count, bindRequestFilterViewModel.SearchCriteria, PageType, bindRequestFilterViewModel.Dealer);
             if (bindRequestList.Data != null && bindRequestList.Amount > 0)
             {
                 // Update the list.

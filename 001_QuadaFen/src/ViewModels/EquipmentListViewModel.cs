@@ -237,7 +237,7 @@ namespace QuadaFen.ViewModels
             Logger.o.Info("EquipmentListViewModel.GetPagedList");
             if (!isNextPage)
                 EquipmentListItems.Clear();
-            EquipmentListDto resp = await DataStore.GetEquipmentsByParameters(10,
+            EquipmentListDto resp = await DataStore.GetEquipmentsByParameters(Consts.UIConfig.ListPageSize,
                                                                                      EquipmentListItems.Count,
                                                                                      equipmentFilterViewModel.Status,
                                                                                      equipmentFilterViewModel.EquipmentStatus,

@@ -199,7 +199,7 @@ namespace QuadaFen.ViewModels
 
             // Skip equals ListItems.Count, so items added or removed elsewhere shift the next
             // offset. With 20 loaded, the call asks for items 20 to 29.
-            var asyncItems = await this.DataStore.GetFaultsByParameters(10, this.ListItems.Count, this.filterViewModel.SerialNumber, this.filterViewModel.MachineModelId, this.filterViewModel.MachineTypes, this.filterViewModel.UserId, this.filterViewModel.StartDate, this.filterViewModel.EndDate);
+            var asyncItems = await this.DataStore.GetFaultsByParameters(Consts.UIConfig.ListPageSize, this.ListItems.Count, this.filterViewModel.SerialNumber, this.filterViewModel.MachineModelId, this.filterViewModel.MachineTypes, this.filterViewModel.UserId, this.filterViewModel.StartDate, this.filterViewModel.EndDate);
             if(asyncItems.Data != null)
             {
                 var i = 0;

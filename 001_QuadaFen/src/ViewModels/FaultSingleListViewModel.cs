@@ -353,7 +353,7 @@ namespace QuadaFen.ViewModels
 
             // Page size 10; the skip offset is the number of items already shown, e.g. 20 shown
             // requests items 21 to 30.
-            faultListDto = await DataStore.GetFaultsBySerialNumber(10, ListItems.Count, serialNumbers,
+            faultListDto = await DataStore.GetFaultsBySerialNumber(Consts.UIConfig.ListPageSize, ListItems.Count, serialNumbers,
                     sortingVal, faultGradeVal, faultFilterViewModel.FaultCode, faultFilterViewModel.StartDate,
                     faultFilterViewModel.EndDate);
 

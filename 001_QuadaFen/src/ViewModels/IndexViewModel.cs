@@ -226,7 +226,7 @@ namespace QuadaFen.ViewModels
                 //待批准提醒
                 if ((Utility.HasEquipmentBindRequestListRole()))
                 {
-                    BindRequestListDto resultDb = await equipmentDataStore.GetBindRequestsByParameters(10, 0, null, null, null);
+                    BindRequestListDto resultDb = await equipmentDataStore.GetBindRequestsByParameters(Consts.UIConfig.ListPageSize, 0, null, null, null);
                     // The counts are taken only when Amount > 0; otherwise both are reset to 0 so
                     // stale numbers from an earlier user or reload do not remain.
                     if (resultDb != null && resultDb.Data != null && resultDb.Amount > 0)
@@ -254,7 +254,7 @@ namespace QuadaFen.ViewModels
                     // Only two machines are requested for the home screen. ApprovedAmount is set
                     // from result.Amount, the total the server reports, not from the number of
                     // rows shown.
-                    var result = await equipmentDataStore.GetEquipmentsByParameters(2, 0, null, null, null, null, null, null,
+                    var result = await equipmentDataStore.GetEquipmentsByParameters(Consts.UIConfig.HomepageListPageSize, 0, null, null, null, null, null, null,
                         0, 0, null);
 
                     if (result != null && result.Data != null && result.Amount > 0)

@@ -230,7 +230,7 @@ namespace QuadaFen.ViewModels
 
             // The offset is the number of loaded items and the page size is 10. For example, with
             // 20 loaded the next request asks for items 20 to 29.
-            var response = await DataStore.GetItemsByConditionsAsync(this.SearchText, PageType, null, null, null, null, Items.Count, 10);
+            var response = await DataStore.GetItemsByConditionsAsync(this.SearchText, PageType, null, null, null, null, Items.Count, Consts.UIConfig.ListPageSize);
             // A null list or an amount of zero counts as no results and resets Count, even on a
             // next-page call.
             if ((response.NoticeList != null) && (response.amount > 0))

@@ -313,7 +313,7 @@ namespace QuadaFen.ViewModels
 
                 // Items.Count serves as the offset, so after 20 loaded items the next request asks
                 // for items 20 to 29.
-                var result = await DataStore.GetItemsByConditionsAsync(SearchCriteria, notificationType, publishFromDate, publishToDate, expireFromDate, expireToDate, Items.Count, 10);
+                var result = await DataStore.GetItemsByConditionsAsync(SearchCriteria, notificationType, publishFromDate, publishToDate, expireFromDate, expireToDate, Items.Count, Consts.UIConfig.ListPageSize);
                 // A null list ends the load early, leaving Count and IsFullyLoaded as they were.
                 if (result.NoticeList == null)
                 {

@@ -195,7 +195,7 @@ namespace QuadaFen.Views
                     WrongCounter++;
                     // The count persists only for this page instance and is never reset here. On
                     // the fifth wrong entry the popup closes with false and shows no alert.
-                    if (WrongCounter == 5)
+                    if (WrongCounter == Consts.Config.PINMaxWrongAttempt)
                     {
                         PopAndReturn(false);
                     }

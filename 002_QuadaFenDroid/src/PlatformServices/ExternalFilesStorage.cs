@@ -27,7 +27,7 @@ namespace QuadaFen.Droid.PlatformServices
             var token = await ApiHelper.GetToken();
             // Below API 29 a public folder path can be written directly. From API 29 the file is
             // stored through MediaStore instead.
-            if ((int)Build.VERSION.SdkInt < 29)
+            if ((int)Build.VERSION.SdkInt < Consts.Config.BuildVersionCodesQ)
             {
                 using (WebClient webClient = new WebClient())
                 {
@@ -102,7 +102,7 @@ namespace QuadaFen.Droid.PlatformServices
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt < 29)
+                if ((int)Build.VERSION.SdkInt < Consts.Config.BuildVersionCodesQ)
                 {
                     return Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
                 }

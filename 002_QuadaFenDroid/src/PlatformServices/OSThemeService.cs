@@ -18,7 +18,7 @@ namespace QuadaFen.Droid.PlatformServices
         public bool IsDarkModeSupported()
         {
             // Android added a system dark theme in API 29, so earlier releases report no support.
-            return (int)Android.OS.Build.VERSION.SdkInt >= 29; 
+            return (int)Android.OS.Build.VERSION.SdkInt >= Consts.Config.BuildVersionCodesQ; 
         }
 
         public ThemeService.Mode GetSystemTheme()

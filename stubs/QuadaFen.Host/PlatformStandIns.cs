@@ -1,5 +1,5 @@
 // Part of the host: stands in for the Android head's services that the shared app asks
-// DependencyService for (002_QuadaFenDroid/src/PlatformServices, Util/CookieSaver.cs,
+// DependencyService for (QuadaFen.Droid/PlatformServices, Util/CookieSaver.cs,
 // Util/HybridCookieSaver.cs) and for its push service (JiguangPushAndroid/JiguangAndroidService.cs
 // over the JPush SDK). Each does what its Android twin does that makes sense off a phone.
 using System;

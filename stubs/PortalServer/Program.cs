@@ -438,10 +438,8 @@ static class Api
 					eq_WarrantyDate = e.WarrantyDate?.ToString("yyyy-MM-dd"),
 					eq_Location = store.Location(u, e),
 					eq_LocationTimeDes = reported,
-					// The app's DTO reads these two keys crosswise: "eq_TotalHour" fills its
-					// today's-hours field and "eq_TodayTotalWorkingHour" its total hours.
-					eq_TotalHour = e.TodayHours,
-					eq_TodayTotalWorkingHour = e.TotalHours,
+					eq_TotalHour = e.TotalHours,
+					eq_TodayTotalWorkingHour = e.TodayHours,
 					eq_TodayTotalFuelConsumption = F1(e.TodayFuel) + "L",
 					eq_TodayFuelperHour = F1(e.TodayHours > 0 ? e.TodayFuel / e.TodayHours : 0) + "L/h",
 					eq_TotalFuel = F1(e.TotalFuel) + "L",

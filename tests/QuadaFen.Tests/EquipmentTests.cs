@@ -92,6 +92,7 @@ namespace QuadaFen.Tests
                 Assert.Contains("== RealTimeDataPage", readings);
                 foreach (var reading in new[] { "5.200", "41.6L", "312.500", "2510.0L", "27.6V", "1450r/min", "86°C", "0.42MPa", "TM-2G" })
                     Assert.Contains("Label: " + reading + "\n", readings);
+                Assert.Contains("Label: Today's Total Hours\nLabel: 5.200\n", readings);
                 Assert.Contains("#charts?serialNumber=MGA00101&", screens.After("tap Usage Data"));
                 Assert.Contains("Label: Grader 1\n", screens.After("tap Basic Info"));
                 Assert.Contains("Label: Road building\n", screens.After("tap Basic Info"));

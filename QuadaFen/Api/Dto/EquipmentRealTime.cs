@@ -34,7 +34,7 @@ namespace QuadaFen.Api.Dto
         /// <summary>
         /// 当日发动机工作时间
         /// </summary>
-        [DataMember(Name = "eq_TotalHour", EmitDefaultValue = false)]
+        [DataMember(Name = "eq_TodayTotalWorkingHour", EmitDefaultValue = false)]
         public double? eq_TodayTotalWorkingHour { get; set; }
 
 
@@ -52,9 +52,9 @@ namespace QuadaFen.Api.Dto
 
 
         /// <summary>
-        /// 当日发动机工作时间
+        /// 总累计发动机工作时间
         /// </summary>
-        [DataMember(Name = "eq_TodayTotalWorkingHour", EmitDefaultValue = false)]
+        [DataMember(Name = "eq_TotalHour", EmitDefaultValue = false)]
         public double? eq_TotalHour { get; set; }
 
 

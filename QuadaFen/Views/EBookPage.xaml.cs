@@ -21,9 +21,6 @@ namespace QuadaFen.Views
         public EBookPage()
         {
             InitializeComponent();
-            // Subscribes to a static event and never unsubscribes, so the handler keeps this page
-            // reachable after it is popped.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             // Role visibility must be applied before VersionUpdate, which overrides it by hiding
             // every entry when an update is pending.
             SetEBookEntries();
@@ -46,10 +43,19 @@ namespace QuadaFen.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The event is static, so the page listens only while it is shown; otherwise the
+            // handler would keep the page reachable and notified after it is popped.
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             // Re-read on every appearance, so returning from a child page restores the baseline;
             // for example depth 2 here, 3 after a push, so a late tap sees 3 > 2 and returns.
             CurrentPageLevel = Shell.Current.Navigation.NavigationStack.Count;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
         }
 
         #region MachineEBookButton EventHandler

@@ -14,8 +14,6 @@ namespace QuadaFen.Views
         {
             InitializeComponent();
 
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-
             // Check the current network access
             if (Connectivity.NetworkAccess == NetworkAccess.None)
             {
@@ -31,6 +29,35 @@ namespace QuadaFen.Views
                 UpdateNoticeBoard();
 
             });
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            FollowPage(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Parent)));
+        }
+
+        /// <summary>
+        /// ConnectivityChanged is static, so this view listens only while its page is shown;
+        /// otherwise the handler would keep the view alive and notified after its page closes.
+        /// The layouts above this view are joined to the page after it, so the page is looked for
+        /// again whenever the topmost of them gets a parent.
+        /// </summary>
+        void FollowPage(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(Parent)) return;
+            ((Element)sender).PropertyChanged -= FollowPage;
+            Element top = this;
+            while (top.Parent != null && !(top is Page)) top = top.Parent;
+            if (top is Page page)
+            {
+                page.Appearing += (s, a) => Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+                page.Disappearing += (s, a) => Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+            }
+            else if (top != this)
+            {
+                top.PropertyChanged += FollowPage;
+            }
         }
 
         public void UpdateNoticeBoard()

@@ -48,11 +48,14 @@ namespace QuadaFen.Tests
             using (var phone = new Phone())
             {
                 var screens = phone.Run(Phone.FirstStart().Concat(new[] { "tap EBookButton", "tap Parts List", "web modelType=WL950", "tap global_scan",
-                    "back", "back", "tap Maintenance Schedule-Maintenance Items List" }).ToArray());
+                    "back", "back", "tap Maintenance Schedule-Maintenance Items List", "tap Home", "network off" }).ToArray());
                 Assert.Contains("WebView PartsEBookQueryWebView: https://www.portal.example/ecservice/#/parts/ebook/filter", screens.After("tap Parts List"));
                 Assert.Contains("WebView PartsEBookQueryWebView: https://www.portal.example/ecservice/#/parts/material/list?modelType=WL950", screens.After("tap global_scan"));
                 Assert.Contains("== EBookPage", screens.After("back"));
-                Assert.Contains("WebView PeriodMaintenancePartsQueryWebView: https://www.portal.example/ecservice/#/period/parts/list", screens.Last);
+                Assert.Contains("WebView PeriodMaintenancePartsQueryWebView: https://www.portal.example/ecservice/#/period/parts/list", screens.After("tap Maintenance Schedule-Maintenance Items List"));
+                // The closed pages no longer hear the phone losing its network.
+                Assert.Contains("== IndexPage", screens.Last);
+                Assert.DoesNotContain("PopupToast", screens.Last);
             }
         }
 

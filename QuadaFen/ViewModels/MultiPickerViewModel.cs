@@ -192,12 +192,19 @@ namespace QuadaFen.ViewModels
 
         /// <summary>
         /// The list is reloaded from the data store on every tap, so earlier checks are thrown
-        /// away. The tap gate runs only after the await, so the fetch happens even for a tap that
-        /// is then dropped.
+        /// away. The tap gate runs before the fetch, so a dropped tap neither fetches nor adds to
+        /// the list.
         /// </summary>
         private async void OnSelectProvinceCommand(object obj)
         {
             Logger.o.Info("MultPickerViewModel.OnSelectProvinceCommand" + obj);
+            if (lastTapTime != null)
+            {
+                // A second tap within 500 ms returns before fetching, so it neither fills the list
+                // again nor sends the messages below.
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
+            }
+            lastTapTime = DateTime.Now;
             ProvinceList.Clear();
             var response = await equipmentDataStore.GetProvinceList(obj as string, 1);
             if (response != null)
@@ -215,13 +222,6 @@ namespace QuadaFen.ViewModels
                     ProvinceList.Add(item);
                 }
             }        
-            if (lastTapTime != null)
-            {
-                // A second tap within 500 ms returns early, so it neither opens a popup nor sends
-                // the messages below.
-                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
-            }
-            lastTapTime = DateTime.Now;
             // With no items, no popup opens and the code below sends empty strings for both the
             // code and the name.
             if (ProvinceList.Count() > 0)
@@ -249,6 +249,11 @@ namespace QuadaFen.ViewModels
         private async void OnSelectCityCommand(object obj)
         {
             Logger.o.Info("MultPickerViewModel.OnSelectCityCommand" + obj);
+            if (lastTapTime != null)
+            {
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
+            }
+            lastTapTime = DateTime.Now;
             CityList.Clear();
             var response = await equipmentDataStore.GetCityList(obj as string, 1);
             if (response != null)
@@ -266,11 +271,6 @@ namespace QuadaFen.ViewModels
                     CityList.Add(item);
                 }
             }
-            if (lastTapTime != null)
-            {
-                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
-            }
-            lastTapTime = DateTime.Now;
             if (CityList.Count() > 0)
             {
                 await PopupNavigation.Instance.PopAsync();
@@ -288,6 +288,11 @@ namespace QuadaFen.ViewModels
         private async void OnSelectCountyCommand(object obj)
         {
             Logger.o.Info("MultPickerViewModel.OnSelectCountyCommand" + obj);
+            if (lastTapTime != null)
+            {
+                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
+            }
+            lastTapTime = DateTime.Now;
             CountyList.Clear();
             var response = await equipmentDataStore.GetCountyList(obj as string, 1);
             if (response != null)
@@ -305,11 +310,6 @@ namespace QuadaFen.ViewModels
                     CountyList.Add(item);
                 }
             }
-            if (lastTapTime != null)
-            {
-                if (lastTapTime.Value.AddMilliseconds(Consts.Config.ClickIntervalMs) > DateTime.Now) { return; }
-            }
-            lastTapTime = DateTime.Now;
             if (CountyList.Count() > 0)
             {
                 await PopupNavigation.Instance.PopAsync();

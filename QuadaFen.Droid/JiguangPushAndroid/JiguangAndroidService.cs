@@ -239,8 +239,8 @@ namespace JiguangPushAndroid
         {
             if (JiguangAndroidService.EventsHandler != null)
             {
-                // Tags may be null when the operation failed, which would throw here.
-                JiguangAndroidService.EventsHandler.OnTagResult(jPushMessage.ErrorCode, jPushMessage.Tags.ToArray(),
+                // Tags may be null when the operation failed; the handler then gets a null array.
+                JiguangAndroidService.EventsHandler.OnTagResult(jPushMessage.ErrorCode, jPushMessage.Tags?.ToArray(),
                     jPushMessage.Sequence);
             }
         }
@@ -253,7 +253,7 @@ namespace JiguangPushAndroid
         {
             if (JiguangAndroidService.EventsHandler != null)
             {
-                JiguangAndroidService.EventsHandler.OnTagResult(jPushMessage.ErrorCode, jPushMessage.Tags.ToArray(),
+                JiguangAndroidService.EventsHandler.OnTagResult(jPushMessage.ErrorCode, jPushMessage.Tags?.ToArray(),
                     jPushMessage.Sequence);
             }
         }

@@ -78,11 +78,13 @@ namespace QuadaFen.Views
 			));
 			var culture = new System.Globalization.CultureInfo("en-US");
 			// The pickers start at the view model's warranty dates, which are strings, so they are
-			// parsed with a fixed en-US culture rather than the device culture. A null value
-			// throws ArgumentNullException and unparseable text throws FormatException, either of
-			// which stops the page from being built.
-			WarrantyStartDate.Date = DateTime.Parse(filterViewModel.WarrantyStartDate, culture);
-            WarrantyEndDate.Date = DateTime.Parse(filterViewModel.WarrantyEndDate, culture);
+			// parsed with a fixed en-US culture rather than the device culture. A date that Reset
+			// has cleared (null) leaves its picker as it is; unparseable text throws
+			// FormatException, which stops the page from being built.
+			if (filterViewModel.WarrantyStartDate != null)
+				WarrantyStartDate.Date = DateTime.Parse(filterViewModel.WarrantyStartDate, culture);
+			if (filterViewModel.WarrantyEndDate != null)
+				WarrantyEndDate.Date = DateTime.Parse(filterViewModel.WarrantyEndDate, culture);
 			
 		}
 

@@ -15,18 +15,16 @@ namespace QuadaFen.Views
     public partial class FaultAlertFilterPage : PopupPage
     {
         /// <summary>
-        /// Created once per instance in the constructor, so each popup completes its own task
-        /// exactly once.
+        /// Created once per instance, whichever constructor builds it, so each popup completes its
+        /// own task exactly once.
         /// </summary>
-        private TaskCompletionSource<bool> _taskCompletionSource;
+        private TaskCompletionSource<bool> _taskCompletionSource = new TaskCompletionSource<bool>();
         private bool popupResult = false;
         private readonly FaultAlertFilterViewModel equipmentFilterViewModel;
         private Task<bool> PopupClosedTask => this._taskCompletionSource.Task;
         
         private FaultAlertFilterPage(FaultAlertFilterViewModel viewModel)
         {
-            _taskCompletionSource = new TaskCompletionSource<bool>();
-            
             Logger.o.Info("Equipmentv2FilterPage");
             InitializeComponent();
             

@@ -13,7 +13,8 @@ namespace QuadaFen.Views
 
         /// <summary>
         /// Write-only. Assigning the view model as BindingContext lets the code-set bindings below
-        /// resolve their paths, so it can be set after construction.
+        /// resolve their paths, and the type taps and colours use it too, so it can be set after
+        /// construction.
         /// </summary>
         public FenceCreateFilterViewModel FilterActiveSession
         {
@@ -21,7 +22,7 @@ namespace QuadaFen.Views
             {
                 try
                 {
-                    this.BindingContext = value;
+                    this.BindingContext = fenceCreateFilterViewModel = value;
                 }
                 catch
                 {

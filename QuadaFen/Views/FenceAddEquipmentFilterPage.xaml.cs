@@ -13,17 +13,16 @@ namespace QuadaFen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FenceAddEquipmentFilterPage : Rg.Plugins.Popup.Pages.PopupPage
     {
-        TaskCompletionSource<bool> _taskCompletionSource;
+        TaskCompletionSource<bool> _taskCompletionSource = new TaskCompletionSource<bool>();
         private bool popupResult;
 
         Task<bool> PopupClosedTask { get { return this._taskCompletionSource.Task; } }
 
-        private readonly FenceCreateFilterViewModel fenceCreateFilterViewModel;        
+        private FenceCreateFilterViewModel fenceCreateFilterViewModel;        
 
         FenceAddEquipmentFilterPage(FenceCreateFilterViewModel viewModel)
         {           
 
-            _taskCompletionSource = new TaskCompletionSource<bool>();
             Logger.o.Info("FenceAddEquipmentFilterPage");
             InitializeComponent();            
 
